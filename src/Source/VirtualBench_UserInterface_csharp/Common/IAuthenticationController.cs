@@ -1,0 +1,7 @@
+namespace NationalInstruments.SoftFrontPanel.UserInterface
+{
+    internal interface IAuthenticationController
+    {
+        void PromptForAuthenticationCredentials();
+    }
+}

@@ -1,0 +1,8 @@
+namespace NationalInstruments.SoftFrontPanel.UserInterface
+{
+    internal interface IPowerManagementObserver
+    {
+        void OnSuspend();
+        void OnResume();
+    }
+}
