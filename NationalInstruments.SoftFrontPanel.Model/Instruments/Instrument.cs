@@ -1,0 +1,122 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading;
+
+namespace NationalInstruments.SoftFrontPanel.Model
+{
+    /// <summary>
+    /// Base of the instruments. A concrete instrument creates its attributes with <see cref="OnAttributeChanged"/>
+    /// as their callback, writes its settings to the hardware in <see cref="ApplySettings"/> and pushes data read
+    /// from the device with <see cref="UpdateFromDevice"/>. Attribute changes are told to the
+    /// <see cref="AttributeObserver"/> once per batch; a change outside a batch is told at once.
+    /// </summary>
+    public abstract class Instrument : IInstrument
+    {
+        private readonly List<IAttribute> changedAttributes = new List<IAttribute>();
+        private readonly SynchronizationContext context = SynchronizationContext.Current;
+        private int batchDepth;
+
+        protected Instrument(string name)
+        {
+            Name = new StringAttribute(OnAttributeChanged, name) { Access = AttributeAccess.ReadOnly };
+            InstrumentMode = new EnumAttribute<MonitorMode>(OnAttributeChanged, MonitorMode.Local,
+                Enum.GetValues<MonitorMode>().Select(mode => (mode, mode.ToString())).ToArray()) { Access = AttributeAccess.ReadOnly };
+        }
+
+        public StringAttribute Name { get; }
+
+        public EnumAttribute<MonitorMode> InstrumentMode { get; }
+
+        IStringAttribute IInstrument.Name => Name;
+
+        IEnumAttribute<MonitorMode> IInstrument.InstrumentMode => InstrumentMode;
+
+        public bool IsErrored { get; private set; }
+
+        public IInstrumentStateObserver StateObserver { get; set; }
+
+        public IInstrumentAttributeObserver AttributeObserver { get; set; }
+
+        public void UpdateHardwareWithAction(Action action, bool skipIfInstrumentMissing = true)
+        {
+            if (IsErrored && skipIfInstrumentMissing)
+            {
+                return;
+            }
+            InBatch(() =>
+            {
+                action();
+                if (!IsErrored)
+                {
+                    ApplySettings();
+                }
+            });
+        }
+
+        /// <summary>Writes the settings held by the attributes to the hardware.</summary>
+        protected abstract void ApplySettings();
+
+        /// <summary>
+        /// Runs <paramref name="update"/>, which writes values read from the device into attributes (with
+        /// <see cref="ValueAttribute{T}.Update"/>), as one batch; from another thread it runs on the thread that
+        /// created the instrument.
+        /// </summary>
+        protected void UpdateFromDevice(Action update)
+        {
+            if (context != null && SynchronizationContext.Current != context)
+            {
+                context.Post(_ => UpdateFromDevice(update), null);
+                return;
+            }
+            InBatch(update);
+        }
+
+        /// <summary>Marks the hardware as lost and tells the state observer.</summary>
+        protected void ReportError()
+        {
+            IsErrored = true;
+            StateObserver?.OnError(this);
+        }
+
+        /// <summary>The callback of the attributes of this instrument and of its channels.</summary>
+        protected internal void OnAttributeChanged(IAttribute attribute)
+        {
+            if (!changedAttributes.Contains(attribute))
+            {
+                changedAttributes.Add(attribute);
+            }
+            if (batchDepth == 0)
+            {
+                NotifyChanges();
+            }
+        }
+
+        private void InBatch(Action action)
+        {
+            batchDepth++;
+            try
+            {
+                action();
+            }
+            finally
+            {
+                if (--batchDepth == 0)
+                {
+                    NotifyChanges();
+                }
+            }
+        }
+
+        private void NotifyChanges()
+        {
+            if (changedAttributes.Count == 0)
+            {
+                return;
+            }
+            var attributes = changedAttributes.ToList().AsReadOnly();
+            changedAttributes.Clear();
+            AttributeObserver?.OnChangeAttributes(this, attributes);
+        }
+    }
+}
