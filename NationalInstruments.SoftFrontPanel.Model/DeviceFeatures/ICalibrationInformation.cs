@@ -1,0 +1,6 @@
+namespace NationalInstruments.SoftFrontPanel.Model
+{
+    public partial interface ICalibrationInformation
+    {
+    }
+}
