@@ -11,7 +11,7 @@ namespace NationalInstruments.SoftFrontPanel.Model
     /// from the device with <see cref="UpdateFromDevice"/>. Attribute changes are told to the
     /// <see cref="AttributeObserver"/> once per batch; a change outside a batch is told at once.
     /// </summary>
-    public abstract class Instrument : IInstrument
+    public abstract partial class Instrument : IInstrument
     {
         private readonly List<IAttribute> changedAttributes = new List<IAttribute>();
         private readonly SynchronizationContext context = SynchronizationContext.Current;
