@@ -1,6 +1,0 @@
-namespace NationalInstruments.SoftFrontPanel.Model
-{
-    public enum NumericAttributeField
-    {
-    }
-}
