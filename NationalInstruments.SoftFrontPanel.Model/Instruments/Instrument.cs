@@ -14,7 +14,8 @@ namespace NationalInstruments.SoftFrontPanel.Model
     public abstract class Instrument : IInstrument
     {
         private readonly List<IAttribute> changedAttributes = new List<IAttribute>();
-        private readonly SynchronizationContext context = SynchronizationContext.Current;
+        private SynchronizationContext context;
+        private IInstrumentAttributeObserver attributeObserver;
         private int batchDepth;
 
         protected Instrument(string name)
@@ -36,7 +37,16 @@ namespace NationalInstruments.SoftFrontPanel.Model
 
         public IInstrumentStateObserver StateObserver { get; set; }
 
-        public IInstrumentAttributeObserver AttributeObserver { get; set; }
+        /// <summary>Gets or sets the attribute observer; device data is told on the thread that sets it.</summary>
+        public IInstrumentAttributeObserver AttributeObserver
+        {
+            get => attributeObserver;
+            set
+            {
+                attributeObserver = value;
+                context = SynchronizationContext.Current;
+            }
+        }
 
         public void UpdateHardwareWithAction(Action action, bool skipIfInstrumentMissing = true)
         {
@@ -54,13 +64,16 @@ namespace NationalInstruments.SoftFrontPanel.Model
             });
         }
 
-        /// <summary>Writes the settings held by the attributes to the hardware.</summary>
+        /// <summary>
+        /// Writes the settings held by the attributes to the hardware; values the hardware coerced may be written
+        /// back with <see cref="ValueAttribute{T}.Update"/> and are told in the same batch.
+        /// </summary>
         protected abstract void ApplySettings();
 
         /// <summary>
         /// Runs <paramref name="update"/>, which writes values read from the device into attributes (with
-        /// <see cref="ValueAttribute{T}.Update"/>), as one batch; from another thread it runs on the thread that
-        /// created the instrument.
+        /// <see cref="ValueAttribute{T}.Update"/>), as one batch; called from another thread, it runs on the thread
+        /// that set the <see cref="AttributeObserver"/>.
         /// </summary>
         protected void UpdateFromDevice(Action update)
         {
@@ -116,7 +129,7 @@ namespace NationalInstruments.SoftFrontPanel.Model
             }
             var attributes = changedAttributes.ToList().AsReadOnly();
             changedAttributes.Clear();
-            AttributeObserver?.OnChangeAttributes(this, attributes);
+            attributeObserver?.OnChangeAttributes(this, attributes);
         }
     }
 }
