@@ -99,8 +99,8 @@ namespace NationalInstruments.SoftFrontPanel.Controls
             set
             {
                 operatingMode.Tag = value;
-                operatingMode.Text = value == VpsComplianceMode.ConstantVoltage ? Resources.Strings.ConstantVoltage
-                    : value == VpsComplianceMode.ConstantCurrent ? Resources.Strings.ConstantCurrent : string.Empty;
+                operatingMode.Text = value == VpsComplianceMode.ConstantVoltage ? NationalInstruments.SoftFrontPanel.Resources.Strings.ConstantVoltage
+                    : value == VpsComplianceMode.ConstantCurrent ? NationalInstruments.SoftFrontPanel.Resources.Strings.ConstantCurrent : string.Empty;
             }
         }
 

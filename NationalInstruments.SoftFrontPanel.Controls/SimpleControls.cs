@@ -106,11 +106,11 @@ namespace NationalInstruments.SoftFrontPanel.Controls
         public NotificationsPopupContent()
         {
             var panel = new StackPanel();
-            ErrorsStackPanel = AddSection(panel, Resources.Strings.Errors, out ItemsControl errors);
+            ErrorsStackPanel = AddSection(panel, NationalInstruments.SoftFrontPanel.Resources.Strings.Errors, out ItemsControl errors);
             ErrorsItemsControl = errors;
-            WarningsStackPanel = AddSection(panel, Resources.Strings.Warnings, out ItemsControl warnings);
+            WarningsStackPanel = AddSection(panel, NationalInstruments.SoftFrontPanel.Resources.Strings.Warnings, out ItemsControl warnings);
             WarningsItemsControl = warnings;
-            MessagesStackPanel = AddSection(panel, Resources.Strings.Messages, out ItemsControl messages);
+            MessagesStackPanel = AddSection(panel, NationalInstruments.SoftFrontPanel.Resources.Strings.Messages, out ItemsControl messages);
             MessagesItemsControl = messages;
             Content = new ScrollViewer { Content = panel, VerticalScrollBarVisibility = ScrollBarVisibility.Auto };
         }

@@ -1,0 +1,226 @@
+using System;
+using System.Globalization;
+using System.Linq;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Controls.Primitives;
+using System.Windows.Input;
+using System.Windows.Threading;
+using NationalInstruments.Controls;
+using NationalInstruments.SoftFrontPanel.Controls.Numerics;
+using NationalInstruments.SoftFrontPanel.Controls.Numerics.Common;
+using Strings = NationalInstruments.SoftFrontPanel.Resources.Strings;
+
+namespace NationalInstruments.SoftFrontPanel.Controls
+{
+    /// <summary>
+    /// Shows a value digit by digit; the arrow keys and the mouse wheel step it by <see cref="MinimumValueChange"/>,
+    /// and typed text is taken on Enter or when focus leaves.
+    /// </summary>
+    public class DigitControl : UserControl
+    {
+        private readonly TextBox textBox = new TextBox();
+        private double value;
+
+        public DigitControl()
+        {
+            Content = textBox;
+            textBox.KeyDown += OnTextBoxKeyDown;
+            textBox.LostFocus += (sender, e) => CommitText();
+            textBox.MouseWheel += (sender, e) => Step(Math.Sign(e.Delta));
+        }
+
+        public event EventHandler<ValueChangedEventArgs<double>> ValueChanged;
+
+        public Range<double> Range { get; set; }
+
+        public double Value
+        {
+            get { return value; }
+            set { SetValue(value, false); }
+        }
+
+        public string Units { get; set; }
+
+        public int DigitsToDisplay { get; set; } = 6;
+
+        /// <summary>The smallest step of the value; 0 for one step of the last shown digit.</summary>
+        public double MinimumValueChange { get; set; }
+
+        /// <summary>Sets the metric prefixes the user may type after the number.</summary>
+        public void UpdateSupportedMetricPrefixes(System.Collections.Generic.IEnumerable<Model.MetricPrefix> prefixes, Model.MetricPrefix defaultPrefix)
+        {
+            textBox.ToolTip = string.Join(" ", prefixes.Select(prefix => prefix.ToString()));
+            textBox.Tag = defaultPrefix;
+        }
+
+        private void SetValue(double newValue, bool fromUser)
+        {
+            if (Range != null)
+            {
+                newValue = Math.Max(Range.Minimum, Math.Min(Range.Maximum, newValue));
+            }
+            double oldValue = value;
+            value = newValue;
+            textBox.Text = EngineeringFormat.Format(newValue, DigitsToDisplay) + Units;
+            if (fromUser && oldValue != newValue)
+            {
+                ValueChanged?.Invoke(this, new ValueChangedEventArgs<double>(oldValue, newValue));
+            }
+        }
+
+        private void Step(int direction)
+        {
+            double step = MinimumValueChange > 0 ? MinimumValueChange : EngineeringFormat.LastDigitStep(value, DigitsToDisplay);
+            SetValue(value + direction * step, true);
+        }
+
+        private void OnTextBoxKeyDown(object sender, KeyEventArgs e)
+        {
+            if (e.Key == Key.Up || e.Key == Key.Down)
+            {
+                Step(e.Key == Key.Up ? 1 : -1);
+                e.Handled = true;
+            }
+            else if (e.Key == Key.Enter)
+            {
+                CommitText();
+                e.Handled = true;
+            }
+        }
+
+        private void CommitText()
+        {
+            double parsed;
+            string text = Units != null && textBox.Text.EndsWith(Units, StringComparison.Ordinal)
+                ? textBox.Text.Substring(0, textBox.Text.Length - Units.Length) : textBox.Text;
+            SetValue(EngineeringFormat.TryParse(text, out parsed) ? parsed : value, true);
+        }
+    }
+
+    /// <summary>
+    /// A numeric text box that checks typed and pasted text as it is entered and warns about what it refuses:
+    /// text that is not a number, too many digits, a minus sign that is repeated, misplaced or not allowed.
+    /// </summary>
+    public class DigitPicker : NumericTextBoxDouble, IDigitPickerDebugTests
+    {
+        /// <summary>Most significant digits a double holds.</summary>
+        private const int MaximumDigits = 15;
+
+        private readonly ToolTip warning = new ToolTip { Placement = PlacementMode.Bottom };
+        private readonly DispatcherTimer warningTimer = new DispatcherTimer { Interval = TimeSpan.FromSeconds(3) };
+
+        public DigitPicker()
+        {
+            warning.PlacementTarget = this;
+            warningTimer.Tick += (sender, e) => { warningTimer.Stop(); warning.IsOpen = false; };
+            DataObject.AddPastingHandler(this, OnPasting);
+            AddHandler(Keyboard.PreviewKeyDownEvent, new KeyEventHandler(OnPreviewKeyDownForShortcuts), true);
+        }
+
+        void IDigitPickerDebugTests.ShowWarning(string message)
+        {
+            ShowWarning(message);
+        }
+
+        protected override void OnPreviewTextInput(TextCompositionEventArgs e)
+        {
+            var textBox = e.OriginalSource as TextBox;
+            if (textBox != null)
+            {
+                string message = DigitEntryRules.Check(textBox.Text, textBox.SelectionStart, textBox.SelectionLength, e.Text,
+                    Range == null || Range.Minimum < 0, MaximumDigits);
+                if (message != null)
+                {
+                    e.Handled = true;
+                    ShowWarning(message);
+                }
+            }
+            base.OnPreviewTextInput(e);
+        }
+
+        private void OnPasting(object sender, DataObjectPastingEventArgs e)
+        {
+            double pasted;
+            string text = e.DataObject.GetData(DataFormats.UnicodeText) as string;
+            if (text == null || !double.TryParse(text.Trim(), NumberStyles.Float, CultureInfo.CurrentCulture, out pasted))
+            {
+                e.CancelCommand();
+                ShowWarning(Strings.UnableToPasteText);
+            }
+            else if (DigitEntryRules.CountDigits(text) > MaximumDigits)
+            {
+                e.CancelCommand();
+                ShowWarning(Strings.MaximumDigitsReached);
+            }
+        }
+
+        private void OnPreviewKeyDownForShortcuts(object sender, KeyEventArgs e)
+        {
+            bool control = (Keyboard.Modifiers & ModifierKeys.Control) != 0;
+            if (control && e.Key != Key.LeftCtrl && e.Key != Key.RightCtrl && e.Key != Key.C && e.Key != Key.V
+                && e.Key != Key.X && e.Key != Key.A && e.Key != Key.Z)
+            {
+                e.Handled = true;
+                ShowWarning(Strings.ShortcutNotAvailableOrRecognized);
+            }
+        }
+
+        private void ShowWarning(string message)
+        {
+            warning.Content = message;
+            warning.IsOpen = true;
+            warningTimer.Stop();
+            warningTimer.Start();
+        }
+    }
+}
+
+namespace NationalInstruments.SoftFrontPanel.Controls.Numerics
+{
+    /// <summary>The rules for text typed into a <see cref="DigitPicker"/>.</summary>
+    internal static class DigitEntryRules
+    {
+        /// <summary>Returns the warning for inserting <paramref name="input"/>, or null if it may be inserted.</summary>
+        internal static string Check(string text, int caret, int selectionLength, string input, bool negativeAllowed, int maximumDigits)
+        {
+            string remaining = text.Remove(caret, selectionLength);
+            foreach (char c in input)
+            {
+                if (c == '-')
+                {
+                    if (!negativeAllowed)
+                    {
+                        return Strings.NegativeNumbersNotValid;
+                    }
+                    if (remaining.Contains('-'))
+                    {
+                        return Strings.AlreadyContainsMinus;
+                    }
+                    if (caret != 0)
+                    {
+                        return Strings.MinusMustBeAtFront;
+                    }
+                }
+                else if (char.IsDigit(c) && CountDigits(remaining) >= maximumDigits)
+                {
+                    string separator = CultureInfo.CurrentCulture.NumberFormat.NumberDecimalSeparator;
+                    int decimalIndex = remaining.IndexOf(separator, StringComparison.Ordinal);
+                    if (caret >= remaining.Length)
+                    {
+                        return Strings.CannotAddMoreDigitsPastEnd;
+                    }
+                    return decimalIndex >= 0 && caret > decimalIndex
+                        ? Strings.CannotAddMoreDigitsAfterDecimal
+                        : Strings.CannotAddMoreDigitsBeforeDecimal;
+                }
+            }
+            return null;
+        }
+
+        internal static int CountDigits(string text)
+        {
+            return text.Count(char.IsDigit);
+        }
+    }
+}
