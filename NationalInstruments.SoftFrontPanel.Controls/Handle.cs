@@ -78,7 +78,7 @@ namespace NationalInstruments.SoftFrontPanel.Controls
                     double oldValue = position;
                     position = value;
                     UpdateTranslateTransform();
-                    PositionChanged?.Invoke(this, new ValueChangedEventArgs<double>(oldValue, value));
+                    PositionChanged?.Invoke(this, new ValueChangedEventArgs<double>(oldValue, value, PropertyChangeSource.User));
                 }
             }
         }

@@ -48,7 +48,7 @@ namespace NationalInstruments.SoftFrontPanel.Controls
         protected override void OnClick()
         {
             base.OnClick();
-            StateChanged?.Invoke(this, new ValueChangedEventArgs<GpioLineState>(state, state));
+            StateChanged?.Invoke(this, new ValueChangedEventArgs<GpioLineState>(state, state, PropertyChangeSource.User));
         }
     }
 

@@ -65,7 +65,7 @@ namespace NationalInstruments.SoftFrontPanel.Controls
             textBox.Text = EngineeringFormat.Format(newValue, DigitsToDisplay) + Units;
             if (fromUser && oldValue != newValue)
             {
-                ValueChanged?.Invoke(this, new ValueChangedEventArgs<double>(oldValue, newValue));
+                ValueChanged?.Invoke(this, new ValueChangedEventArgs<double>(oldValue, newValue, PropertyChangeSource.User));
             }
         }
 
