@@ -1,0 +1,35 @@
+namespace NationalInstruments.SoftFrontPanel.UserInterface
+{
+    /// <summary>
+    /// The part of a numeric attribute that a text control shows.
+    /// </summary>
+    internal enum NumericAttributeField
+    {
+        /// <summary>The current value in the attribute's format.</summary>
+        Value,
+
+        /// <summary>The minimum of the valid range.</summary>
+        Minimum,
+
+        /// <summary>The maximum of the valid range.</summary>
+        Maximum,
+
+        /// <summary>The units.</summary>
+        Units,
+
+        /// <summary>The units with their metric prefix.</summary>
+        FormattedUnits,
+
+        /// <summary>The value with its units and metric prefix.</summary>
+        FormattedValueWithUnits,
+
+        /// <summary>The value as coerced by the device.</summary>
+        CoercedValue,
+
+        /// <summary>The lower bound of the value.</summary>
+        LowerBound,
+
+        /// <summary>The unformatted value followed by the units.</summary>
+        UnformattedValueWithUnitExponent
+    }
+}
