@@ -2,5 +2,6 @@ namespace NationalInstruments.SoftFrontPanel.Model
 {
     public partial interface IParallelBusObserver
     {
+        void OnDigitalChannelsChanged(IParallelBus parallelBus);
     }
 }
