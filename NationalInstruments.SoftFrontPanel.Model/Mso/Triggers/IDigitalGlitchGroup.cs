@@ -1,6 +1,11 @@
+using System.Collections.ObjectModel;
+
 namespace NationalInstruments.SoftFrontPanel.Model
 {
     public partial interface IDigitalGlitchGroup
     {
+        string NameAlias { get; }
+
+        ReadOnlyCollection<IDigitalGlitchChannel> DigitalGlitchChannels { get; }
     }
 }

@@ -2,5 +2,8 @@ namespace NationalInstruments.SoftFrontPanel.Model
 {
     public partial interface IDigitalPatternChannel
     {
+        IEnumAttribute<DigitalPatternState> DigitalPatternState { get; }
+
+        IMsoDigitalChannel SourceChannel { get; }
     }
 }

@@ -1,6 +1,10 @@
+using System.Collections.ObjectModel;
+
 namespace NationalInstruments.SoftFrontPanel.Model
 {
-    public partial interface IGlitchTriggerChannelSource
+    /// <summary>Triggers on a pulse of one sample on any enabled digital line.</summary>
+    public partial interface IGlitchTriggerChannelSource : ITriggerChannelSource
     {
+        ReadOnlyCollection<IDigitalGlitchGroup> DigitalGlitch { get; }
     }
 }

@@ -1,6 +1,10 @@
+using System.Collections.ObjectModel;
+
 namespace NationalInstruments.SoftFrontPanel.Model
 {
-    public partial interface IPatternTriggerChannelSource
+    /// <summary>Triggers when every digital line meets its pattern state.</summary>
+    public partial interface IPatternTriggerChannelSource : ITriggerChannelSource
     {
+        ReadOnlyCollection<IDigitalPatternGroup> DigitalPattern { get; }
     }
 }

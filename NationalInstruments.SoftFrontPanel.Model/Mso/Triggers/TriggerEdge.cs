@@ -1,6 +1,9 @@
 namespace NationalInstruments.SoftFrontPanel.Model
 {
+    /// <summary>The slope of an edge.</summary>
     public enum TriggerEdge
     {
+        Rising,
+        Falling
     }
 }
