@@ -9,7 +9,7 @@ namespace NationalInstruments.SoftFrontPanel.Model
     /// The logic analyzer: 34 lines in ports, the software buses decoded from them, and the display order of all
     /// signals. A signal is enabled when the user enabled it (its history) and the logic analyzer is on.
     /// </summary>
-    internal sealed class LogicAnalyzer : ILogicAnalyzer
+    internal sealed partial class LogicAnalyzer : ILogicAnalyzer
     {
         public const int LineCount = 34;
         private const int MaximumSoftwareBuses = 8;

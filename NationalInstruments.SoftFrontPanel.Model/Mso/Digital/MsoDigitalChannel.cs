@@ -4,7 +4,7 @@ using System.Collections.Generic;
 namespace NationalInstruments.SoftFrontPanel.Model
 {
     /// <summary>A digital line; its data is kept compressed as the states and the samples where they start.</summary>
-    internal sealed class MsoDigitalChannel : Channel, IMsoDigitalChannel
+    internal sealed partial class MsoDigitalChannel : Channel, IMsoDigitalChannel
     {
         public MsoDigitalChannel(Action<IAttribute> changed, int line)
             : base(changed, "DIO" + line, false)

@@ -6,7 +6,7 @@ using System.Linq;
 namespace NationalInstruments.SoftFrontPanel.Model
 {
     /// <summary>The one trigger source of the MSO; it holds the settings of every trigger type.</summary>
-    internal sealed class TriggerSource : IEdgeTriggerChannelSource, IPulseWidthTriggerChannelSource, IGlitchTriggerChannelSource, IPatternTriggerChannelSource
+    internal sealed partial class TriggerSource : IEdgeTriggerChannelSource, IPulseWidthTriggerChannelSource, IGlitchTriggerChannelSource, IPatternTriggerChannelSource
     {
         private static readonly AttributeUnits Seconds = new AttributeUnits("s", MetricPrefix.Nano, MetricPrefix.Micro, MetricPrefix.Milli, MetricPrefix.None);
         private readonly Trigger owner;
