@@ -1,6 +1,12 @@
 namespace NationalInstruments.SoftFrontPanel.Model
 {
-    public partial interface IMsoAnalogMathChannel
+    /// <summary>A channel computed sample by sample from two analog channels.</summary>
+    public partial interface IMsoAnalogMathChannel : IMsoAnalogChannel
     {
+        IAnalogChannelSource FirstSource { get; }
+
+        IAnalogChannelSource SecondSource { get; }
+
+        IEnumAttribute<MathOperation> MathOperation { get; }
     }
 }

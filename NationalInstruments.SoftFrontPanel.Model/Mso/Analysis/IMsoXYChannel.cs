@@ -1,6 +1,14 @@
 namespace NationalInstruments.SoftFrontPanel.Model
 {
-    public partial interface IMsoXYChannel
+    /// <summary>One analog channel (Y) drawn against another (X).</summary>
+    public partial interface IMsoXYChannel : IMsoAnalogChannel
     {
+        IAnalogChannelSource XSource { get; }
+
+        IAnalogChannelSource YSource { get; }
+
+        void UpdateXSource(AnalogChannelName name);
+
+        void UpdateYSource(AnalogChannelName name);
     }
 }

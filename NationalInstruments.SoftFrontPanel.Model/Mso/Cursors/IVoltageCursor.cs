@@ -1,6 +1,7 @@
 namespace NationalInstruments.SoftFrontPanel.Model
 {
-    public partial interface IVoltageCursor
+    /// <summary>A horizontal cursor line at a voltage of a channel.</summary>
+    public partial interface IVoltageCursor : ICursor
     {
     }
 }

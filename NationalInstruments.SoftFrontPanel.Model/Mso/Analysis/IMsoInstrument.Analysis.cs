@@ -1,0 +1,7 @@
+namespace NationalInstruments.SoftFrontPanel.Model
+{
+    public partial interface IMsoInstrument
+    {
+        ICursorCollection CursorCollection { get; }
+    }
+}

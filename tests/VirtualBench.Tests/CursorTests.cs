@@ -1,0 +1,52 @@
+using System.Linq;
+using NationalInstruments.SoftFrontPanel.Model;
+using Xunit;
+
+namespace VirtualBench.Tests
+{
+    public class CursorTests
+    {
+        private static CursorCollection Cursors(AnalysisRecord record) =>
+            new CursorCollection(null, terminal => terminal == CursorTerminalName.Analog0 ? record : null, () => new[] { CursorTerminalName.Analog0 });
+
+        [Fact]
+        public void TimeCursorsGiveDeltaTimeAndItsInverse()
+        {
+            var group = Cursors(AnalysisTests.Sine(1e3, 1)).TimeCursorGroup;
+            group.TimeCursor1.UpdateTime(1e-3);
+            group.TimeCursor2.UpdateTime(1.25e-3);
+            Assert.Equal(0.25e-3, group.DeltaX.CurrentValue, 12);
+            Assert.Equal(4000, group.InverseDeltaX.CurrentValue, 6);
+            Assert.Equal(1, group.DeltaY.CurrentValue, 3);
+            group.TimeCursor2.UpdateTime(1e-3);
+            Assert.False(group.InverseDeltaX.Available);
+        }
+
+        [Fact]
+        public void TrackCursorFollowsTheWaveform()
+        {
+            var cursors = Cursors(new AnalysisRecord(new[] { 0.0, 1, 4 }, 1e-3));
+            var cursor = cursors.TrackCursorGroup.ManualCursor1;
+            cursor.UpdateTime(1.5e-3);
+            Assert.Equal(2.5, cursor.Voltage.CurrentValue, 9);
+            cursor.UpdateVoltage(7);
+            Assert.Equal(2.5, cursor.Voltage.CurrentValue, 9);
+            cursor.UpdateTime(5);
+            Assert.True(double.IsNaN(cursor.Voltage.CurrentValue));
+        }
+
+        [Fact]
+        public void ValidateKeepsCursorsOnEnabledTerminals()
+        {
+            var cursors = Cursors(AnalysisTests.Sine(1e3, 1));
+            var cursor = cursors.VoltageCursorGroup.VoltageCursor1;
+            cursor.UpdateTerminal(CursorTerminalName.Reference2);
+            cursors.ValidateCursorTerminals();
+            Assert.Equal(CursorTerminalName.Analog0, cursor.Terminal.CurrentValue);
+            Assert.Equal(new[] { CursorTerminalName.Analog0 }, cursor.EnabledTerminals.CurrentValue);
+            cursors.VoltageCursorGroup.VoltageCursor2.UpdateVoltage(0.5);
+            cursor.UpdateVoltage(-0.25);
+            Assert.Equal(0.75, cursors.VoltageCursorGroup.DeltaY.CurrentValue, 9);
+        }
+    }
+}
