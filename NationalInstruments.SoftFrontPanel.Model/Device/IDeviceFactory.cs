@@ -1,5 +1,6 @@
 namespace NationalInstruments.SoftFrontPanel.Model
 {
+    /// <summary>Finds and opens devices; see <see cref="DeviceFactory"/>.</summary>
     public partial interface IDeviceFactory
     {
     }

@@ -2,5 +2,6 @@ namespace NationalInstruments.SoftFrontPanel.Model
 {
     public partial interface INotificationCollection
     {
+        INotificationCollectionObserver Observer { get; set; }
     }
 }

@@ -2,5 +2,7 @@ namespace NationalInstruments.SoftFrontPanel.Model
 {
     public enum UITheme
     {
+        Dark,
+        Light
     }
 }

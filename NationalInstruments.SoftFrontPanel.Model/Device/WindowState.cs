@@ -2,5 +2,8 @@ namespace NationalInstruments.SoftFrontPanel.Model
 {
     public enum WindowState
     {
+        Normal,
+        Minimized,
+        Maximized
     }
 }
