@@ -1,0 +1,185 @@
+using System;
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using System.IO;
+using System.Linq;
+using NationalInstruments.SoftFrontPanel.Model;
+using Xunit;
+
+namespace VirtualBench.Tests
+{
+    public class DeviceTests : IDeviceFactoryObserver, IDeviceObserver, ILegalObserver, IDisposable
+    {
+        private readonly string folder = Path.Combine(Path.GetTempPath(), "vb-tests-" + Guid.NewGuid().ToString("N"));
+        private readonly List<string> events = new List<string>();
+        private readonly Queue<bool> answers = new Queue<bool>();
+        private ReadOnlyCollection<IDeviceInformation> available;
+        private IDevice device;
+
+        public DeviceTests()
+        {
+            Directory.CreateDirectory(folder);
+            File.WriteAllText(Path.Combine(folder, "ConnectedDevices.txt"), "Bench1 VB-8034 0123ABCD usb\nLab VB-8054 7788 # network\nbad line\n");
+            DeviceFactory.LoadInitializationConfigurations(new Uri(folder + Path.DirectorySeparatorChar));
+            DeviceFactory.Instance.Observer = this;
+        }
+
+        public void Dispose() => Directory.Delete(folder, true);
+
+        [Fact]
+        public void SearchReportsTheDevicesAndAChosenOneOpensWithItsInstruments()
+        {
+            DeviceFactory.Instance.BeginSearch();
+            Assert.Equal(new[] { "NI VB-8012", "NI VB-8034", "NI VB-8054" },
+                available.Where(information => information.IsSimulated).Select(information => information.ProductType));
+            var bench = available.Single(information => !information.IsSimulated && information.IsUsb);
+            Assert.Equal(("Bench1", "0123ABCD", "NI VB-8034"), (bench.Name, bench.SerialNumber, bench.ProductType));
+            Assert.Equal(5, available.Count);
+
+            DeviceFactory.Instance.CommunicateWithDevice(available[0]);
+            Assert.Equal("NI VB-8012", device.Information.ProductType);
+            Assert.True(new object[] { device.MsoInstruments, device.FGenInstruments, device.DmmInstruments, device.VpsInstruments,
+                device.GpioInstruments, device.LoopbackInstruments }.All(list => ((System.Collections.ICollection)list).Count == 1));
+
+            DeviceFactory.Instance.AddNetworkDevice("nowhere", true, null);
+            Assert.StartsWith("error No VirtualBench", events.Last());
+            DeviceFactory.Instance.AddNetworkDevice("127.0.0.1", true, "user");
+            Assert.Equal("created Lab user", events.Last());
+            DeviceFactory.Instance.RemoveDevice(bench);
+            Assert.DoesNotContain(available, information => information.Name == "Bench1");
+            DeviceFactory.Instance.EndSearch();
+        }
+
+        [Fact]
+        public void LicenceIsAskedUntilAcceptedAndTheAcceptancePersists()
+        {
+            OpenDemoDevice();
+            answers.Enqueue(false);
+            device.Start();
+            Assert.Equal(new[] { "licence" }, events);
+            answers.Enqueue(false);
+            device.LoadConfigurationFromUri(null, true);
+            answers.Enqueue(true);
+            device.Start();
+            device.Start();
+            Assert.Equal(new[] { "licence", "licence", "licence", "start", "start" }, events);
+
+            OpenDemoDevice();
+            device.Start();
+            Assert.Equal(new[] { "start" }, events);
+        }
+
+        [Fact]
+        public void PersonalizationPersistsPerSettingsFolder()
+        {
+            Personalization.Instance.UpdateTheme(UITheme.Light);
+            Personalization.Instance.UpdateLanguage(Language.French);
+            DeviceFactory.LoadInitializationConfigurations(new Uri(Path.Combine(folder, "other") + Path.DirectorySeparatorChar));
+            Assert.Equal((UITheme.Dark, Language.System), (Personalization.Instance.Theme.CurrentValue, Personalization.Instance.Language.CurrentValue));
+            DeviceFactory.LoadInitializationConfigurations(new Uri(folder + Path.DirectorySeparatorChar));
+            Assert.Equal((UITheme.Light, "fr-FR"), (Personalization.Instance.Theme.CurrentValue, Personalization.Instance.Language.CurrentValueAsString));
+        }
+
+        [Fact]
+        public void ConfigurationSavesAndLoadsTheSettingsAndTheApplicationConfiguration()
+        {
+            OpenDemoDevice();
+            answers.Enqueue(true);
+            var level = new DoubleAttribute(null, 1, 0, 10);
+            var instrument = (Instrument)device.LoopbackInstruments[0];
+            ((IDictionary<string, IAttribute>)instrument.Settings).Add("Level", level);
+            var file = new Uri(Path.Combine(folder, "a.vbconfig"));
+            device.SaveConfigurationToUri(file, false);
+            device.SaveConfigurationToUri(null, true);
+            level.CurrentValue = 7;
+            device.LoadConfigurationFromUri(file, false);
+            Assert.Equal(1, level.CurrentValue);
+            Assert.Equal(new[] { "saved False", "saved True", "licence", "start", "loaded False" }, events);
+
+            level.CurrentValue = 7;
+            Personalization.Instance.UpdateTheme(UITheme.Light);
+            device.LoadConfigurationFromUri(null, true);
+            Assert.Equal((1.0, UITheme.Dark), (level.CurrentValue, Personalization.Instance.Theme.CurrentValue));
+            Assert.Equal("loaded True", events.Last());
+
+            File.WriteAllText(file.LocalPath, "{ broken");
+            device.LoadConfigurationFromUri(file, false);
+            Assert.Equal("loaded False", events.Last());
+            Assert.Contains(NotificationCollectionTitles(), title => title == "The configuration could not be loaded");
+        }
+
+        private static IEnumerable<string> NotificationCollectionTitles()
+        {
+            var observer = new NotificationRecorder();
+            NotificationCollection.Instance.Observer = observer;
+            NotificationCollection.Instance.Observer = null;
+            return observer.Titles;
+        }
+
+        private void OpenDemoDevice()
+        {
+            DeviceFactory.Instance.BeginSearch();
+            DeviceFactory.Instance.CreateDevice(available.First(information => information.IsSimulated));
+            device.DeviceObserver = this;
+            device.Legal.Observer = this;
+            events.Clear();
+        }
+
+        private sealed class NotificationRecorder : INotificationCollectionObserver
+        {
+            public IEnumerable<string> Titles = Enumerable.Empty<string>();
+
+            public void OnAddNotification(INotificationCollection c, INotification n, ReadOnlyCollection<INotification> all) => Titles = all.Select(x => x.Title);
+
+            public void OnError(INotificationCollection c, string message) { }
+
+            public void OnUpdateNotifications(INotificationCollection c, ReadOnlyCollection<INotification> all) => Titles = all.Select(x => x.Title);
+        }
+
+        bool IDeviceFactoryObserver.ApplicationIsOnDevice => false;
+
+        void IDeviceFactoryObserver.OnChangeAvailableDevices(IDeviceFactory f, ReadOnlyCollection<IDeviceInformation> devices) => available = devices;
+
+        void IDeviceFactoryObserver.OnCommunicateWithDevice(IDeviceFactory f, IDeviceInformation information, object userData)
+        {
+            DeviceFactory.Instance.CreateDevice(information);
+            events.Add($"created {device.Information.Name} {userData}");
+        }
+
+        void IDeviceFactoryObserver.OnCreateDevice(IDeviceFactory f, IDevice created, object userData) => device = created;
+
+        void IDeviceFactoryObserver.OnRemoveDevice(IDeviceFactory f, IDeviceInformation information, object userData) => events.Add("removed");
+
+        void IDeviceFactoryObserver.OnError(IDeviceFactory f, string message, object userData) => events.Add("error " + message);
+
+        bool ILegalObserver.OnLicenseAgreementRequired(ILegal legal)
+        {
+            events.Add("licence");
+            return answers.Dequeue();
+        }
+
+        void IDeviceObserver.OnStart(IDevice d) => events.Add("start");
+
+        void IDeviceObserver.OnStop(IDevice d) => events.Add("stop");
+
+        void IDeviceObserver.OnClose(IDevice d) => events.Add("close");
+
+        string IDeviceObserver.OnResolveConfigurationConflict(IDevice d, string live, string host, string defaults) => live;
+
+        void IDeviceObserver.OnLoadConfiguration(IDevice d, bool application) => events.Add("loaded " + application);
+
+        void IDeviceObserver.OnSaveConfiguration(IDevice d, bool application) => events.Add("saved " + application);
+
+        void IDeviceObserver.OnExportData(IDevice d) => events.Add("exported");
+
+        void IDeviceObserver.OnGenerateScreenshot(IDevice d, MemoryStream stream) => stream.WriteByte(1);
+
+        void IDeviceObserver.OnGenerateData(IDevice d, Uri uri) { }
+
+        void IDeviceObserver.OnExportScreenshot(IDevice d) => events.Add("screenshot");
+
+        void IDeviceObserver.OnSummonConnectToDeviceDialog(IDevice d) { }
+
+        void IDeviceObserver.OnError(IDevice d) => events.Add("device error");
+    }
+}
