@@ -53,7 +53,7 @@ namespace NationalInstruments.SoftFrontPanel.Model
 
         void WaitForClose();
 
-        /// <summary>Stops the instruments at once, telling no observer (e.g. when the computer suspends).</summary>
+        /// <summary>Stops the instruments at once without telling the device observer (e.g. when the computer suspends).</summary>
         void Abort();
 
         /// <summary>

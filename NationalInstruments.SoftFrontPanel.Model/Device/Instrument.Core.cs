@@ -44,7 +44,7 @@ namespace NationalInstruments.SoftFrontPanel.Model
         /// <summary>Gets the CurrentValue property of an attribute, which all value attributes have.</summary>
         internal static PropertyInfo ValueProperty(IAttribute attribute) => attribute.GetType().GetProperty("CurrentValue");
 
-        protected static string CsvField(string text) =>
+        internal static string CsvField(string text) =>
             text == null || text.IndexOfAny(new[] { ',', '"', '\r', '\n' }) < 0 ? text : "\"" + text.Replace("\"", "\"\"") + "\"";
     }
 }

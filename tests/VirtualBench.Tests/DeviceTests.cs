@@ -37,6 +37,8 @@ namespace VirtualBench.Tests
             Assert.Equal(5, available.Count);
 
             DeviceFactory.Instance.CommunicateWithDevice(available[0]);
+            Assert.Equal("communicate VB8012-Demo ", events.Last());
+            DeviceFactory.Instance.CreateDevice(available[0]);
             Assert.Equal("NI VB-8012", device.Information.ProductType);
             Assert.True(new object[] { device.MsoInstruments, device.FGenInstruments, device.DmmInstruments, device.VpsInstruments,
                 device.GpioInstruments, device.LoopbackInstruments }.All(list => ((System.Collections.ICollection)list).Count == 1));
@@ -44,7 +46,7 @@ namespace VirtualBench.Tests
             DeviceFactory.Instance.AddNetworkDevice("nowhere", true, null);
             Assert.StartsWith("error No VirtualBench", events.Last());
             DeviceFactory.Instance.AddNetworkDevice("127.0.0.1", true, "user");
-            Assert.Equal("created Lab user", events.Last());
+            Assert.Equal("communicate Lab user", events.Last());
             DeviceFactory.Instance.RemoveDevice(bench);
             Assert.DoesNotContain(available, information => information.Name == "Bench1");
             DeviceFactory.Instance.EndSearch();
@@ -140,11 +142,8 @@ namespace VirtualBench.Tests
 
         void IDeviceFactoryObserver.OnChangeAvailableDevices(IDeviceFactory f, ReadOnlyCollection<IDeviceInformation> devices) => available = devices;
 
-        void IDeviceFactoryObserver.OnCommunicateWithDevice(IDeviceFactory f, IDeviceInformation information, object userData)
-        {
-            DeviceFactory.Instance.CreateDevice(information);
-            events.Add($"created {device.Information.Name} {userData}");
-        }
+        void IDeviceFactoryObserver.OnCommunicateWithDevice(IDeviceFactory f, IDeviceInformation information, object userData) =>
+            events.Add($"communicate {information.Name} {userData}");
 
         void IDeviceFactoryObserver.OnCreateDevice(IDeviceFactory f, IDevice created, object userData) => device = created;
 
