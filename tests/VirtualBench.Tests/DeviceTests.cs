@@ -83,7 +83,7 @@ namespace VirtualBench.Tests
         }
 
         [Fact]
-        public void ConfigurationSavesAndLoadsTheSettingsAndTheApplicationConfiguration()
+        public void ConfigurationSavesAndLoadsTheSettingsAndDataIsExported()
         {
             OpenDemoDevice();
             answers.Enqueue(true);
@@ -108,6 +108,13 @@ namespace VirtualBench.Tests
             device.LoadConfigurationFromUri(file, false);
             Assert.Equal("loaded False", events.Last());
             Assert.Contains(NotificationCollectionTitles(), title => title == "The configuration could not be loaded");
+
+            var export = new Uri(Path.Combine(folder, "data.csv"));
+            device.ExportDataForInstrumentsWithFormatToUri(new IInstrument[] { instrument }.AsReadOnly(), DataFormat.Csv, export);
+            Assert.Equal(new[] { "Instrument,Name,Value", "Loopback,Level,1" }, File.ReadAllLines(export.LocalPath));
+            device.SaveScreenshotToUri(export);
+            Assert.Equal(new byte[] { 1 }, File.ReadAllBytes(export.LocalPath));
+            Assert.Equal(new[] { "exported", "screenshot" }, events.TakeLast(2));
         }
 
         private static IEnumerable<string> NotificationCollectionTitles()
