@@ -1,6 +1,10 @@
 namespace NationalInstruments.SoftFrontPanel.Model
 {
-    public partial interface INameConfiguration
+    /// <summary>Changes the name of the device.</summary>
+    public partial interface INameConfiguration : IAuthentication
     {
+        INameConfigurationObserver Observer { get; set; }
+
+        void UpdateName(string name);
     }
 }

@@ -1,0 +1,10 @@
+namespace NationalInstruments.SoftFrontPanel.Model
+{
+    /// <summary>Whether a search at connection tells of a firmware update.</summary>
+    public enum NotificationMode
+    {
+        Notify,
+        RemindMeLater,
+        Disable
+    }
+}
