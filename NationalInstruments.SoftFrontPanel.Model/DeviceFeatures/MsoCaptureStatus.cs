@@ -2,5 +2,11 @@ namespace NationalInstruments.SoftFrontPanel.Model
 {
     public enum MsoCaptureStatus
     {
+        Undefined,
+        Off,
+        WaitingForTrigger,
+        SignalIsDC,
+        Searching,
+        Complete
     }
 }
