@@ -53,6 +53,29 @@ namespace VirtualBench.Tests
             Assert.Equal("127.0.0.9", network.TcpIPv4Address.CurrentValue);
         }
 
+        [Fact]
+        public void WirelessJoinsTheNetworkAnotherDeviceHostsWithItsKey()
+        {
+            var host = new WirelessConfiguration(new VirtualBenchDevice("Host", "FEED0001", "VB-8054", false));
+            var hostNetwork = (WirelessNetwork)host.CurrentNetwork;
+            hostNetwork.SelectedMode.CurrentValue = WirelessMode.Host;
+            (hostNetwork.Name.CurrentValue, hostNetwork.SecurityType.CurrentValue, hostNetwork.SecurityKey.CurrentValue) = ("Lab", WirelessSecurity.Wpa2Personal, "passphrase");
+            host.UpdateConfiguration();
+            var client = new WirelessConfiguration(hardware);
+            var network = (WirelessNetwork)client.CurrentNetwork;
+            network.SelectedMode.CurrentValue = WirelessMode.Client;
+            client.ConnectToExistingNetwork(hostNetwork);
+            network.SecurityKey.CurrentValue = "wrong key";
+            client.UpdateConfiguration();
+            Assert.Equal(WirelessConnectionStatus.NotConnected, network.ConnectionStatus.CurrentValue);
+            network.SecurityKey.CurrentValue = "passphrase";
+            client.UpdateConfiguration();
+            Assert.Equal("Lab", network.ConnectedNetwork.CurrentValue);
+            Assert.StartsWith("127.", network.TcpIPv4Address.CurrentValue);
+            hostNetwork.SelectedMode.CurrentValue = WirelessMode.Disable;
+            host.UpdateConfiguration();
+        }
+
         [Theory]
         [InlineData("secret", "installed", "2.1.0")]
         [InlineData("", "failed", "1.0.0")]
