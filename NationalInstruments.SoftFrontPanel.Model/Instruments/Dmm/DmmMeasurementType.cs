@@ -2,5 +2,12 @@ namespace NationalInstruments.SoftFrontPanel.Model
 {
     public enum DmmMeasurementType
     {
+        DCVoltage,
+        ACVoltage,
+        DCCurrent,
+        ACCurrent,
+        Resistance,
+        Diode,
+        Continuity
     }
 }

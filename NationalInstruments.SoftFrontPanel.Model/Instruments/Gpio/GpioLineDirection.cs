@@ -1,0 +1,8 @@
+namespace NationalInstruments.SoftFrontPanel.Model
+{
+    public enum GpioLineDirection
+    {
+        Input,
+        Output
+    }
+}
