@@ -2,5 +2,11 @@ namespace NationalInstruments.SoftFrontPanel.Model
 {
     public enum FGenWaveformType
     {
+        Sine,
+        Sinusoid = Sine,
+        Square,
+        Triangle,
+        DCVoltage,
+        ArbitraryWaveform
     }
 }
