@@ -37,12 +37,14 @@ namespace NationalInstruments.SoftFrontPanel.Model
         private readonly EnumAttribute<DmmMeasurementType> measurementType;
         private readonly SelectedDoubleAttribute measurementValue;
         private readonly SelectedDoubleAttribute nullReferenceValue;
+        private readonly Action<IAttribute> changed;
         private DmmMeasurementType configuredType;
         private double lastReading = double.NaN;
 
         public DmmChannel(Action<IAttribute> changed)
             : base(changed, "DMM")
         {
+            this.changed = changed;
             measurementValue = new SelectedDoubleAttribute(() => Current.Value);
             nullReferenceValue = new SelectedDoubleAttribute(() => Current.Reference);
             Action<IAttribute> valueChanged = _ => changed(measurementValue);
@@ -227,6 +229,7 @@ namespace NationalInstruments.SoftFrontPanel.Model
             ConnectionIsContinuous.Update(f.Type == DmmMeasurementType.Continuity && lastReading < ContinuityThresholdOhms);
             ConnectionDiagram.Update(actual == DmmRange.Range10A ? PinoutType.DmmCurrentAmp : f.Diagram);
             WaitingForNewMeasurement.Update(false);
+            changed(measurementValue);
         }
 
         private void ShowReading()

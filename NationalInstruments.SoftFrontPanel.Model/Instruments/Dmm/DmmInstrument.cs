@@ -52,6 +52,14 @@ namespace NationalInstruments.SoftFrontPanel.Model
         /// <summary>Reads one measurement from the device.</summary>
         internal void Measure() => channel.ShowReading(hardware.DmmRead());
 
-        protected override void ApplySettings() => channel.Configure(hardware);
+        /// <summary>Writes the settings to the device; while measuring, the measurement restarts with them.</summary>
+        protected override void ApplySettings()
+        {
+            channel.Configure(hardware);
+            if (timer != null)
+            {
+                StateObserver?.OnStart(this);
+            }
+        }
     }
 }

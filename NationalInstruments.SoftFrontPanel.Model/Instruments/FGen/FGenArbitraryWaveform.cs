@@ -38,6 +38,9 @@ namespace NationalInstruments.SoftFrontPanel.Model
             WaveformOutputMaximum = new DoubleAttribute(changed, 0, -OutputLimit, OutputLimit, volts, "G6") { Access = AttributeAccess.ReadOnly };
         }
 
+        /// <summary>Told of a file that could not be read, with the reason.</summary>
+        internal event Action<string, Exception> Refused;
+
         public double MinimumInstrumentOutputVoltage => -OutputLimit;
 
         public double MaximumInstrumentOutputVoltage => OutputLimit;
@@ -119,10 +122,20 @@ namespace NationalInstruments.SoftFrontPanel.Model
 
         public string GetGroupFromWaveformIndex(int index) => Path.GetFileName(Path.GetDirectoryName(files[index]));
 
-        /// <summary>Reads a waveform file and outputs it; throws <see cref="IOException"/> or <see cref="InvalidDataException"/> when it cannot.</summary>
+        /// <summary>Reads a waveform file and outputs it; a file that cannot be read is told to <see cref="Refused"/>.</summary>
         internal void Load(string path)
         {
-            var samples = Read(path, out double sampleRate);
+            double[] samples;
+            double sampleRate;
+            try
+            {
+                samples = Read(path, out sampleRate);
+            }
+            catch (Exception e) when (e is IOException || e is InvalidDataException || e is UnauthorizedAccessException)
+            {
+                Refused?.Invoke(path, e);
+                return;
+            }
             if (!files.Contains(path))
             {
                 files.Add(path);

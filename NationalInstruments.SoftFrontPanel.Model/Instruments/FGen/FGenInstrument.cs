@@ -1,6 +1,5 @@
 using System;
 using System.Collections.ObjectModel;
-using System.IO;
 using System.Threading.Tasks;
 using NationalInstruments.VirtualBench;
 
@@ -34,23 +33,17 @@ namespace NationalInstruments.SoftFrontPanel.Model
         }
 
         /// <summary>Told of an arbitrary waveform file that could not be read, with the reason; the waveform output stays.</summary>
-        internal event Action<string, Exception> ArbitraryWaveformRefused;
+        internal event Action<string, Exception> ArbitraryWaveformRefused
+        {
+            add => channel.ArbitraryWaveform.Refused += value;
+            remove => channel.ArbitraryWaveform.Refused -= value;
+        }
 
         public ReadOnlyCollection<IFGenChannel> Channels { get; }
 
         public ReadOnlyCollection<DataFormat> ArbitraryWaveformDataFormats { get; }
 
-        public void LoadArbitraryWaveform(int channelIndex, string filePath)
-        {
-            try
-            {
-                channel.ArbitraryWaveform.Load(filePath);
-            }
-            catch (Exception e) when (e is IOException || e is InvalidDataException || e is UnauthorizedAccessException)
-            {
-                ArbitraryWaveformRefused?.Invoke(filePath, e);
-            }
-        }
+        public void LoadArbitraryWaveform(int channelIndex, string filePath) => channel.ArbitraryWaveform.Load(filePath);
 
         public void Refresh() => channel.Refresh();
 
@@ -72,7 +65,7 @@ namespace NationalInstruments.SoftFrontPanel.Model
                 arbitrary.ReloadWaveform.Update(false);
                 if (arbitrary.Data.Available)
                 {
-                    LoadArbitraryWaveform(0, arbitrary.FilePath);
+                    arbitrary.Load(arbitrary.FilePath);
                 }
             }
             channel.Refresh();
