@@ -95,7 +95,7 @@ namespace NationalInstruments.SoftFrontPanel.Model
                     Value = new DoubleAttribute(valueChanged, double.NaN, double.NegativeInfinity, double.PositiveInfinity,
                         new AttributeUnits(units, prefixes), "G6", 5) { Access = AttributeAccess.ReadOnly, Available = false },
                     Reference = new DoubleAttribute(referenceChanged, 0, double.NegativeInfinity, double.PositiveInfinity,
-                        new AttributeUnits(units, prefixes), "G6", 5) { Access = AttributeAccess.ReadOnly }
+                        new AttributeUnits(units, prefixes), "G6", 5) { Access = AttributeAccess.ReadOnly, Available = false }
                 };
             }
         }
@@ -248,7 +248,7 @@ namespace NationalInstruments.SoftFrontPanel.Model
                 f.Actual.Available = current;
             }
             InputImpedance.Available = measurementType.CurrentValue == DmmMeasurementType.DCVoltage;
-            ConnectionDiagram.Update(Current.Actual.CurrentValue == DmmRange.Range10A ? PinoutType.DmmCurrentAmp : Current.Diagram);
+            ConnectionDiagram.Update(Current.Requested.CurrentValue == DmmRange.Range10A ? PinoutType.DmmCurrentAmp : Current.Diagram);
             if (measurementType.CurrentValue != DmmMeasurementType.Continuity)
             {
                 ConnectionIsContinuous.Update(false);
