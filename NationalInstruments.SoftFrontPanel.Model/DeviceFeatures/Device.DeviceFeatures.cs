@@ -10,13 +10,12 @@ namespace NationalInstruments.SoftFrontPanel.Model
         {
             NameConfiguration = new NameConfiguration(hardware);
             CaptureManager.Instance.SaveScreenshot = SaveScreenshotToUri;
-            CaptureManager.Instance.SaveData = uri => Observer?.OnGenerateData(this, uri);
+            CaptureManager.Instance.SaveData = uri => DeviceObserver?.OnGenerateData(this, uri);
             if (hardware.IsSimulated)
             {
                 return;
             }
-            hardware.StorageFolder ??= Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData),
-                "National Instruments", "NI-VirtualBench", "Device Storage", hardware.SerialNumber);
+            hardware.StorageFolder ??= Path.Combine(LocalSettings.Folder, "Device Storage", hardware.SerialNumber);
             HardwareStorage = new ConfigurationStorage(hardware);
             FirmwareUpdate = new FirmwareUpdate(hardware);
             CalibrationConfiguration = new CalibrationConfiguration(hardware);
@@ -27,7 +26,13 @@ namespace NationalInstruments.SoftFrontPanel.Model
             }
         }
 
-        /// <summary>Gets the URI of the configuration <paramref name="name"/> in the device's storage (StorageLocation.ClientComputer).</summary>
-        private Uri DeviceStorageUri(string name) => ((ConfigurationStorage)HardwareStorage).UriOf(name);
+        /// <summary>A configuration in the device's storage (StorageLocation.ClientComputer) has its URI there.</summary>
+        partial void UriOnDevice(string path, StorageLocation location, ref Uri uri)
+        {
+            if (location == StorageLocation.ClientComputer && HardwareStorage != null)
+            {
+                uri = ((ConfigurationStorage)HardwareStorage).UriOf(path);
+            }
+        }
     }
 }

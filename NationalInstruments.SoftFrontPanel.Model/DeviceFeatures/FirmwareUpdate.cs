@@ -30,8 +30,7 @@ namespace NationalInstruments.SoftFrontPanel.Model
         }
 
         /// <summary>Gets or sets the folder searched for updates.</summary>
-        public string UpdateFolder { get; set; } = Path.Combine(
-            Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "National Instruments", "NI-VirtualBench", "Firmware");
+        public string UpdateFolder { get; set; } = Path.Combine(LocalSettings.Folder, "Firmware");
 
         public IFirmwareUpdateObserver Observer { get; set; }
 

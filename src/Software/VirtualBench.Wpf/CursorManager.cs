@@ -9,6 +9,8 @@ using System.Linq;
 using System.Management.Instrumentation;
 using System.Windows;
 using System.Windows.Input;
+using Cursors = System.Windows.Input.Cursors;
+using CursorType = NationalInstruments.SoftFrontPanel.Model.CursorType;
 
 namespace NationalInstruments.SoftFrontPanel.UserInterface
 {

@@ -15,6 +15,7 @@ using System.Windows.Media.Imaging;
 using Microsoft.Win32;
 using Path = System.IO.Path;
 using WindowState = NationalInstruments.SoftFrontPanel.Model.WindowState;
+using DataFormat = NationalInstruments.SoftFrontPanel.Model.DataFormat;
 
 namespace NationalInstruments.SoftFrontPanel.UserInterface
 {

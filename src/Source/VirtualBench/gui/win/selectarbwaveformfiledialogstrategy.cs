@@ -10,6 +10,7 @@ namespace NationalInstruments.SoftFrontPanel.UserInterface
     using NationalInstruments.Controls;
     using NationalInstruments.SoftFrontPanel.Model;
     using Strings = NationalInstruments.SoftFrontPanel.Resources.Strings;
+    using DataFormat = NationalInstruments.SoftFrontPanel.Model.DataFormat;
 
     internal sealed class SelectArbWaveformFileDialogStrategy
     {

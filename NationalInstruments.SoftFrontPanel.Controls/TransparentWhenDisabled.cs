@@ -1,6 +1,6 @@
 using System.Windows;
 
-namespace NationalInstruments.SoftFrontPanel.UserInterface.Controls
+namespace NationalInstruments.SoftFrontPanel.Controls
 {
     /// <summary>
     /// Attached behavior that makes an element partly transparent while it is disabled.
