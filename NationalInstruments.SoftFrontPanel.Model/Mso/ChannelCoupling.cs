@@ -2,5 +2,9 @@ namespace NationalInstruments.SoftFrontPanel.Model
 {
     public enum ChannelCoupling
     {
+        DC,
+
+        /// <summary>The mean of the signal is removed.</summary>
+        AC
     }
 }

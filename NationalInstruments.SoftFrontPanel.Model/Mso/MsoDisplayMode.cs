@@ -1,6 +1,9 @@
 namespace NationalInstruments.SoftFrontPanel.Model
 {
+    /// <summary>How waveforms are drawn.</summary>
     public enum MsoDisplayMode
     {
+        Line,
+        Dots
     }
 }

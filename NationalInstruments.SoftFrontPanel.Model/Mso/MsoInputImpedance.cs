@@ -2,5 +2,6 @@ namespace NationalInstruments.SoftFrontPanel.Model
 {
     public enum MsoInputImpedance
     {
+        OneMegaohm
     }
 }

@@ -1,0 +1,70 @@
+using System;
+
+namespace NationalInstruments.SoftFrontPanel.Model
+{
+    /// <summary>The waveform attributes of a channel.</summary>
+    internal sealed class MsoWaveform : IAnalogWaveform
+    {
+        internal MsoWaveform(Action<IAttribute> changed)
+        {
+            Samples = new DoubleArrayAttribute(changed);
+            SampleStride = new EnumAttribute<SampleStride>(changed, Model.SampleStride.Decimation,
+                (Model.SampleStride.Decimation, "Sample"), (Model.SampleStride.Mean, "Mean"), (Model.SampleStride.PeakDetect, "Peak detect"));
+            SampleMode = new EnumAttribute<MsoSampleMode>(changed, MsoSampleMode.SignalSample, AcquisitionSettings.SampleModes);
+            Start = new DoubleAttribute(changed, 0, double.MinValue, double.MaxValue);
+            Delta = new DoubleAttribute(changed, 1, 0, double.MaxValue);
+            VisibleSamplesStartIndex = new IntegerAttribute(changed, 0, 0, long.MaxValue);
+            VisibleSamplesEndIndex = new IntegerAttribute(changed, -1, -1, long.MaxValue);
+        }
+
+        public DoubleArrayAttribute Samples { get; }
+
+        public EnumAttribute<SampleStride> SampleStride { get; }
+
+        public EnumAttribute<MsoSampleMode> SampleMode { get; }
+
+        public DoubleAttribute Start { get; }
+
+        public DoubleAttribute Delta { get; }
+
+        public IntegerAttribute VisibleSamplesStartIndex { get; }
+
+        public IntegerAttribute VisibleSamplesEndIndex { get; }
+
+        IDoubleArrayAttribute IAnalogWaveform.Samples => Samples;
+
+        IEnumAttribute<SampleStride> IAnalogWaveform.SampleStride => SampleStride;
+
+        IEnumAttribute<MsoSampleMode> IAnalogWaveform.SampleMode => SampleMode;
+
+        IDoubleAttribute IAnalogWaveform.Start => Start;
+
+        IDoubleAttribute IAnalogWaveform.Delta => Delta;
+
+        IIntegerAttribute IAnalogWaveform.VisibleSamplesStartIndex => VisibleSamplesStartIndex;
+
+        IIntegerAttribute IAnalogWaveform.VisibleSamplesEndIndex => VisibleSamplesEndIndex;
+
+        /// <summary>Writes new samples, in ticks from the trigger, visible between two times.</summary>
+        internal void Update(double[] samples, SampleStride stride, MsoSampleMode mode, double start, double delta,
+            double visibleStart, double visibleEnd)
+        {
+            Samples.Update(samples);
+            SampleStride.Update(stride);
+            SampleMode.Update(mode);
+            Start.Update(start);
+            Delta.Update(delta);
+            UpdateWindow(visibleStart, visibleEnd);
+        }
+
+        /// <summary>Updates the indices of the samples between two times in ticks.</summary>
+        internal void UpdateWindow(double visibleStart, double visibleEnd)
+        {
+            long count = Samples.Length / (int)SampleStride.CurrentValue;
+            long first = (long)Math.Clamp(Math.Floor((visibleStart - Start.CurrentValue) / Delta.CurrentValue), 0, count);
+            long last = (long)Math.Clamp(Math.Ceiling((visibleEnd - Start.CurrentValue) / Delta.CurrentValue), -1, count - 1);
+            VisibleSamplesStartIndex.Update(Math.Min(first, Math.Max(last, 0)));
+            VisibleSamplesEndIndex.Update(last);
+        }
+    }
+}

@@ -1,0 +1,112 @@
+using System;
+using System.Linq;
+using System.Threading;
+using NationalInstruments.SoftFrontPanel.Model;
+using NationalInstruments.VirtualBench;
+using Xunit;
+
+namespace VirtualBench.Tests
+{
+    public class MsoTests
+    {
+        private readonly VirtualBenchDevice hardware = new VirtualBenchDevice();
+        private readonly MsoInstrument mso;
+        private readonly MsoAnalogChannel channel;
+
+        public MsoTests()
+        {
+            hardware.FGen.Enabled = true;
+            hardware.FGen.Amplitude = 2;
+            hardware.FGen.Frequency = 1000;
+            mso = new MsoInstrument(hardware);
+            channel = mso.Scope.Channels[0];
+        }
+
+        /// <summary>Runs (as the trigger's run state sets the device) until a new waveform is shown.</summary>
+        private double[] Acquire(bool single = true)
+        {
+            var old = channel.Data.Samples.CurrentValue;
+            (hardware.Mso.Running, hardware.Mso.Single) = (true, single);
+            mso.UpdateHardwareWithAction(() => { }, true, true);
+            Assert.True(SpinWait.SpinUntil(() => channel.Data.Samples.CurrentValue != old, 5000));
+            return channel.Data.Samples.CurrentValue;
+        }
+
+        private double ValueAtTrigger()
+        {
+            var data = channel.Data;
+            return data.Samples.CurrentValue[(int)Math.Round(-data.Start.CurrentValue / data.Delta.CurrentValue)];
+        }
+
+        [Fact]
+        public void RunShowsTheGeneratorSineAlignedOnTheTriggerUntilStopped()
+        {
+            for (int i = 0; i < 3; i++)
+            {
+                var samples = Acquire(false);
+                Assert.Equal(1, samples.Max(), 2);
+                Assert.Equal(-1, samples.Min(), 2);
+                Assert.Equal(0, ValueAtTrigger(), 2);
+            }
+            mso.UpdateHardwareWithAction(() => hardware.Mso.Running = false);
+            Thread.Sleep(100);
+            var last = channel.Data.Samples.CurrentValue;
+            Thread.Sleep(200);
+            Assert.Same(last, channel.Data.Samples.CurrentValue);
+        }
+
+        [Fact]
+        public void SingleAcquiresOnceAndStops()
+        {
+            Acquire();
+            Assert.False(hardware.Mso.Running);
+            Assert.Equal(10001, channel.Data.Samples.Length);
+            Assert.Equal(1e7, mso.Scope.SampleRate.CurrentValue);
+        }
+
+        [Fact]
+        public void TimePerDivisionSetsTheRecordDuration()
+        {
+            mso.UpdateHardwareWithAction(() => mso.Timing.ZoomAroundTimeDivision(0, 3), true, true);
+            Assert.Equal(TimePerDivision.Milliseconds1, mso.Timing.TimePerDivision.CurrentValue);
+            var samples = Acquire();
+            Assert.Equal(10e-3 * 1e12, (samples.Length - 1) * channel.Data.Delta.CurrentValue, 0);
+            Assert.Equal(0, ValueAtTrigger(), 2);
+        }
+
+        [Fact]
+        public void ScaleAndOffsetAreCoercedToWhatTheProbeAllows()
+        {
+            channel.UpdateVoltsPerDivision(VoltsPerDivision.Volts100);
+            Assert.Equal(VoltsPerDivision.Volts1, channel.VoltsPerDivision.CurrentValue);
+            channel.UpdateVerticalDivisionsOffset(100);
+            Assert.Equal(5, channel.ConvertDivisionsToVolts(channel.VerticalDivisionsOffset.CurrentValue));
+            channel.UpdateProbeAttenuation(ChannelProbeAttenuation.X10);
+            Assert.Equal(VoltsPerDivision.Volts10, channel.VoltsPerDivision.CurrentValue);
+            channel.UpdateVoltsPerDivision(VoltsPerDivision.Volts100);
+            Assert.Equal(VoltsPerDivision.Volts100, channel.VoltsPerDivision.CurrentValue);
+            Assert.Equal(10, Acquire().Max(), 1);
+        }
+
+        [Fact]
+        public void AcCouplingRemovesTheDcLevel()
+        {
+            hardware.FGen.Offset = 2;
+            Assert.Equal(2, Acquire().Average(), 1);
+            mso.UpdateHardwareWithAction(() => channel.Coupling.CurrentValue = ChannelCoupling.AC);
+            Assert.Equal(0, Acquire().Average(), 1);
+        }
+
+        [Fact]
+        public void AutoSetupFitsTheSignalAndAFewPeriods()
+        {
+            hardware.FGen.Offset = 1;
+            mso.UpdateHardwareWithAction(mso.DoAutoSetup, false);
+            Assert.All(mso.Scope.Channels, c => Assert.True(c.Enabled.CurrentValue));
+            Assert.Equal(VoltsPerDivision.Millivolts500, channel.VoltsPerDivision.CurrentValue);
+            Assert.Equal(-1, channel.ConvertDivisionsToVolts(channel.VerticalDivisionsOffset.CurrentValue), 2);
+            Assert.Equal(TimePerDivision.Microseconds500, mso.Timing.TimePerDivision.CurrentValue);
+            Assert.False(mso.AutoSetup.CurrentValue);
+        }
+    }
+}
