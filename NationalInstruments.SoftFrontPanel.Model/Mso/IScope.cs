@@ -10,6 +10,14 @@ namespace NationalInstruments.SoftFrontPanel.Model
         /// <summary>Gets the analog channels followed by the math and FFT channels.</summary>
         ReadOnlyCollection<IMsoAnalogChannel> AllChannels { get; }
 
+        ReadOnlyCollection<IMsoAnalogMathChannel> AnalogMathChannels { get; }
+
+        ReadOnlyCollection<IMsoAnalogFftChannel> AnalogFftChannels { get; }
+
+        ReadOnlyCollection<IMsoAnalogReferenceChannel> AnalogReferenceChannels { get; }
+
+        ReadOnlyCollection<IMsoXYChannel> XYChannels { get; }
+
         IAcquisitionSettings AcquisitionSettings { get; }
 
         /// <summary>Gets the sample rate of the analog record in samples per second.</summary>

@@ -35,7 +35,10 @@ namespace NationalInstruments.SoftFrontPanel.Model
             UpdateRanges();
         }
 
-        public AnalogChannelName AnalogChannelName { get; }
+        public AnalogChannelName AnalogChannelName { get; internal set; }
+
+        /// <summary>Gets or sets the measurements of an analog input.</summary>
+        internal IAnalogMeasurements InputMeasurements { get; set; }
 
         public EnumAttribute<VoltsPerDivision> VoltsPerDivision { get; }
 
@@ -64,6 +67,8 @@ namespace NationalInstruments.SoftFrontPanel.Model
         public override bool SupportsAveraging => true;
 
         public override bool SupportsPersistence => true;
+
+        IAnalogMeasurements IMsoAnalogChannel.Measurements => InputMeasurements;
 
         IEnumAttribute<VoltsPerDivision> IMsoAnalogChannel.VoltsPerDivision => VoltsPerDivision;
 

@@ -1,16 +1,15 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
-using System.Runtime.CompilerServices;
 using System.Threading;
 using NationalInstruments.VirtualBench;
-
-[assembly: InternalsVisibleTo("VirtualBench.Tests")]
 
 namespace NationalInstruments.SoftFrontPanel.Model
 {
     /// <summary>
-    /// The mixed-signal oscilloscope. While the device runs, a timer acquires records and pushes them into the
-    /// channel waveforms; the digital and analysis parts hook into construction, settings and each acquisition.
+    /// The mixed-signal oscilloscope. Once the device started and while the trigger runs, a timer acquires records
+    /// and pushes them into the channel waveforms; the digital and analysis parts hook into construction, settings
+    /// and each acquisition.
     /// </summary>
     internal sealed partial class MsoInstrument : Instrument, IMsoInstrument
     {
@@ -20,7 +19,9 @@ namespace NationalInstruments.SoftFrontPanel.Model
         private readonly VirtualBenchDevice hardware;
         private readonly object acquiring = new object();
         private Timer timer;
+        private bool started;
         private double recordCenter;
+        private AnalysisRecord[] inputRecords;
         private double[][] average;
         private int averaged;
         private DateTime ratesStart = DateTime.UtcNow;
@@ -56,8 +57,24 @@ namespace NationalInstruments.SoftFrontPanel.Model
             Setting("Mso.PersistenceEnabled", DisplaySettings.PersistenceEnabled);
             Setting("Mso.PersistenceDuration", DisplaySettings.PersistenceDuration);
             Setting("Mso.FrameRateEnabled", DisplaySettings.FrameRateEnabled);
+            inputRecords = new AnalysisRecord[Scope.Channels.Count];
             InitializeDigital();
             InitializeAnalysis();
+            trigger.AnalogChannels = Scope.Channels;
+            trigger.AnalogSamples = channel => inputRecords[Scope.Channels.IndexOf((MsoAnalogChannel)channel)]?.Samples;
+            Scope.AnalogMathChannels = AnalogMathChannels.ToList().AsReadOnly();
+            Scope.AnalogFftChannels = AnalogFftChannels.ToList().AsReadOnly();
+            Scope.AnalogReferenceChannels = AnalogReferenceChannels.ToList().AsReadOnly();
+            Scope.XYChannels = XYChannels.ToList().AsReadOnly();
+            ((MsoAnalogChannel)AnalogFftChannels[0]).AnalogChannelName = AnalogChannelName.Fft;
+            for (int i = 0; i < AnalogReferenceChannels.Count; i++)
+            {
+                ((MsoAnalogChannel)AnalogReferenceChannels[i]).AnalogChannelName = AnalogChannelName.Reference1 + i;
+            }
+            foreach (var channel in Scope.Channels)
+            {
+                channel.InputMeasurements = MeasurementsOf(channel.AnalogChannelName);
+            }
         }
 
         public Scope Scope { get; }
@@ -68,7 +85,7 @@ namespace NationalInstruments.SoftFrontPanel.Model
 
         public BooleanAttribute AutoSetup { get; }
 
-        public bool IsTriggerBeforeAcquisition => hardware.Mso.TriggerDelay > Timing.RecordDuration / 2;
+        public bool IsTriggerBeforeAcquisition => trigger.Delay.CurrentValue > Timing.RecordDuration / 2;
 
         IScope IMsoInstrument.Scope => Scope;
 
@@ -78,18 +95,24 @@ namespace NationalInstruments.SoftFrontPanel.Model
 
         IBooleanAttribute IMsoInstrument.AutoSetup => AutoSetup;
 
-        /// <summary>Writes the settings to the device, tells the configuration read and acquires if the device runs.</summary>
-        public void Start()
+        internal override void OnDeviceStart()
         {
-            UpdateHardwareWithAction(() => { }, false);
-            StateObserver?.OnQueryConfiguration(this);
-            StateObserver?.OnStart(this);
+            started = true;
+            base.OnDeviceStart();
         }
 
-        public void Stop()
+        internal override void OnDeviceStop()
         {
+            started = false;
             StopAcquisitions();
-            StateObserver?.OnStop(this);
+            base.OnDeviceStop();
+        }
+
+        internal override void OnDeviceClose()
+        {
+            started = false;
+            StopAcquisitions();
+            base.OnDeviceClose();
         }
 
         public void UpdateHardwareWithAction(Action action, bool clearAveraging, bool clearPersistence, bool skipIfInstrumentMissing = true)
@@ -113,8 +136,8 @@ namespace NationalInstruments.SoftFrontPanel.Model
         public void Refresh() => UpdateFromDevice(() =>
         {
             UpdateWindow();
-            OnDigitalAcquired();
             OnAnalysisAcquired();
+            ShowAnalysis();
         });
 
         public void WindowIsChanging(bool clearPersistence = false, bool updateTrigger = false)
@@ -124,7 +147,7 @@ namespace NationalInstruments.SoftFrontPanel.Model
             DisplaySettings.ClearPersistence.CurrentValue |= clearPersistence;
             if (updateTrigger)
             {
-                OnTriggerWindowChanged();
+                trigger.UpdateDelayIndicator(trigger.DelayIndicator.CurrentValue);
             }
         }
 
@@ -135,9 +158,10 @@ namespace NationalInstruments.SoftFrontPanel.Model
             end = xyEnd = horizontalDivisionsOnScreen / 2;
             thumbnailStart = Timing.ConvertSecondsToTimeDivisions(-Timing.RecordDuration / 2, false, true);
             thumbnailEnd = Timing.ConvertSecondsToTimeDivisions(Timing.RecordDuration / 2, false, true);
-            frequencyStart = 0;
-            frequencyEnd = Scope.SampleRate.CurrentValue / 2;
-            CalculateFrequencyAxisRange(horizontalDivisionsOnScreen, ref frequencyStart, ref frequencyEnd);
+            var fft = (MsoAnalogFftChannel)AnalogFftChannels[0];
+            double span = fft.FrequencyPerDivision.CurrentValue * horizontalDivisionsOnScreen;
+            frequencyStart = fft.CenterFrequency.CurrentValue - span / 2;
+            frequencyEnd = fft.CenterFrequency.CurrentValue + span / 2;
         }
 
         protected override void ApplySettings()
@@ -190,19 +214,25 @@ namespace NationalInstruments.SoftFrontPanel.Model
             UpdateWindow();
             ApplyDigitalSettings();
             ApplyAnalysisSettings();
+            ShowAnalysis();
+            var source = trigger.Source;
+            settings.TriggerChannel = source.CoercedType.CurrentValue == TriggerType.Edge ? (int)source.Terminal.CurrentValue : -1;
+            settings.TriggerLevel = source.AnalogTriggerLevel.CurrentValue;
+            settings.TriggerRisingEdge = source.Edge.CurrentValue == TriggerEdge.Rising;
+            settings.TriggerDelay = trigger.Delay.CurrentValue;
 
-            if (settings.Running && timer == null)
+            if (started && trigger.TriggerState.CurrentValue != TriggerState.Stop && timer == null)
             {
                 timer = new Timer(_ => Acquire(), null, 0, FramePeriod);
             }
-            else if (!settings.Running)
+            else if (!started || trigger.TriggerState.CurrentValue == TriggerState.Stop)
             {
                 StopAcquisitions();
             }
         }
 
-        /// <summary>Takes one acquisition if the device runs and shows it; stops the timer once the device stopped.</summary>
-        internal void Acquire()
+        /// <summary>Takes one acquisition while the trigger runs and shows it; stops the timer once the trigger stopped.</summary>
+        private void Acquire()
         {
             if (!Monitor.TryEnter(acquiring))
             {
@@ -210,15 +240,13 @@ namespace NationalInstruments.SoftFrontPanel.Model
             }
             try
             {
-                var acquisition = hardware.Mso.Running ? hardware.AcquireMso() : null;
-                if (!hardware.Mso.Running)
+                if (trigger.TriggerState.CurrentValue == TriggerState.Stop)
                 {
                     StopAcquisitions();
+                    return;
                 }
-                if (acquisition != null)
-                {
-                    UpdateFromDevice(() => Show(acquisition));
-                }
+                var acquisition = hardware.AcquireMso();
+                UpdateFromDevice(() => Show(acquisition));
             }
             finally
             {
@@ -264,7 +292,13 @@ namespace NationalInstruments.SoftFrontPanel.Model
             Timing.Update();
             if (triggerChannel != null)
             {
-                OnAutoSetup(triggerChannel, triggerLevel);
+                var source = trigger.Source;
+                source.DesiredType.CurrentValue = TriggerType.Edge;
+                source.Terminal.CurrentValue = (TriggerTerminalName)Scope.Channels.IndexOf(triggerChannel);
+                source.Edge.CurrentValue = TriggerEdge.Rising;
+                source.AnalogTriggerLevel.CurrentValue = triggerLevel;
+                trigger.UpdateDelay(0);
+                trigger.Run(TriggerState.Run, TriggerMode.Auto);
             }
             AutoSetup.Update(false);
         }
@@ -273,10 +307,9 @@ namespace NationalInstruments.SoftFrontPanel.Model
         private (double Min, double Max, double Mean, double Period)[] AutoSetupMeasure(MsoSettings settings)
         {
             Monitor.Enter(acquiring);
-            var saved = (settings.TriggerChannel, settings.TriggerDelay, settings.Running, settings.Single, settings.PeakDetectSpan);
             settings.TriggerChannel = -1;
             settings.TriggerDelay = 0;
-            (settings.Running, settings.Single, settings.PeakDetectSpan) = (true, false, 1);
+            settings.PeakDetectSpan = 1;
             settings.RecordLength = MaximumRecordLength;
             var inputs = settings.Channels;
             foreach (var input in inputs)
@@ -301,7 +334,6 @@ namespace NationalInstruments.SoftFrontPanel.Model
                     }
                 }
             }
-            (settings.TriggerChannel, settings.TriggerDelay, settings.Running, settings.Single, settings.PeakDetectSpan) = saved;
             Monitor.Exit(acquiring);
             return result;
         }
@@ -311,64 +343,111 @@ namespace NationalInstruments.SoftFrontPanel.Model
             Interlocked.Exchange(ref timer, null)?.Dispose();
         }
 
-        /// <summary>Writes an acquisition into the waveforms (averaged if asked) and runs the acquisition hooks.</summary>
+        /// <summary>
+        /// Writes an acquisition into the waveforms (averaged if asked) unless the trigger refuses it (normal mode
+        /// without trigger), then runs the acquisition hooks.
+        /// </summary>
         private void Show(MsoAcquisition acquisition)
         {
             var acquisitionSettings = Scope.AcquisitionSettings;
             var mode = acquisitionSettings.SampleMode.CurrentValue;
-            var samples = acquisition.Samples;
-            if (mode == MsoSampleMode.Averaging)
+            var stride = hardware.Mso.PeakDetectSpan > 1 ? SampleStride.PeakDetect : SampleStride.Decimation;
+            double interval = acquisition.SampleInterval, startTime = acquisition.StartTime;
+            var type = trigger.Source.CoercedType.CurrentValue;
+            if (type == TriggerType.Edge || type == TriggerType.PulseWidth)
             {
-                if (average == null || average.Length != samples.Length || average.Zip(samples).Any(p => p.First?.Length != p.Second?.Length))
+                int index = acquisition.Triggered ? Math.Max(0, (int)Math.Round(-startTime / interval)) : -1;
+                var watched = acquisition.Samples.ElementAtOrDefault((int)trigger.Source.Terminal.CurrentValue);
+                if (type == TriggerType.PulseWidth)
                 {
-                    average = samples.Select(s => s?.ToArray()).ToArray();
-                    averaged = 1;
+                    index = watched == null ? -1 : trigger.Source.Find(null, Values(watched, stride), interval);
+                    startTime = index >= 0 ? -index * interval : startTime;
                 }
-                else
+                if (!trigger.OnAcquired(index))
                 {
-                    averaged = Math.Min(averaged + 1, (int)acquisitionSettings.AveragingMode.CurrentValue);
-                    foreach (var (sum, next) in average.Zip(samples).Where(p => p.First != null))
-                    {
-                        for (int i = 0; i < sum.Length; i++)
-                        {
-                            sum[i] += (next[i] - sum[i]) / averaged;
-                        }
-                    }
+                    return;
                 }
-                samples = average.Select(s => s?.ToArray()).ToArray();
             }
 
-            int count = samples.Where(s => s != null).Select(s => s.Length).FirstOrDefault();
-            var stride = hardware.Mso.PeakDetectSpan > 1 ? SampleStride.PeakDetect : SampleStride.Decimation;
-            int points = count / (int)stride;
-            Timing.RecordDuration = Math.Max(points - 1, 1) * acquisition.SampleInterval;
-            recordCenter = acquisition.StartTime + Timing.RecordDuration / 2;
+            var samples = mode == MsoSampleMode.Averaging ? Average(acquisition.Samples, (int)acquisitionSettings.AveragingMode.CurrentValue) : acquisition.Samples;
+            int points = samples.Where(s => s != null).Select(s => s.Length / (int)stride).FirstOrDefault();
+            Timing.RecordDuration = Math.Max(points - 1, 1) * interval;
+            recordCenter = startTime + Timing.RecordDuration / 2;
             Timing.Update();
-            double start = Timing.ConvertSecondsToCommonTBTicks(acquisition.StartTime);
-            double delta = Timing.ConvertSecondsToCommonTBTicks(acquisition.SampleInterval);
+            double start = Timing.ConvertSecondsToCommonTBTicks(startTime), delta = Timing.ConvertSecondsToCommonTBTicks(interval);
             for (int i = 0; i < Scope.Channels.Count; i++)
             {
                 var channel = Scope.Channels[i];
                 var data = samples[i] ?? Array.Empty<double>();
                 channel.Data.Update(data, stride, mode, start, delta, 0, 0);
                 channel.ThumbnailData.Update(data, stride, mode, start, delta, double.MinValue, double.MaxValue);
+                inputRecords[i] = samples[i] == null ? null : new AnalysisRecord(Values(data, stride), interval, startTime);
             }
             UpdateWindow();
             DisplaySettings.ClearPersistence.Update(false);
             UpdateRates(acquisition.Triggered);
             OnDigitalAcquired();
             OnAnalysisAcquired();
+            ShowAnalysis();
         }
 
-        /// <summary>Updates the visible samples of the waveforms to the displayed window.</summary>
+        /// <summary>Averages the acquisitions since the average was cleared, the last <paramref name="count"/> weighing most.</summary>
+        private double[][] Average(double[][] samples, int count)
+        {
+            if (average == null || average.Length != samples.Length || average.Zip(samples).Any(p => p.First?.Length != p.Second?.Length))
+            {
+                average = samples.Select(s => s?.ToArray()).ToArray();
+                averaged = 1;
+            }
+            else
+            {
+                averaged = Math.Min(averaged + 1, count);
+                foreach (var (sum, next) in average.Zip(samples).Where(p => p.First != null))
+                {
+                    for (int i = 0; i < sum.Length; i++)
+                    {
+                        sum[i] += (next[i] - sum[i]) / averaged;
+                    }
+                }
+            }
+            return average.Select(s => s?.ToArray()).ToArray();
+        }
+
+        /// <summary>The first value of each sample (the value without the peak-detect minimum and maximum).</summary>
+        private static double[] Values(double[] samples, SampleStride stride) =>
+            stride == SampleStride.Decimation ? samples : samples.Where((_, i) => i % (int)stride == 0).ToArray();
+
+        /// <summary>Writes the records the analysis computed into the waveforms of the math, FFT, reference and XY channels.</summary>
+        private void ShowAnalysis()
+        {
+            foreach (var channel in analysisChannels)
+            {
+                var record = channel.Record ?? AnalysisRecord.Empty;
+                bool spectrum = channel is MsoAnalogFftChannel;
+                double start = spectrum ? record.StartTime : Timing.ConvertSecondsToCommonTBTicks(record.StartTime);
+                double delta = spectrum ? record.SampleInterval : Timing.ConvertSecondsToCommonTBTicks(record.SampleInterval);
+                var mode = Scope.AcquisitionSettings.SampleMode.CurrentValue;
+                channel.Data.Update(record.Samples, SampleStride.Decimation, mode, start, delta, double.MinValue, double.MaxValue);
+                channel.ThumbnailData.Update(record.Samples, SampleStride.Decimation, mode, start, delta, double.MinValue, double.MaxValue);
+            }
+            UpdateWindow();
+        }
+
+        /// <summary>Updates the visible samples of the time waveforms to the displayed window.</summary>
         private void UpdateWindow()
         {
             double center = recordCenter - Timing.OffsetSeconds, half = Timing.WindowSize.CurrentValue / 2;
-            foreach (var channel in Scope.Channels)
+            trigger.WindowCenter = center;
+            var channels = Scope.Channels.Concat<MsoAnalogChannel>(analysisChannels.Where(channel => !(channel is MsoAnalogFftChannel)));
+            foreach (var channel in channels)
             {
                 channel.Data.UpdateWindow(Timing.ConvertSecondsToCommonTBTicks(center - half), Timing.ConvertSecondsToCommonTBTicks(center + half));
             }
         }
+
+        private partial IReadOnlyList<AnalysisInput> AnalysisInputs() => Scope.Channels
+            .Select((channel, i) => new AnalysisInput(channel.AnalogChannelName, channel.Name.CurrentValue, channel,
+                () => channel.Enabled.CurrentValue, () => inputRecords[i])).ToList();
 
         private void UpdateRates(bool triggered)
         {
@@ -389,24 +468,15 @@ namespace NationalInstruments.SoftFrontPanel.Model
         /// <summary>Creates the math, FFT, reference and XY channels, cursors and measurements.</summary>
         partial void InitializeAnalysis();
 
-        /// <summary>Writes the digital and trigger settings (run state included) to the device.</summary>
+        /// <summary>Writes the digital settings to the device and puts the trigger settings in effect.</summary>
         partial void ApplyDigitalSettings();
 
         partial void ApplyAnalysisSettings();
 
-        /// <summary>Reads the digital data and trigger state of the acquisition just shown.</summary>
+        /// <summary>Reads the digital data of the acquisition just shown; digital triggers decide there.</summary>
         partial void OnDigitalAcquired();
 
         /// <summary>Computes math, FFT, XY, cursors and measurements from the waveforms just shown.</summary>
         partial void OnAnalysisAcquired();
-
-        /// <summary>Moves the trigger delay indicator with the window.</summary>
-        partial void OnTriggerWindowChanged();
-
-        /// <summary>Sets an edge trigger on <paramref name="channel"/> at <paramref name="level"/> volts and runs in auto mode.</summary>
-        partial void OnAutoSetup(MsoAnalogChannel channel, double level);
-
-        /// <summary>Gets the FFT axis range in hertz.</summary>
-        partial void CalculateFrequencyAxisRange(double horizontalDivisionsOnScreen, ref double start, ref double end);
     }
 }

@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
 
@@ -26,15 +25,16 @@ namespace NationalInstruments.SoftFrontPanel.Model
 
         public ReadOnlyCollection<IMsoAnalogChannel> AnalogChannels { get; }
 
-        public ReadOnlyCollection<IMsoAnalogChannel> AllChannels
-        {
-            get
-            {
-                var channels = AnalogChannels.ToList();
-                AddAnalysisChannels(channels);
-                return channels.AsReadOnly();
-            }
-        }
+        public ReadOnlyCollection<IMsoAnalogChannel> AllChannels =>
+            AnalogChannels.Concat(AnalogMathChannels).Concat(AnalogFftChannels).ToList().AsReadOnly();
+
+        public ReadOnlyCollection<IMsoAnalogMathChannel> AnalogMathChannels { get; internal set; }
+
+        public ReadOnlyCollection<IMsoAnalogFftChannel> AnalogFftChannels { get; internal set; }
+
+        public ReadOnlyCollection<IMsoAnalogReferenceChannel> AnalogReferenceChannels { get; internal set; }
+
+        public ReadOnlyCollection<IMsoXYChannel> XYChannels { get; internal set; }
 
         public AcquisitionSettings AcquisitionSettings { get; }
 
@@ -55,8 +55,5 @@ namespace NationalInstruments.SoftFrontPanel.Model
         IEnumAttribute<MsoInterpolationMode> IScope.InterpolationMode => InterpolationMode;
 
         IIntegerAttribute IScope.InterpolationScale => InterpolationScale;
-
-        /// <summary>Adds the math and FFT channels to <see cref="AllChannels"/> (written with those channels).</summary>
-        partial void AddAnalysisChannels(List<IMsoAnalogChannel> channels);
     }
 }

@@ -25,7 +25,7 @@ namespace NationalInstruments.VirtualBench
         public double BandwidthLimit { get; set; }
     }
 
-    /// <summary>The acquisition, trigger and run settings of the oscilloscope.</summary>
+    /// <summary>The acquisition and edge trigger settings of the oscilloscope.</summary>
     public sealed class MsoSettings
     {
         internal MsoSettings(int channels)
@@ -41,14 +41,6 @@ namespace NationalInstruments.VirtualBench
 
         /// <summary>Gets or sets the number of sub-samples each peak-detect sample spans (1: plain sampling).</summary>
         public int PeakDetectSpan { get; set; } = 1;
-
-        /// <summary>Gets or sets whether acquisitions run; a single acquisition clears it once done.</summary>
-        public bool Running { get; set; }
-
-        public bool Single { get; set; }
-
-        /// <summary>Gets or sets whether an acquisition is taken without trigger when none is found (auto mode).</summary>
-        public bool AutoTrigger { get; set; } = true;
 
         /// <summary>Gets or sets the analog channel index of the edge trigger; -1 triggers at once.</summary>
         public int TriggerChannel { get; set; }
@@ -92,7 +84,8 @@ namespace NationalInstruments.VirtualBench
         public MsoSettings Mso => mso ??= new MsoSettings(MsoAnalogChannelCount);
 
         /// <summary>
-        /// Acquires one record, aligned on the trigger; null when no trigger is found and auto trigger is off.
+        /// Acquires one record, aligned on the edge trigger if one is found. The digital lines are then read over
+        /// the same span (<see cref="DigitalRecordStart"/>).
         /// </summary>
         public MsoAcquisition AcquireMso()
         {
@@ -103,22 +96,16 @@ namespace NationalInstruments.VirtualBench
             double trigger = s.TriggerChannel >= 0 && s.TriggerChannel < s.Channels.Length
                 ? FindTrigger(s, s.Channels[s.TriggerChannel], now, dt)
                 : now;
-            if (double.IsNaN(trigger) && !s.AutoTrigger)
-            {
-                return null;
-            }
             var result = new MsoAcquisition
             {
                 StartTime = s.TriggerDelay - (n - 1) * dt / 2,
                 SampleInterval = dt,
                 Triggered = !double.IsNaN(trigger),
             };
-            double start = (double.IsNaN(trigger) ? now : trigger) + result.StartTime;
-            result.Samples = s.Channels.Select(c => c.Enabled ? Sample(c, start, dt, n, Math.Max(1, s.PeakDetectSpan)) : null).ToArray();
-            if (s.Single)
-            {
-                s.Running = false;
-            }
+            double origin = double.IsNaN(trigger) ? now : trigger;
+            result.Samples = s.Channels.Select(c => c.Enabled ? Sample(c, origin + result.StartTime, dt, n, Math.Max(1, s.PeakDetectSpan)) : null).ToArray();
+            DigitalRecordStart = result.StartTime;
+            FGenVoltageSource = t => MsoInput(origin + t);
             return result;
         }
 

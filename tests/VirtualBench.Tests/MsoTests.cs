@@ -9,7 +9,7 @@ namespace VirtualBench.Tests
 {
     public class MsoTests
     {
-        private readonly VirtualBenchDevice hardware = new VirtualBenchDevice();
+        private readonly VirtualBenchDevice hardware = new VirtualBenchDevice("VB", "1", "VB-8034", true);
         private readonly MsoInstrument mso;
         private readonly MsoAnalogChannel channel;
 
@@ -19,15 +19,16 @@ namespace VirtualBench.Tests
             hardware.FGen.Amplitude = 2;
             hardware.FGen.Frequency = 1000;
             mso = new MsoInstrument(hardware);
+            mso.Trigger.Run(TriggerState.Stop, TriggerMode.Auto);
+            mso.OnDeviceStart();
             channel = mso.Scope.Channels[0];
         }
 
-        /// <summary>Runs (as the trigger's run state sets the device) until a new waveform is shown.</summary>
+        /// <summary>Runs as the run buttons do until a new waveform is shown.</summary>
         private double[] Acquire(bool single = true)
         {
             var old = channel.Data.Samples.CurrentValue;
-            (hardware.Mso.Running, hardware.Mso.Single) = (true, single);
-            mso.UpdateHardwareWithAction(() => { }, true, true);
+            mso.UpdateHardwareWithAction(() => mso.Trigger.Run(single ? TriggerState.TriggerOnce : TriggerState.Run, TriggerMode.Auto), true, true, false);
             Assert.True(SpinWait.SpinUntil(() => channel.Data.Samples.CurrentValue != old, 5000));
             return channel.Data.Samples.CurrentValue;
         }
@@ -48,7 +49,7 @@ namespace VirtualBench.Tests
                 Assert.Equal(-1, samples.Min(), 2);
                 Assert.Equal(0, ValueAtTrigger(), 2);
             }
-            mso.UpdateHardwareWithAction(() => hardware.Mso.Running = false);
+            mso.UpdateHardwareWithAction(() => mso.Trigger.Run(TriggerState.Stop, TriggerMode.Normal), false);
             Thread.Sleep(100);
             var last = channel.Data.Samples.CurrentValue;
             Thread.Sleep(200);
@@ -59,7 +60,7 @@ namespace VirtualBench.Tests
         public void SingleAcquiresOnceAndStops()
         {
             Acquire();
-            Assert.False(hardware.Mso.Running);
+            Assert.Equal(TriggerState.Stop, mso.Trigger.TriggerState.CurrentValue);
             Assert.Equal(10001, channel.Data.Samples.Length);
             Assert.Equal(1e7, mso.Scope.SampleRate.CurrentValue);
         }

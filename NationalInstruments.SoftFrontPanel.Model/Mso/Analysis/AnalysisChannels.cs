@@ -7,10 +7,10 @@ using System.Linq;
 namespace NationalInstruments.SoftFrontPanel.Model
 {
     /// <summary>Base of the channels the model computes: the last computed record and its measurements.</summary>
-    internal abstract class AnalysisChannel : Channel, IMsoAnalogChannel
+    internal abstract class AnalysisChannel : MsoAnalogChannel, IMsoAnalogChannel
     {
         protected AnalysisChannel(Action<IAttribute> changed, string name)
-            : base(changed, name, false)
+            : base(changed, name, AnalogChannelName.Math, false)
         {
             Measurements = new AnalogMeasurements(changed);
         }
