@@ -10,7 +10,7 @@ namespace NationalInstruments.SoftFrontPanel.Model
         {
             NameConfiguration = new NameConfiguration(hardware);
             CaptureManager.Instance.SaveScreenshot = SaveScreenshotToUri;
-            CaptureManager.Instance.SaveData = uri => Observer?.OnGenerateData(this, uri);
+            CaptureManager.Instance.SaveData = uri => DeviceObserver?.OnGenerateData(this, uri);
             if (hardware.IsSimulated)
             {
                 return;
