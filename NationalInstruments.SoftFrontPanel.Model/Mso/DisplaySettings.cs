@@ -44,7 +44,7 @@ namespace NationalInstruments.SoftFrontPanel.Model
 
         public IntegerAttribute GraticuleHeight { get; }
 
-        /// <summary>Gets <see cref="MonitorMode.Continuous"/> in roll mode (slow timebases, no trigger), else <see cref="MonitorMode.Normal"/>.</summary>
+        /// <summary>Gets <see cref="MonitorMode.Continuous"/> at slow timebases (100 ms/div and slower), else <see cref="MonitorMode.Normal"/>.</summary>
         public MonitorMode MonitorMode { get; internal set; } = MonitorMode.Normal;
 
         IEnumAttribute<MsoTimeMode> IDisplaySettings.TimeMode => TimeMode;

@@ -1,5 +1,7 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
 using System.Linq;
 using System.Threading;
 using NationalInstruments.VirtualBench;
@@ -95,9 +97,11 @@ namespace NationalInstruments.SoftFrontPanel.Model
 
         IBooleanAttribute IMsoInstrument.AutoSetup => AutoSetup;
 
+        /// <summary>Goes online and acquires while the trigger runs.</summary>
         internal override void OnDeviceStart()
         {
             started = true;
+            InstrumentMode.Update(MonitorMode.Online);
             base.OnDeviceStart();
         }
 
@@ -105,7 +109,19 @@ namespace NationalInstruments.SoftFrontPanel.Model
         {
             started = false;
             StopAcquisitions();
+            UpdateHardwareWithAction(() => InstrumentMode.Update(MonitorMode.Stopped), false);
             base.OnDeviceStop();
+        }
+
+        /// <summary>Writes the settings, then the samples of each analog channel with data ("CH 1 samples", values separated by ';').</summary>
+        internal override void WriteData(TextWriter writer)
+        {
+            base.WriteData(writer);
+            foreach (var channel in Scope.Channels.Where(channel => channel.Data.Samples.Length > 0))
+            {
+                string samples = string.Join(";", channel.Data.Samples.CurrentValue.Select(value => value.ToString("R", CultureInfo.InvariantCulture)));
+                writer.WriteLine(string.Join(",", new[] { Name.CurrentValue, channel.Name.CurrentValue + " samples", samples }.Select(CsvField)));
+            }
         }
 
         internal override void OnDeviceClose()
@@ -208,6 +224,7 @@ namespace NationalInstruments.SoftFrontPanel.Model
                     channel.ThumbnailData.Samples.Update(Array.Empty<double>());
                 }
                 average = null;
+                Array.Clear(inputRecords);
                 DisplaySettings.ClearDisplay.Update(false);
             }
             Timing.Update();

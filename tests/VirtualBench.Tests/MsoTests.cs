@@ -76,6 +76,29 @@ namespace VirtualBench.Tests
         }
 
         [Fact]
+        public void NormalModeShowsNothingWithoutTrigger()
+        {
+            mso.UpdateHardwareWithAction(() => ((IEdgeTriggerChannelSource)mso.Trigger.Triggers[0]).UpdateAnalogTriggerLevel(1.5));
+            mso.UpdateHardwareWithAction(() => mso.Trigger.Run(TriggerState.Run, TriggerMode.Normal), true, true, false);
+            Thread.Sleep(300);
+            Assert.Equal(0, channel.Data.Samples.Length);
+            Assert.Equal(TriggerReason.Waiting, mso.Trigger.TriggerReason.CurrentValue);
+        }
+
+        [Fact]
+        public void PanningMovesTheVisibleSamplesAndTheDelayMovesTheRecord()
+        {
+            Acquire();
+            Assert.Equal((0, 10000), (channel.Data.VisibleSamplesStartIndex.CurrentValue, channel.Data.VisibleSamplesEndIndex.CurrentValue));
+            Assert.True(mso.Timing.TryPan(-2, out double remainder));
+            mso.WindowIsChanging();
+            Assert.Equal((2000, 10000), (channel.Data.VisibleSamplesStartIndex.CurrentValue, channel.Data.VisibleSamplesEndIndex.CurrentValue));
+            mso.UpdateHardwareWithAction(() => mso.Trigger.UpdateDelay(0.4e-3), true, true);
+            Acquire();
+            Assert.Equal(0, channel.Data.Samples.CurrentValue[1000], 2);
+        }
+
+        [Fact]
         public void ScaleAndOffsetAreCoercedToWhatTheProbeAllows()
         {
             channel.UpdateVoltsPerDivision(VoltsPerDivision.Volts100);
