@@ -22,6 +22,7 @@ namespace NationalInstruments.SoftFrontPanel.Model
         private readonly object acquiring = new object();
         private Timer timer;
         private bool started;
+        private volatile bool showing;
         private double recordCenter;
         private AnalysisRecord[] inputRecords;
         private double[][] average;
@@ -248,7 +249,10 @@ namespace NationalInstruments.SoftFrontPanel.Model
             }
         }
 
-        /// <summary>Takes one acquisition while the trigger runs and shows it; stops the timer once the trigger stopped.</summary>
+        /// <summary>
+        /// Takes one acquisition while the trigger runs and shows it (none while the last one is still being shown);
+        /// stops the timer once the trigger stopped.
+        /// </summary>
         private void Acquire()
         {
             if (!Monitor.TryEnter(acquiring))
@@ -262,8 +266,23 @@ namespace NationalInstruments.SoftFrontPanel.Model
                     StopAcquisitions();
                     return;
                 }
+                if (showing)
+                {
+                    return;
+                }
                 var acquisition = hardware.AcquireMso();
-                UpdateFromDevice(() => Show(acquisition));
+                showing = true;
+                UpdateFromDevice(() =>
+                {
+                    try
+                    {
+                        Show(acquisition);
+                    }
+                    finally
+                    {
+                        showing = false;
+                    }
+                });
             }
             finally
             {
@@ -276,7 +295,11 @@ namespace NationalInstruments.SoftFrontPanel.Model
         {
             AutoSetup.Update(true);
             var settings = hardware.Mso;
-            var found = AutoSetupMeasure(settings);
+            (double Min, double Max, double Mean, double Period)[] found;
+            lock (acquiring)
+            {
+                found = AutoSetupMeasure(settings);
+            }
             MsoAnalogChannel triggerChannel = null;
             double triggerLevel = 0, period = 0;
             for (int i = 0; i < Scope.Channels.Count; i++)
@@ -323,7 +346,6 @@ namespace NationalInstruments.SoftFrontPanel.Model
         /// <summary>Acquires each input untriggered over shorter and shorter spans until the period is resolved.</summary>
         private (double Min, double Max, double Mean, double Period)[] AutoSetupMeasure(MsoSettings settings)
         {
-            Monitor.Enter(acquiring);
             settings.TriggerChannel = -1;
             settings.TriggerDelay = 0;
             settings.PeakDetectSpan = 1;
@@ -351,7 +373,6 @@ namespace NationalInstruments.SoftFrontPanel.Model
                     }
                 }
             }
-            Monitor.Exit(acquiring);
             return result;
         }
 
