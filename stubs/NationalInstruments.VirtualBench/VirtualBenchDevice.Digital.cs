@@ -14,9 +14,6 @@ namespace NationalInstruments.VirtualBench
         private double digitalSampleRate = 100e6;
         private int digitalRecordLength = 10000;
 
-        /// <summary>Gets or sets the level of a GPIO line (until wired to the GPIO part of the device).</summary>
-        internal Func<int, bool> GpioLevelSource { get; set; }
-
         /// <summary>Gets or sets the FGen output at a time (until wired to the FGen part of the device).</summary>
         internal Func<double, double> FGenVoltageSource { get; set; }
 
@@ -38,7 +35,7 @@ namespace NationalInstruments.VirtualBench
             ulong gpio = 0;
             for (int line = 0; line < 8; line++)
             {
-                gpio |= GpioLevelSource?.Invoke(line) == true ? 1UL << line : 0;
+                gpio |= GpioLineLevel(line) ? 1UL << line : 0;
             }
             ulong upperLines = ((1UL << DigitalLineCount) - 1) & ~0xFFUL;
             var samples = new ulong[digitalRecordLength];

@@ -9,7 +9,7 @@ namespace VirtualBench.Tests
 {
     public class SmallInstrumentTests
     {
-        private readonly VirtualBenchDevice device = new VirtualBenchDevice();
+        private readonly VirtualBenchDevice device = new VirtualBenchDevice("VB8012-Demo", "DEMO8012", "VB-8012", true);
         private readonly VpsInstrument vps;
         private readonly DmmInstrument dmm;
         private readonly FGenInstrument fgen;
