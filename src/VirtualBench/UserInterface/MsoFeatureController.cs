@@ -6,7 +6,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Documents;
 using NationalInstruments.Controls;
-using NationalInstruments.Controls.Rendering.Phosphor;
+using NationalInstruments.Controls.Rendering;
 using NationalInstruments.SoftFrontPanel.Controls;
 using NationalInstruments.SoftFrontPanel.Controls.Numerics;
 using NationalInstruments.SoftFrontPanel.Model;

@@ -1,7 +1,5 @@
 // Stand-in for NI Measurement Studio's phosphor (persistence) settings of plot brushes.
 using System.Windows;
-using NationalInstruments.Controls.Rendering;
-using NationalInstruments.Controls.Rendering.Phosphor;
 
 namespace NationalInstruments.Controls.Rendering
 {
@@ -24,11 +22,8 @@ namespace NationalInstruments.Controls.Rendering
         /// <summary>Fade time in milliseconds.</summary>
         public int Duration { get; set; }
     }
-}
 
-namespace NationalInstruments.Controls.Rendering.Phosphor
-{
-    /// <summary>The attached properties behind <see cref="NationalInstruments.Controls.Phosphor"/>.</summary>
+    /// <summary>The attached properties behind <see cref="Phosphor"/>.</summary>
     internal static class PhosphorProperties
     {
         internal static readonly DependencyProperty ModeProperty = DependencyProperty.RegisterAttached(
@@ -40,10 +35,7 @@ namespace NationalInstruments.Controls.Rendering.Phosphor
         internal static readonly DependencyProperty ZIndexProperty = DependencyProperty.RegisterAttached(
             "ZIndex", typeof(byte), typeof(PhosphorProperties));
     }
-}
 
-namespace NationalInstruments.Controls
-{
     /// <summary>Phosphor settings attached to plot brushes and graphs.</summary>
     public static class Phosphor
     {

@@ -36,7 +36,7 @@ namespace NationalInstruments.SoftFrontPanel.UserInterface
         private bool digitalOffScreenHandleMouseDown = false;
         private NationalInstruments.SoftFrontPanel.UserInterface.CursorManager cursorManager;
         private GraticuleRenderer graticuleRenderer;
-        private NationalInstruments.SoftFrontPanel.Model.AttributeActionList triggerHandleActions = new NationalInstruments.SoftFrontPanel.Model.AttributeActionList();
+        private AttributeActionList triggerHandleActions = new AttributeActionList();
         private System.Windows.Point previousThumbnailMousePoint;
         private double initialHandlePosition;
         private NationalInstruments.SoftFrontPanel.UserInterface.MsoGraphFeatureController.ThumbnailActionState thumbnailState;
@@ -264,9 +264,9 @@ namespace NationalInstruments.SoftFrontPanel.UserInterface
             axisMin -= channelOffsetInVolts;
             return new NationalInstruments.Controls.Range<double>(axisMin, axisMax);
         }
-        protected override void CollectMainAttributesAndEventsLists(out NationalInstruments.SoftFrontPanel.Model.AttributeActionList attributeActionList, out NationalInstruments.SoftFrontPanel.Controls.EventCommandList eventCommandList)
+        protected override void CollectMainAttributesAndEventsLists(out AttributeActionList attributeActionList, out NationalInstruments.SoftFrontPanel.Controls.EventCommandList eventCommandList)
         {
-            attributeActionList = new NationalInstruments.SoftFrontPanel.Model.AttributeActionList();
+            attributeActionList = new AttributeActionList();
             eventCommandList = new NationalInstruments.SoftFrontPanel.Controls.EventCommandList(false);
             var mode = this.Instrument.InstrumentMode;
             attributeActionList.Add(mode, () =>
@@ -297,9 +297,9 @@ namespace NationalInstruments.SoftFrontPanel.UserInterface
             attributeActionList.Add(this.graphCompositeController.MainAttributeActionList);
             eventCommandList.Add(this.graphCompositeController.MainEventCommandList);
         }
-        protected override void CollectSettingsAttributesAndEventsLists(out NationalInstruments.SoftFrontPanel.Model.AttributeActionList attributeActionList, out NationalInstruments.SoftFrontPanel.Controls.EventCommandList eventCommandList)
+        protected override void CollectSettingsAttributesAndEventsLists(out AttributeActionList attributeActionList, out NationalInstruments.SoftFrontPanel.Controls.EventCommandList eventCommandList)
         {
-            attributeActionList = new NationalInstruments.SoftFrontPanel.Model.AttributeActionList();
+            attributeActionList = new AttributeActionList();
             eventCommandList = new NationalInstruments.SoftFrontPanel.Controls.EventCommandList(false);
             //Other settings interested in this graph feature controller
             attributeActionList.Add(this.graphCompositeController.SettingsAttributeActionList);
@@ -388,7 +388,7 @@ namespace NationalInstruments.SoftFrontPanel.UserInterface
             this.View.ThumbnailGraph.Refresh();
             this.UpdateThumbnailPanAndCursor();
         }
-        private void InitializeThumbnailAttributeHandlers(NationalInstruments.SoftFrontPanel.Model.AttributeActionList attributeActionList, NationalInstruments.SoftFrontPanel.Controls.EventCommandList eventCommandList)
+        private void InitializeThumbnailAttributeHandlers(AttributeActionList attributeActionList, NationalInstruments.SoftFrontPanel.Controls.EventCommandList eventCommandList)
         {
             foreach(NationalInstruments.SoftFrontPanel.Model.IMsoAnalogChannel channel in this.ThumbnailChannels)
             {
