@@ -29,17 +29,20 @@ namespace NationalInstruments.SoftFrontPanel.Controls
     /// A list of event commands and nested lists. While the list is registered, commands added to it
     /// are registered at once and commands removed or cleared from it are unregistered.
     /// </summary>
-    public sealed class EventCommandList : IEventRegistrar, IRegisterEventCommand
+    public sealed class EventCommandList : IEventRegistrar, IRegisterEventCommand, System.Collections.IEnumerable
     {
         private readonly List<IRegisterEventCommand> commands = new List<IRegisterEventCommand>();
 
         /// <param name="eventsAreRegistered">Whether the list starts registered.</param>
-        public EventCommandList(bool eventsAreRegistered)
+        public EventCommandList(bool eventsAreRegistered = false)
         {
             EventsAreRegistered = eventsAreRegistered;
         }
 
         public bool EventsAreRegistered { get; private set; }
+
+        /// <summary>Enumerates the commands (lets a list be written with a collection initializer).</summary>
+        public System.Collections.IEnumerator GetEnumerator() => commands.GetEnumerator();
 
         public void Add(IRegisterEventCommand command)
         {

@@ -26,6 +26,13 @@ namespace NationalInstruments.SoftFrontPanel.Controls
         /// <summary>Raised instead of closing when the user asks to close the window.</summary>
         public event EventHandler CloseOverride;
 
+        /// <summary>Gets or sets the visibility of the title bar with its close button.</summary>
+        public Visibility CloseButtonVisibility
+        {
+            get { return WindowStyle == WindowStyle.None ? Visibility.Hidden : Visibility.Visible; }
+            set { WindowStyle = value == Visibility.Visible ? WindowStyle.SingleBorderWindow : WindowStyle.None; }
+        }
+
         protected override void OnClosing(CancelEventArgs e)
         {
             if (CloseOverride != null && !closeAllowed)

@@ -62,7 +62,7 @@ namespace NationalInstruments.SoftFrontPanel.UserInterface
             base.OnStartup(e);
 
             NotificationCollection.Instance.Observer = null;
-            _ = CommandUtility.Instance;
+            _ = Model.CommandUtility.Instance;
             TaskScheduler.UnobservedTaskException += OnUnobservedTaskException;
 
             Uri configurationPath = WindowController.BuildAutosaveConfigurationPathInternal();

@@ -1373,8 +1373,8 @@ namespace NationalInstruments.SoftFrontPanel.UserInterface
         private void DebugToolsExecuted(object target, ExecutedRoutedEventArgs e)
         {
             e.Handled = true;
-            NationalInstruments.SoftFrontPanel.Controls.FGenInstrumentView fgenIV = (NationalInstruments.SoftFrontPanel.Controls.FGenInstrumentView)this.FGenInstrumentController.InstrumentView.ViewInternal;
-            MsoInstrumentView msoIV = (NationalInstruments.SoftFrontPanel.Controls.MsoInstrumentView)this.MsoInstrumentController.InstrumentView.ViewInternal;
+            FGenInstrumentView fgenIV = (FGenInstrumentView)this.FGenInstrumentController.InstrumentView.ViewInternal;
+            MsoInstrumentView msoIV = (MsoInstrumentView)this.MsoInstrumentController.InstrumentView.ViewInternal;
             DebugToolsWindowUtility.ShowWindow(device, msoIV, fgenIV.AmplitudeControl);
         }
 

@@ -4,6 +4,7 @@ using System.Windows;
 
 using NationalInstruments.SoftFrontPanel.Controls;
 using NationalInstruments.SoftFrontPanel.Model;
+using WindowState = System.Windows.WindowState;
 
 namespace NationalInstruments.SoftFrontPanel.UserInterface
 {

@@ -3,6 +3,7 @@ using System.Windows.Controls;
 
 using NationalInstruments.SoftFrontPanel.Controls;
 using NationalInstruments.SoftFrontPanel.Model;
+using Button = System.Windows.Controls.Button;
 
 namespace NationalInstruments.SoftFrontPanel.UserInterface
 {
