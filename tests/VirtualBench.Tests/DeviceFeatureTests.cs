@@ -86,7 +86,7 @@ namespace VirtualBench.Tests
             hardware.SetCredentials("admin", "right");
             passwords.Enqueue("wrong");
             passwords.Enqueue("right");
-            SynchronizationContext.SetSynchronizationContext(null); // the observer is told on the installing thread, not queued behind this waiting test
+            SynchronizationContext.SetSynchronizationContext(null); // told on the installing thread, not queued behind this waiting test
             var update = new FirmwareUpdate(hardware) { UpdateFolder = folder, Observer = this, AuthenticationObserver = this };
             update.SearchForUpdate(true);
             Assert.Equal("2.1.0", found.Version);

@@ -24,7 +24,11 @@ namespace VirtualBench.Tests
             DeviceFactory.Instance.Observer = this;
         }
 
-        public void Dispose() => Directory.Delete(folder, true);
+        public void Dispose()
+        {
+            device?.Close();
+            Directory.Delete(folder, true);
+        }
 
         [Fact]
         public void SearchReportsTheDevicesAndAChosenOneOpensWithItsInstruments()

@@ -7,7 +7,7 @@ using Xunit;
 
 namespace VirtualBench.Tests
 {
-    public class MsoTests
+    public sealed class MsoTests : IDisposable
     {
         private readonly VirtualBenchDevice hardware = new VirtualBenchDevice("VB", "1", "VB-8034", true);
         private readonly MsoInstrument mso;
@@ -23,6 +23,8 @@ namespace VirtualBench.Tests
             mso.OnDeviceStart();
             channel = mso.Scope.Channels[0];
         }
+
+        public void Dispose() => mso.OnDeviceClose();
 
         /// <summary>Runs as the run buttons do until a new waveform is shown.</summary>
         private double[] Acquire(bool single = true)
