@@ -13,6 +13,7 @@ namespace NationalInstruments.SoftFrontPanel.UserInterface
     using NationalInstruments.SoftFrontPanel.Controls;
     using NationalInstruments.SoftFrontPanel.Model;
     using NationalInstruments.SoftFrontPanel.Resources;
+    using Range = NationalInstruments.Controls.Range;
 
     /// <summary>
     /// Represents an array of feature controllers that can be used to control the math and FFT channels on the instrument.

@@ -24,7 +24,7 @@ namespace NationalInstruments.SoftFrontPanel.UserInterface
 	{
 		#region TimeModeStrategy sub-type and sub-classes
 
-		private abstract class TimeModeStrategy
+		private abstract partial class TimeModeStrategy
 		{
 			private readonly MsoGraphFeatureController graphFeatureController;
 

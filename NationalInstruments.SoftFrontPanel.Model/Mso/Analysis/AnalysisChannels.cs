@@ -7,12 +7,13 @@ using System.Linq;
 namespace NationalInstruments.SoftFrontPanel.Model
 {
     /// <summary>Base of the channels the model computes: the last computed record and its measurements.</summary>
-    internal abstract class AnalysisChannel : MsoAnalogChannel, IMsoAnalogChannel
+    internal abstract partial class AnalysisChannel : MsoAnalogChannel, IMsoAnalogChannel
     {
         protected AnalysisChannel(Action<IAttribute> changed, string name)
             : base(changed, name, AnalogChannelName.Math, false)
         {
             Measurements = new AnalogMeasurements(changed);
+            CreateJoinAttributes(changed);
         }
 
         /// <summary>Gets the computed record (null while disabled or without data).</summary>
@@ -27,6 +28,7 @@ namespace NationalInstruments.SoftFrontPanel.Model
         {
             Record = Enabled.CurrentValue ? Calculate() : null;
             Measurements.Update(Record);
+            OnComputed();
         }
 
         protected abstract AnalysisRecord Calculate();
@@ -77,6 +79,7 @@ namespace NationalInstruments.SoftFrontPanel.Model
                 (FftWindowType.BlackmanHarris, "Blackman-Harris"), (FftWindowType.FlatTop, "Flat Top"));
             CenterFrequency = new DoubleAttribute(changed, 5e6, 0, 500e6, Hertz);
             FrequencyPerDivision = new DoubleAttribute(changed, 1e6, 1, 100e6, Hertz);
+            ResolutionBandwidth = new DoubleAttribute(changed, double.NaN, 0, double.MaxValue, Hertz) { Access = AttributeAccess.ReadOnly };
         }
 
         public AnalogChannelSource Source { get; }

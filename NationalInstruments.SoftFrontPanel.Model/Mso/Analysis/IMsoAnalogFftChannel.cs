@@ -9,7 +9,7 @@ namespace NationalInstruments.SoftFrontPanel.Model
     }
 
     /// <summary>The window and the displayed frequency span of an FFT channel.</summary>
-    public interface IFftParameters
+    public partial interface IFftParameters
     {
         IEnumAttribute<FftWindowType> WindowType { get; }
 

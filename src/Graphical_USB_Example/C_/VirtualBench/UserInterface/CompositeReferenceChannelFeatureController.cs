@@ -11,6 +11,7 @@ using System.Windows.Controls;
 using System.Windows.Media;
 using System.Windows.Shapes;
 using NationalInstruments.SoftFrontPanel.Resources;
+using DataFormat = NationalInstruments.SoftFrontPanel.Model.DataFormat;
 
 namespace NationalInstruments.SoftFrontPanel.UserInterface
 {

@@ -7,6 +7,7 @@ using System.Windows.Media;
 using NationalInstruments.Controls;
 using NationalInstruments.SoftFrontPanel.Controls;
 using NationalInstruments.SoftFrontPanel.Model;
+using CursorType = NationalInstruments.SoftFrontPanel.Model.CursorType;
 
 namespace NationalInstruments.SoftFrontPanel.UserInterface
 {

@@ -7,6 +7,7 @@ using NationalInstruments.SoftFrontPanel.Controls;
 using NationalInstruments.SoftFrontPanel.Model;
 using NationalInstruments.SoftFrontPanel.Resources;
 using Cursors = NationalInstruments.SoftFrontPanel.Resources.Cursors;
+using CursorType = NationalInstruments.SoftFrontPanel.Model.CursorType;
 
 namespace NationalInstruments.SoftFrontPanel.UserInterface
 {
@@ -352,7 +353,7 @@ namespace NationalInstruments.SoftFrontPanel.UserInterface
                     Instrument.UpdateHardwareWithAction(UpdateTimeInformation, true, true, hardwareMustBeRefreshed);
                 }
 
-                TryCenterWindowOffsetInAcquisition(releaseMouse: true, updateTrigger: true);
+                TryCenterWindowOffsetInAcquisition(true, true);
             }
 
             XYPersistenceAllowed = true;
