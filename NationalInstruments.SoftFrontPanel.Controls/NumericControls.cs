@@ -30,6 +30,12 @@ namespace NationalInstruments.SoftFrontPanel.Controls
             textBox.MouseWheel += (sender, e) => Step(Math.Sign(e.Delta));
         }
 
+        /// <summary>Brings the shown value within <see cref="Range"/> after the range changed.</summary>
+        public void CheckRange()
+        {
+            SetValue(value, false);
+        }
+
         public event EventHandler<ValueChangedEventArgs<double>> ValueChanged;
 
         public Range<double> Range { get; set; }
@@ -116,6 +122,24 @@ namespace NationalInstruments.SoftFrontPanel.Controls
             warningTimer.Tick += (sender, e) => { warningTimer.Stop(); warning.IsOpen = false; };
             DataObject.AddPastingHandler(this, OnPasting);
             AddHandler(Keyboard.PreviewKeyDownEvent, new KeyEventHandler(OnPreviewKeyDownForShortcuts), true);
+        }
+
+        /// <summary>Gets the value brought within Range.</summary>
+        public double CoercedValue
+        {
+            get { return Range == null ? Value : Math.Max(Range.Minimum, Math.Min(Range.Maximum, Value)); }
+        }
+
+        /// <summary>Sets <paramref name="newValue"/> if the range holds it, else calls <paramref name="onOutOfRange"/>.</summary>
+        public bool TryUpdateValue(double newValue, Action onOutOfRange)
+        {
+            if (Range != null && (newValue < Range.Minimum || newValue > Range.Maximum))
+            {
+                onOutOfRange?.Invoke();
+                return false;
+            }
+            Value = newValue;
+            return true;
         }
 
         void IDigitPickerDebugTests.ShowWarning(string message)

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Media;
 using NationalInstruments.SoftFrontPanel.Controls.Extensions;
@@ -11,6 +12,23 @@ namespace NationalInstruments.SoftFrontPanel.Controls
         public static Window GetParentWindow(this DependencyObject element)
         {
             return element?.FindAncestor<Window>();
+        }
+
+        /// <summary>Returns the visual descendants of <paramref name="element"/> of type <typeparamref name="T"/>, depth first.</summary>
+        public static List<T> FindAllChildrenOfType<T>(this DependencyObject element) where T : DependencyObject
+        {
+            var found = new List<T>();
+            int count = VisualTreeHelper.GetChildrenCount(element);
+            for (int i = 0; i < count; i++)
+            {
+                DependencyObject child = VisualTreeHelper.GetChild(element, i);
+                if (child is T match)
+                {
+                    found.Add(match);
+                }
+                found.AddRange(child.FindAllChildrenOfType<T>());
+            }
+            return found;
         }
     }
 }

@@ -146,7 +146,7 @@ namespace NationalInstruments.SoftFrontPanel.UserInterface
 
             this.pinoutMenuItem = new MenuItem
             {
-                Command = this.WindowController.PinoutCommand,
+                Command = WindowController.PinoutCommand,
                 CommandParameter = PinoutType.Device,
             };
             advancedSettingsMenuControls.Add(this.pinoutMenuItem);
