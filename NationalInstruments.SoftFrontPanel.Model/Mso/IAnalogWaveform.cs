@@ -22,5 +22,7 @@ namespace NationalInstruments.SoftFrontPanel.Model
         IIntegerAttribute VisibleSamplesStartIndex { get; }
 
         IIntegerAttribute VisibleSamplesEndIndex { get; }
+
+        byte[] Intensity { get; }
     }
 }

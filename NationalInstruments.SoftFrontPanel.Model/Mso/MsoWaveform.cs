@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 
 namespace NationalInstruments.SoftFrontPanel.Model
 {
@@ -31,6 +32,15 @@ namespace NationalInstruments.SoftFrontPanel.Model
 
         public IntegerAttribute VisibleSamplesEndIndex { get; }
 
+        /// <summary>Gets the digital phosphor image of the record: hits per cell of a grid of
+        /// <see cref="IntensityColumns"/> times by <see cref="IntensityRows"/> levels (the record's span), scaled to 255;
+        /// null unless the sample mode is digital phosphor.</summary>
+        public byte[] Intensity { get; private set; }
+
+        internal const int IntensityColumns = 500;
+
+        internal const int IntensityRows = 256;
+
         IDoubleArrayAttribute IAnalogWaveform.Samples => Samples;
 
         IEnumAttribute<SampleStride> IAnalogWaveform.SampleStride => SampleStride;
@@ -54,7 +64,26 @@ namespace NationalInstruments.SoftFrontPanel.Model
             SampleMode.Update(mode);
             Start.Update(start);
             Delta.Update(delta);
+            Intensity = mode == MsoSampleMode.DigitalPhosphor ? IntensityOf(samples) : null;
             UpdateWindow(visibleStart, visibleEnd);
+        }
+
+        private static byte[] IntensityOf(double[] samples)
+        {
+            var hits = new int[IntensityColumns * IntensityRows];
+            if (samples.Length == 0)
+            {
+                return new byte[hits.Length];
+            }
+            double minimum = samples.Min(), span = Math.Max(samples.Max() - minimum, double.Epsilon);
+            for (int i = 0; i < samples.Length; i++)
+            {
+                int column = (int)((long)i * IntensityColumns / samples.Length);
+                int row = (int)Math.Min(IntensityRows - 1, (samples[i] - minimum) / span * IntensityRows);
+                hits[row * IntensityColumns + column]++;
+            }
+            int most = hits.Max();
+            return hits.Select(count => (byte)(count * 255 / most)).ToArray();
         }
 
         /// <summary>Updates the indices of the samples between two times in ticks.</summary>
