@@ -708,6 +708,7 @@ namespace NationalInstruments.SoftFrontPanel.UserInterface
             InstrumentControllers.Add(VpsInstrumentController);
             InstrumentControllers.Add(DmmInstrumentController);
             InstrumentControllers.Add(GpioInstrumentController);
+            CreateLoopbackInstrumentControllersInternal();
         }
 
         private EventCommandList CollectEventCommandList()
@@ -953,6 +954,7 @@ namespace NationalInstruments.SoftFrontPanel.UserInterface
             window.GpioPlaceholder.Child = GpioInstrumentController.Container;
             window.VpsPlaceholder.Child = VpsInstrumentController.Container;
             window.DmmPlaceholder.Child = DmmInstrumentController.Container;
+            InitializeLoopbackViewsInternal();
         }
 
         private void CreateFirmwareUpdateControllerInternal()
