@@ -37,6 +37,12 @@ namespace NationalInstruments.SoftFrontPanel.Controls
 
         public HandlePositionMode PositionMode { get; set; }
 
+        /// <summary>Side the handle's arrow points to.</summary>
+        public ArrowDirection ArrowDirection { get; set; }
+
+        /// <summary>Whether dragging stops at the ends of the parent instead of moving the handle off screen.</summary>
+        public bool LockRangeEnds { get; set; }
+
         /// <summary>Needed in <see cref="HandlePositionMode.Custom"/>, where the position is in divisions from the center.</summary>
         public IDivisionInformation DivisionInformation { get; set; }
 
@@ -110,7 +116,7 @@ namespace NationalInstruments.SoftFrontPanel.Controls
         }
 
         /// <summary>Starts dragging the handle from a mouse press elsewhere (e.g. on the graph).</summary>
-        public void StartDragging(MouseButtonEventArgs e)
+        public void StartDragging(MouseEventArgs e)
         {
             lastMousePoint = e.GetPosition(Parent as IInputElement ?? this);
             dragging = CaptureMouse();
@@ -173,7 +179,12 @@ namespace NationalInstruments.SoftFrontPanel.Controls
                 : vertical ? DivisionInformation.VerticalDivisionsOnScreen : DivisionInformation.HorizontalDivisionsOnScreen;
             double change = PositionMode == HandlePositionMode.Free ? pixels
                 : PositionMode == HandlePositionMode.Custom ? pixels / size * divisions : pixels / size;
+            double oldPosition = position;
             Position += vertical && PositionMode != HandlePositionMode.Free ? -change : change;
+            if (LockRangeEnds && (RelativePosition < 0 || RelativePosition > 1))
+            {
+                Position = oldPosition;
+            }
         }
 
         protected override void OnLostMouseCapture(MouseEventArgs e)

@@ -46,6 +46,20 @@ namespace VirtualBench.Tests
         }
 
         [Fact]
+        public void DigitalLineMeasuresItsTiming()
+        {
+            analyzer.ToggleAll();
+            analyzer.OnAcquired(Samples((0, new[] { 0, 0, 1, 1, 1, 0, 0, 1, 1, 1, 0, 0, 1 })));
+            IMsoDigitalChannel line0 = analyzer.Channels[0];
+            var values = line0.Measurements.AllMeasurements.ToDictionary(m => m.ShortName.CurrentValue, m => m.Measurement);
+            Assert.Equal(20e6, values["Freq"].CurrentValue, 1e-3);
+            Assert.Equal(30e-9, values["+Width"].CurrentValue, 1e-15);
+            Assert.Equal(60, values["Duty"].CurrentValue, 1e-9);
+            Assert.False(((IMsoDigitalChannel)analyzer.Channels[8]).HasMeasurements.CurrentValue);
+            Assert.False(analyzer.Channels[8].Measurements.AllMeasurements[0].Measurement.Available);
+        }
+
+        [Fact]
         public void BusesAreAddedOnTopAndRemovedUntilExhausted()
         {
             var observer = new Observer();

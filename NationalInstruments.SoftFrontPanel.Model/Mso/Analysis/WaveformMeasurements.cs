@@ -29,7 +29,7 @@ namespace NationalInstruments.SoftFrontPanel.Model
     /// of the amplitude; rise and fall times go from 10 % to 90 %. A measurement that needs edges the record
     /// does not hold is NaN. Mean and RMS use whole periods when the record holds two rising edges.
     /// </summary>
-    internal sealed class WaveformMeasurements
+    internal sealed partial class WaveformMeasurements
     {
         private readonly AnalysisRecord record;
         private readonly List<double> rising = new List<double>();

@@ -190,6 +190,7 @@ namespace NationalInstruments.SoftFrontPanel.Model
             foreach (var channel in Channels)
             {
                 channel.SetData(samples);
+                channel.Measurements.Update(channel.Data.CurrentValue, channel.Timestamps.CurrentValue, 1 / ActualSampleRate.CurrentValue, FirstSampleTime);
             }
             Redecode();
         }

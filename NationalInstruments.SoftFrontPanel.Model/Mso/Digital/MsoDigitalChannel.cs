@@ -16,6 +16,7 @@ namespace NationalInstruments.SoftFrontPanel.Model
             DisplayPosition = new IntegerAttribute(changed, line, 0, int.MaxValue);
             Data = new DigitalSampleArrayAttribute(changed) { Access = AttributeAccess.ReadOnly };
             Timestamps = new IntegerArrayAttribute(changed) { Access = AttributeAccess.ReadOnly };
+            Measurements = new DigitalMeasurements(changed);
         }
 
         public int Line { get; }

@@ -25,5 +25,8 @@ namespace NationalInstruments.SoftFrontPanel.UserInterface
 
         /// <summary>Gets the handle that moves the cursor.</summary>
         protected Handle Handle { get; private set; }
+
+        /// <summary>Gets whether the cursor lies outside the visible part of the graph.</summary>
+        protected bool CursorIsOffScreen => Handle.OffScreen != HandleOffScreenVisibility.OnScreen;
     }
 }
