@@ -7,6 +7,8 @@ namespace NationalInstruments.SoftFrontPanel.Model
     {
         IEnumAttribute<CursorTerminalName> Terminal { get; }
 
+        IEnumAttribute<CursorDomain> Domain { get; }
+
         /// <summary>Gets the terminals whose channels are enabled: those the cursor may be placed on.</summary>
         IEnumArrayAttribute<CursorTerminalName> EnabledTerminals { get; }
 
@@ -25,6 +27,14 @@ namespace NationalInstruments.SoftFrontPanel.Model
     }
 
     /// <summary>A pair of cursors of one <see cref="CursorType"/>.</summary>
+    /// <summary>The axis a cursor measures along.</summary>
+    public enum CursorDomain
+    {
+        Time,
+        Frequency,
+        Voltage
+    }
+
     public interface ICursorGroup
     {
         /// <summary>Gets whether the group applies to the current configuration.</summary>

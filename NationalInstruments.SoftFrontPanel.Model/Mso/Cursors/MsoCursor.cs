@@ -14,6 +14,7 @@ namespace NationalInstruments.SoftFrontPanel.Model
         private readonly CursorType type;
         private readonly double defaultFraction;
         private readonly EnumAttribute<CursorTerminalName> terminal;
+        private readonly EnumAttribute<CursorDomain> domain;
         private readonly EnumArrayAttribute<CursorTerminalName> enabledTerminals;
         private readonly DoubleAttribute time;
         private readonly DoubleAttribute voltage;
@@ -23,7 +24,13 @@ namespace NationalInstruments.SoftFrontPanel.Model
             this.owner = owner;
             this.type = type;
             this.defaultFraction = defaultFraction;
-            terminal = new EnumAttribute<CursorTerminalName>(owner.Changed, terminals[0], terminals.Select(t => (t, CursorCollection.DisplayName(t))).ToArray());
+            domain = new EnumAttribute<CursorDomain>(owner.Changed, DomainOf(terminals[0]),
+                (CursorDomain.Time, "Time"), (CursorDomain.Frequency, "Frequency"), (CursorDomain.Voltage, "Voltage"));
+            terminal = new EnumAttribute<CursorTerminalName>(changed =>
+            {
+                domain.Update(DomainOf(terminal.CurrentValue));
+                owner.Changed?.Invoke(changed);
+            }, terminals[0], terminals.Select(t => (t, CursorCollection.DisplayName(t))).ToArray());
             enabledTerminals = new EnumArrayAttribute<CursorTerminalName>(owner.Changed);
             time = new DoubleAttribute(owner.Changed, 0, double.MinValue, double.MaxValue, new AttributeUnits("s"));
             voltage = new DoubleAttribute(owner.Changed, double.NaN, double.MinValue, double.MaxValue, new AttributeUnits("V"));
@@ -31,6 +38,13 @@ namespace NationalInstruments.SoftFrontPanel.Model
         }
 
         public IEnumAttribute<CursorTerminalName> Terminal => terminal;
+
+        /// <summary>Gets the axis the cursor measures along: frequency on the FFT, voltage on the XY channel, else time.</summary>
+        public IEnumAttribute<CursorDomain> Domain => domain;
+
+        private static CursorDomain DomainOf(CursorTerminalName name) =>
+            name == CursorTerminalName.Math ? CursorDomain.Frequency
+            : name == CursorTerminalName.ArbFunctionGenerator ? CursorDomain.Voltage : CursorDomain.Time;
 
         public IEnumArrayAttribute<CursorTerminalName> EnabledTerminals => enabledTerminals;
 
