@@ -25,14 +25,6 @@ namespace NationalInstruments.SoftFrontPanel
         public static void UpdateHardwareWithAction(this IMsoInstrument instrument, Action action, bool shouldSignalChange, bool forceUpdate, bool suspendDriver) =>
             instrument.UpdateHardwareWithAction(action, shouldSignalChange, forceUpdate, suspendDriver);
 
-        public static void ForEach<T>(this IEnumerable<T> items, Action<T> action)
-        {
-            foreach (var item in items)
-            {
-                action(item);
-            }
-        }
-
         /// <summary>Returns <paramref name="first"/> followed by <paramref name="second"/> when there is one.</summary>
         public static IEnumerable<T> ConcatIfNotNull<T>(this IEnumerable<T> first, IEnumerable<T> second) =>
             second == null ? first : first.Concat(second);
@@ -52,8 +44,6 @@ namespace NationalInstruments.SoftFrontPanel.Controls.Extensions
     internal static class AttributeExtensions
     {
         public static bool IsAttributeDrawable(this IAttribute attribute) => AttributeUtility.IsAttributeDrawable(attribute);
-
-        public static bool IsAttributeControllable(this IAttribute attribute) => AttributeUtility.IsAttributeControllable(attribute);
 
         public static void CoerceWidthForDpi(this FrameworkElement element) => AttributeUtility.CoerceWidthForDpi(element);
     }
