@@ -29,7 +29,7 @@ namespace NationalInstruments.SoftFrontPanel.Model
             }
         }
 
-        private ReadOnlyCollection<INotification> All => notifications.ToArray().AsReadOnly();
+        internal ReadOnlyCollection<INotification> All => notifications.ToArray().AsReadOnly();
 
         internal void Add(INotification notification)
         {

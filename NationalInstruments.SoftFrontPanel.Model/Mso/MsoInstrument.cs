@@ -379,6 +379,7 @@ namespace NationalInstruments.SoftFrontPanel.Model
         private void StopAcquisitions()
         {
             Interlocked.Exchange(ref timer, null)?.Dispose();
+            CaptureManager.Instance.OnStopped();
         }
 
         /// <summary>
@@ -403,6 +404,7 @@ namespace NationalInstruments.SoftFrontPanel.Model
                 }
                 if (!trigger.OnAcquired(index))
                 {
+                    CaptureManager.Instance.OnWaitingForTrigger();
                     return;
                 }
             }
@@ -427,6 +429,7 @@ namespace NationalInstruments.SoftFrontPanel.Model
             OnDigitalAcquired();
             OnAnalysisAcquired();
             ShowAnalysis();
+            CaptureManager.Instance.OnAcquired(samples.Where(s => s != null).Select(s => Values(s, stride)).ToList(), DateTime.Now);
         }
 
         /// <summary>Averages the acquisitions since the average was cleared, the last <paramref name="count"/> weighing most.</summary>

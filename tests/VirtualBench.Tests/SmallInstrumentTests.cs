@@ -155,8 +155,6 @@ namespace VirtualBench.Tests
             var folder = Directory.CreateTempSubdirectory().FullName;
             string Write(string name, string text) { var path = Path.Combine(folder, name); File.WriteAllText(path, text); return path; }
             var arbitrary = FGen.ArbitraryWaveform;
-            string refused = null;
-            fgen.ArbitraryWaveformRefused += (path, _) => refused = path;
             Assert.Contains(DataFormat.Csv, fgen.ArbitraryWaveformDataFormats);
 
             fgen.UpdateHardwareWithAction(() => fgen.LoadArbitraryWaveform(0, Write("ramp.csv", "Time (s),CH 1 (V)\n0,-1\n0.001,0\n0.002,1\n0.003,2\n")), false);
@@ -188,7 +186,7 @@ namespace VirtualBench.Tests
             foreach (var bad in new[] { Write("bad.txt", "1 2 three"), Write("empty.csv", "Time,Value\n"), Path.Combine(folder, "missing.txt") })
             {
                 fgen.UpdateHardwareWithAction(() => fgen.LoadArbitraryWaveform(0, bad), false);
-                Assert.Equal(bad, refused);
+                Assert.Contains(NotificationCollection.Instance.All, notification => notification.Description.StartsWith(bad));
                 Assert.Equal("codes.bin", arbitrary.WaveformFileName.CurrentValue);
             }
             File.WriteAllText(text, "7");

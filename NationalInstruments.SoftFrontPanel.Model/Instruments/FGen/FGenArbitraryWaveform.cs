@@ -38,9 +38,6 @@ namespace NationalInstruments.SoftFrontPanel.Model
             WaveformOutputMaximum = new DoubleAttribute(changed, 0, -OutputLimit, OutputLimit, volts, "G6") { Access = AttributeAccess.ReadOnly };
         }
 
-        /// <summary>Told of a file that could not be read, with the reason.</summary>
-        internal event Action<string, Exception> Refused;
-
         public double MinimumInstrumentOutputVoltage => -OutputLimit;
 
         public double MaximumInstrumentOutputVoltage => OutputLimit;
@@ -122,7 +119,7 @@ namespace NationalInstruments.SoftFrontPanel.Model
 
         public string GetGroupFromWaveformIndex(int index) => Path.GetFileName(Path.GetDirectoryName(files[index]));
 
-        /// <summary>Reads a waveform file and outputs it; a file that cannot be read is told to <see cref="Refused"/>.</summary>
+        /// <summary>Reads a waveform file and outputs it; a file that cannot be read is reported in the notifications.</summary>
         internal void Load(string path)
         {
             double[] samples;
@@ -133,7 +130,8 @@ namespace NationalInstruments.SoftFrontPanel.Model
             }
             catch (Exception e) when (e is IOException || e is InvalidDataException || e is UnauthorizedAccessException)
             {
-                Refused?.Invoke(path, e);
+                NotificationCollection.Instance.Add(new Notification(NotificationType.Error,
+                    "The arbitrary waveform could not be loaded", $"{path}: {e.Message}"));
                 return;
             }
             if (!files.Contains(path))

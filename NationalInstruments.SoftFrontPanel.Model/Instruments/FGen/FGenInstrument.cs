@@ -32,13 +32,6 @@ namespace NationalInstruments.SoftFrontPanel.Model
             Setting("FGen.Offset", channel.ArbitraryWaveform.Offset);
         }
 
-        /// <summary>Told of an arbitrary waveform file that could not be read, with the reason; the waveform output stays.</summary>
-        internal event Action<string, Exception> ArbitraryWaveformRefused
-        {
-            add => channel.ArbitraryWaveform.Refused += value;
-            remove => channel.ArbitraryWaveform.Refused -= value;
-        }
-
         public ReadOnlyCollection<IFGenChannel> Channels { get; }
 
         public ReadOnlyCollection<DataFormat> ArbitraryWaveformDataFormats { get; }

@@ -237,7 +237,7 @@ namespace NationalInstruments.SoftFrontPanel.Model
                 double interval = Parse(header["SampleInterval"]);
                 if (blank < 0 || samples.Length == 0 || !(interval > 0))
                 {
-                    return false;
+                    return Refuse(uri, "it holds no waveform.");
                 }
                 Show(new AnalysisRecord(samples, interval, Parse(header["StartTime"])), header["Source"],
                     DateTime.Parse(header["Stored"], CultureInfo.InvariantCulture, DateTimeStyles.RoundtripKind));
@@ -249,8 +249,16 @@ namespace NationalInstruments.SoftFrontPanel.Model
             catch (Exception exception) when (exception is IOException or UnauthorizedAccessException or FormatException
                 or KeyNotFoundException or IndexOutOfRangeException or ArgumentException)
             {
-                return false;
+                return Refuse(uri, exception.Message);
             }
+        }
+
+        /// <summary>Reports a reference file that cannot be loaded in the notifications; the reference stays.</summary>
+        private static bool Refuse(Uri uri, string reason)
+        {
+            NotificationCollection.Instance.Add(new Notification(NotificationType.Error,
+                "The reference waveform could not be loaded", $"{uri.LocalPath}: {reason}"));
+            return false;
         }
 
         public void ClearReferenceChannel()
