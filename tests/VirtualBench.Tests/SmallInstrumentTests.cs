@@ -213,7 +213,7 @@ namespace VirtualBench.Tests
             loopback.UpdateHardwareWithAction(() => loopback.Channels[0].Data.CurrentValue = 4.25, false);
             Assert.Equal(4.25, device.ReadLoopback());
             var other = new LoopbackInstrument(device);
-            other.Start();
+            other.OnDeviceStart();
             Assert.Equal(4.25, other.Channels[0].Data.CurrentValue);
         }
     }

@@ -34,19 +34,25 @@ namespace NationalInstruments.SoftFrontPanel.Model
         public ReadOnlyCollection<IDmmChannel> Channels { get; }
 
         /// <summary>Writes the settings to the device, tells the configuration read, and starts measuring.</summary>
-        public void Start()
+        /// <summary>Starts measuring four times a second.</summary>
+        internal override void OnDeviceStart()
         {
-            UpdateHardwareWithAction(() => InstrumentMode.Update(MonitorMode.VirtualInstrument), false);
-            StateObserver?.OnQueryConfiguration(this);
+            InstrumentMode.Update(MonitorMode.VirtualInstrument);
+            base.OnDeviceStart();
             timer ??= new Timer(_ => UpdateFromDevice(Measure), null, TimeSpan.Zero, MeasurementInterval);
-            StateObserver?.OnStart(this);
         }
 
-        public void Stop()
+        internal override void OnDeviceStop()
         {
             timer?.Dispose();
             timer = null;
-            StateObserver?.OnStop(this);
+            base.OnDeviceStop();
+        }
+
+        internal override void OnDeviceClose()
+        {
+            OnDeviceStop();
+            base.OnDeviceClose();
         }
 
         /// <summary>Reads one measurement from the device.</summary>

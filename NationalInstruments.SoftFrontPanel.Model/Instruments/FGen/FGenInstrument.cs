@@ -41,14 +41,11 @@ namespace NationalInstruments.SoftFrontPanel.Model
         public void Refresh() => channel.Refresh();
 
         /// <summary>Writes the settings to the device and tells the configuration read.</summary>
-        public void Start()
+        internal override void OnDeviceStart()
         {
-            UpdateHardwareWithAction(() => InstrumentMode.Update(MonitorMode.Interactive), false);
-            StateObserver?.OnQueryConfiguration(this);
-            StateObserver?.OnStart(this);
+            InstrumentMode.Update(MonitorMode.Interactive);
+            base.OnDeviceStart();
         }
-
-        public void Stop() => StateObserver?.OnStop(this);
 
         protected override void ApplySettings()
         {

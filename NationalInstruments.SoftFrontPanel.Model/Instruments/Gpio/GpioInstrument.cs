@@ -28,15 +28,6 @@ namespace NationalInstruments.SoftFrontPanel.Model
         public IEnumAttribute<BncTriggerSignalSource> SignalSource => signalSource;
 
         /// <summary>Writes the settings to the device and tells the configuration read.</summary>
-        public void Start()
-        {
-            UpdateHardwareWithAction(() => { }, false);
-            StateObserver?.OnQueryConfiguration(this);
-            StateObserver?.OnStart(this);
-        }
-
-        public void Stop() => StateObserver?.OnStop(this);
-
         protected override void ApplySettings()
         {
             hardware.TriggerOutputSource = signalSource.CurrentValue == BncTriggerSignalSource.None ? null : signalSource.CurrentValue.ToString();

@@ -20,14 +20,12 @@ namespace NationalInstruments.SoftFrontPanel.Model
         public ReadOnlyCollection<ILoopbackChannel> Channels { get; }
 
         /// <summary>Reads the device's value and tells the configuration read.</summary>
-        public void Start()
+        /// <summary>Starts from the value the device holds.</summary>
+        internal override void OnDeviceStart()
         {
             UpdateFromDevice(() => channel.Data.Update(hardware.ReadLoopback()));
-            StateObserver?.OnQueryConfiguration(this);
-            StateObserver?.OnStart(this);
+            base.OnDeviceStart();
         }
-
-        public void Stop() => StateObserver?.OnStop(this);
 
         protected override void ApplySettings()
         {

@@ -35,15 +35,6 @@ namespace NationalInstruments.SoftFrontPanel.Model
         public void DisableAllChannels() => SetAllEnabled(false);
 
         /// <summary>Writes the settings to the device and tells the configuration read.</summary>
-        public void Start()
-        {
-            UpdateHardwareWithAction(() => { }, false);
-            StateObserver?.OnQueryConfiguration(this);
-            StateObserver?.OnStart(this);
-        }
-
-        public void Stop() => StateObserver?.OnStop(this);
-
         protected override void ApplySettings()
         {
             var slave = master.SlaveChannel;
