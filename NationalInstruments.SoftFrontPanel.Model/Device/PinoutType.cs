@@ -23,7 +23,7 @@ namespace NationalInstruments.SoftFrontPanel.Model
         DmmResistance = DmmTwoWireResistance,
         DmmCurrentAmp,
         DmmCurrentMilliAmp,
-        DmmDcCurrent,
+        DmmDcCurrent = DmmCurrentMilliAmp,
         DmmDiode,
         DmmTemperature
     }

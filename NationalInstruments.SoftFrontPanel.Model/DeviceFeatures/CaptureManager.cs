@@ -102,13 +102,10 @@ namespace NationalInstruments.SoftFrontPanel.Model
         public void ForceCapture() => Capture();
 
         /// <summary>Told by the oscilloscope of each acquisition: one waveform (volts) per enabled channel.</summary>
-        internal void OnAcquired(IReadOnlyList<double[]> waveforms, DateTime time)
+        internal void OnAcquired(IReadOnlyList<double[]> waveforms, DateTime time) => Post(() => Acquired(waveforms, time));
+
+        private void Acquired(IReadOnlyList<double[]> waveforms, DateTime time)
         {
-            if (context != null && SynchronizationContext.Current != context)
-            {
-                context.Post(_ => OnAcquired(waveforms, time), null);
-                return;
-            }
             if (!Enabled.CurrentValue || waveforms.Count == 0)
             {
                 return;

@@ -79,7 +79,7 @@ namespace NationalInstruments.SoftFrontPanel.Model
         {
             if (context != null && SynchronizationContext.Current != context)
             {
-                context.Post(_ => UpdateFromDevice(update), null);
+                context.Post(_ => InBatch(update), null);
                 return;
             }
             InBatch(update);

@@ -10,7 +10,7 @@ namespace NationalInstruments.SoftFrontPanel.UserInterface
     {
         readonly Window owner;
         readonly string productType;
-        HashSet<PinoutType> dmmPinoutTypes = new HashSet<PinoutType> { PinoutType.DmmDirectVoltage, PinoutType.DmmDcVoltage, PinoutType.DmmAcVoltage, PinoutType.DmmDcCurrent, PinoutType.DmmResistance, PinoutType.DmmTemperature };
+        HashSet<PinoutType> dmmPinoutTypes = new HashSet<PinoutType> { PinoutType.DmmDirectVoltage, PinoutType.DmmDcVoltage, PinoutType.DmmAcVoltage, PinoutType.DmmDcCurrent, PinoutType.DmmCurrentAmp, PinoutType.DmmDiode, PinoutType.DmmResistance, PinoutType.DmmTemperature };
         PinoutType activeDmmPinoutType = PinoutType.DmmDcVoltage;
 
         Dictionary<PinoutType, TabItem> pinoutToTabDictionary;
@@ -90,6 +90,8 @@ namespace NationalInstruments.SoftFrontPanel.UserInterface
                 {PinoutType.DmmDcVoltage, pinoutWindow.dmmTab},
                 {PinoutType.DmmAcVoltage, pinoutWindow.dmmTab},
                 {PinoutType.DmmDcCurrent, pinoutWindow.dmmTab},
+                {PinoutType.DmmCurrentAmp, pinoutWindow.dmmTab},
+                {PinoutType.DmmDiode, pinoutWindow.dmmTab},
                 {PinoutType.DmmDirectVoltage, pinoutWindow.dmmTab},
                 {PinoutType.DmmTemperature, pinoutWindow.dmmTab},
             };
