@@ -1,5 +1,6 @@
 using System.Linq;
 using NationalInstruments.SoftFrontPanel.Model;
+using NationalInstruments.SoftFrontPanel.UserInterface;
 using Xunit;
 
 namespace VirtualBench.Tests
@@ -47,6 +48,19 @@ namespace VirtualBench.Tests
             cursors.VoltageCursorGroup.VoltageCursor2.UpdateVoltage(0.5);
             cursor.UpdateVoltage(-0.25);
             Assert.Equal(0.75, cursors.VoltageCursorGroup.DeltaY.CurrentValue, 9);
+        }
+
+        [Fact]
+        public void PanningPrefersTheCentreOfACursorThenTheNearestLine()
+        {
+            CursorPanInformation Pan(bool horizontal, bool vertical, bool visible = true, MonitorMode mode = MonitorMode.Monitor) =>
+                CursorUtility.CreatePanInformation(visible, horizontal, vertical, 3, 4, mode);
+            var candidates = new[] { Pan(true, false), Pan(false, true), Pan(false, false) }.ToList();
+            Assert.Equal(0, CursorUtility.GetPannedCursorInformationIndex(candidates));
+            candidates.AddRange(new[] { Pan(true, true, visible: false), Pan(true, true, mode: MonitorMode.Calibrate), Pan(true, true) });
+            Assert.Equal(5, CursorUtility.GetPannedCursorInformationIndex(candidates));
+            Assert.Equal((CursorPanType.Center, 5.0), (candidates[5].PanType, candidates[5].Distance));
+            Assert.Equal(-1, CursorUtility.GetPannedCursorInformationIndex(candidates.GetRange(2, 3)));
         }
     }
 }

@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Threading;
 using NationalInstruments.SoftFrontPanel.Model;
+using NationalInstruments.SoftFrontPanel.UserInterface;
 using NationalInstruments.VirtualBench;
 using Xunit;
 
@@ -29,7 +30,8 @@ namespace VirtualBench.Tests
             File.WriteAllText(Path.Combine(folder, "a.vbconfig"), "1");
             File.WriteAllText(Path.Combine(folder, "b.vbconfig"), "2");
             var storage = new ConfigurationStorage(hardware) { Observer = this };
-            storage.RenameConfiguration(storage.UriOf("a.vbconfig"), storage.UriOf("c.vbconfig"));
+            var item = new ConfigurationStorageItem("a.vbconfig", storage.ConfigurationStorageInformation.Capacity) { Name = "c" };
+            storage.RenameConfiguration(storage.UriOf(item.OldNameWithExtension), storage.UriOf(item.NameWithExtension));
             storage.RenameConfiguration(storage.UriOf("c.vbconfig"), storage.UriOf("B.vbconfig"));
             storage.RenameConfiguration(storage.UriOf("c.vbconfig"), storage.UriOf("x?.vbconfig"));
             storage.DeleteConfiguration(storage.UriOf("b.vbconfig"));

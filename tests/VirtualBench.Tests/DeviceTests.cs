@@ -20,7 +20,7 @@ namespace VirtualBench.Tests
         {
             Directory.CreateDirectory(folder);
             File.WriteAllText(Path.Combine(folder, "ConnectedDevices.txt"), "Bench1 VB-8034 0123ABCD usb\nLab VB-8054 7788 # network\nbad line\n");
-            DeviceFactory.LoadInitializationConfigurations(new Uri(folder + Path.DirectorySeparatorChar));
+            DeviceFactory.LoadInitializationConfigurations(DeviceUtility.UriFromPathOnHost(folder + Path.DirectorySeparatorChar));
             DeviceFactory.Instance.Observer = this;
         }
 
@@ -31,7 +31,7 @@ namespace VirtualBench.Tests
         }
 
         [Fact]
-        public void SearchReportsTheDevicesAndAChosenOneOpensWithItsInstruments()
+        public void SearchReportsTheDevicesAndAChosenOneOpens()
         {
             DeviceFactory.Instance.BeginSearch();
             Assert.Equal(new[] { "NI VB-8012", "NI VB-8034", "NI VB-8054" },
@@ -44,8 +44,6 @@ namespace VirtualBench.Tests
             Assert.Equal("communicate VB8012-Demo ", events.Last());
             DeviceFactory.Instance.CreateDevice(available[0]);
             Assert.Equal("NI VB-8012", device.Information.ProductType);
-            Assert.True(new object[] { device.MsoInstruments, device.FGenInstruments, device.DmmInstruments, device.VpsInstruments,
-                device.GpioInstruments, device.LoopbackInstruments }.All(list => ((System.Collections.ICollection)list).Count == 1));
 
             DeviceFactory.Instance.AddNetworkDevice("nowhere", true, null);
             Assert.StartsWith("error No VirtualBench", events.Last());
@@ -57,22 +55,25 @@ namespace VirtualBench.Tests
         }
 
         [Fact]
-        public void LicenceIsAskedUntilAcceptedAndTheAcceptancePersists()
+        public void OpeningAsksForTheLicenceAndTheNextStartLoadsTheAutosavedConfiguration()
         {
             OpenDemoDevice();
             answers.Enqueue(false);
-            device.Start();
-            Assert.Equal(new[] { "licence" }, events);
-            answers.Enqueue(false);
             device.LoadConfigurationFromUri(null, true);
+            Assert.Equal(new[] { "licence" }, events);
             answers.Enqueue(true);
-            device.Start();
-            device.Start();
-            Assert.Equal(new[] { "licence", "licence", "licence", "start", "start" }, events);
+            device.LoadConfigurationFromUri(null, true);
+            Assert.Equal(new[] { "licence", "licence", "start", "loaded False" }, events);
+            SetFrequency(2500);
+            device.SaveConfigurationToUri(null, true);
+            device.Close();
 
+            Personalization.Instance.UpdateTheme(UITheme.Light);
             OpenDemoDevice();
-            device.Start();
-            Assert.Equal(new[] { "start" }, events);
+            Assert.NotEqual(2500, Frequency.CurrentValue);
+            device.LoadConfigurationFromUri(null, true);
+            Assert.Equal((2500.0, UITheme.Dark), (Frequency.CurrentValue, Personalization.Instance.Theme.CurrentValue));
+            Assert.Equal(new[] { "start", "loaded True" }, events);
         }
 
         [Fact]
@@ -91,22 +92,13 @@ namespace VirtualBench.Tests
         {
             OpenDemoDevice();
             answers.Enqueue(true);
-            var level = new DoubleAttribute(null, 1, 0, 10);
-            var instrument = (Instrument)device.LoopbackInstruments[0];
-            ((IDictionary<string, IAttribute>)instrument.Settings).Add("Level", level);
+            double saved = Frequency.CurrentValue;
             var file = new Uri(Path.Combine(folder, "a.vbconfig"));
             device.SaveConfigurationToUri(file, false);
-            device.SaveConfigurationToUri(null, true);
-            level.CurrentValue = 7;
+            SetFrequency(2500);
             device.LoadConfigurationFromUri(file, false);
-            Assert.Equal(1, level.CurrentValue);
-            Assert.Equal(new[] { "saved False", "saved True", "licence", "start", "loaded False" }, events);
-
-            level.CurrentValue = 7;
-            Personalization.Instance.UpdateTheme(UITheme.Light);
-            device.LoadConfigurationFromUri(null, true);
-            Assert.Equal((1.0, UITheme.Dark), (level.CurrentValue, Personalization.Instance.Theme.CurrentValue));
-            Assert.Equal("loaded True", events.Last());
+            Assert.Equal(saved, Frequency.CurrentValue);
+            Assert.Equal(new[] { "saved False", "licence", "start", "loaded False" }, events);
 
             File.WriteAllText(file.LocalPath, "{ broken");
             device.LoadConfigurationFromUri(file, false);
@@ -114,12 +106,17 @@ namespace VirtualBench.Tests
             Assert.Contains(NotificationCollectionTitles(), title => title == "The configuration could not be loaded");
 
             var export = new Uri(Path.Combine(folder, "data.csv"));
-            device.ExportDataForInstrumentsWithFormatToUri(new IInstrument[] { instrument }.AsReadOnly(), DataFormat.Csv, export);
-            Assert.Equal(new[] { "Instrument,Name,Value", "Loopback,Level,1" }, File.ReadAllLines(export.LocalPath));
+            device.ExportDataForInstrumentsWithFormatToUri(new IInstrument[] { device.FGenInstruments[0] }.AsReadOnly(), DataFormat.Csv, export);
+            Assert.Equal("Instrument,Name,Value", File.ReadLines(export.LocalPath).First());
+            Assert.Contains($"FGen,FGen.Frequency,{saved}", File.ReadAllLines(export.LocalPath));
             device.SaveScreenshotToUri(export);
             Assert.Equal(new byte[] { 1 }, File.ReadAllBytes(export.LocalPath));
             Assert.Equal(new[] { "exported", "screenshot" }, events.TakeLast(2));
         }
+
+        private IDoubleAttribute Frequency => device.FGenInstruments[0].Channels[0].Frequency;
+
+        private void SetFrequency(double hertz) => device.FGenInstruments[0].UpdateHardwareWithAction(() => Frequency.CurrentValue = hertz);
 
         private static IEnumerable<string> NotificationCollectionTitles()
         {

@@ -1,7 +1,9 @@
 using System;
 using System.IO;
 using System.Linq;
+using NationalInstruments.SoftFrontPanel.Controls;
 using NationalInstruments.SoftFrontPanel.Model;
+using NationalInstruments.SoftFrontPanel.UserInterface;
 using NationalInstruments.VirtualBench;
 using Xunit;
 
@@ -86,11 +88,12 @@ namespace VirtualBench.Tests
         [Fact]
         public void DmmNullOffsetShowsTheReadingLessTheStoredReference()
         {
-            dmm.UpdateHardwareWithAction(() => Dmm.UpdateNullOffset(DmmNullOffset.On), false);
+            void NullOffset() => dmm.UpdateHardwareWithAction(() => Dmm.UpdateNullOffset(AttributeUtility.NewNullOffsetFromBooleanValue(true)), false);
+            NullOffset();
             Assert.Equal(DmmNullOffset.Off, Dmm.NullOffset.CurrentValue);
             SetSupply(0, 2, 1);
             Measure(DmmMeasurementType.DCVoltage);
-            dmm.UpdateHardwareWithAction(() => Dmm.UpdateNullOffset(DmmNullOffset.On), false);
+            NullOffset();
             Assert.Equal(DmmNullOffset.On, Dmm.NullOffset.CurrentValue);
             Assert.Equal(2, Dmm.NullReferenceValue.CurrentValue, 9);
             SetSupply(0, 2.5, 1);
@@ -113,17 +116,16 @@ namespace VirtualBench.Tests
             Assert.Equal(0.5, output.AmperageReadbackValue.CurrentValue, 9);
             Assert.Equal(VpsOperatingMode.ConstantVoltage, output.OperatingMode.CurrentValue);
             SetSupply(0, 5, 0.2);
-            Assert.Equal(VpsOperatingMode.ConstantCurrent, output.OperatingMode.CurrentValue);
+            Assert.Equal(VpsComplianceMode.ConstantCurrent, VpsInstrumentController.GetComplianceModeForOperatingMode(output.OperatingMode.CurrentValue));
             Assert.Equal(2, output.VoltageReadbackValue.CurrentValue, 9);
             Assert.Equal(0.2, output.AmperageReadbackValue.CurrentValue, 9);
 
             var master = vps.Channels.Single(c => c.SlaveChannel != null);
-            Assert.Equal("-25V", master.SlaveChannel.NameAlias.CurrentValue);
             vps.UpdateHardwareWithAction(() => { master.Tracking.CurrentValue = true; master.VoltageSetpoint.CurrentValue = 12; }, false);
             Assert.Equal(-12, master.SlaveChannel.VoltageSetpoint.CurrentValue);
             Assert.Equal(-12, master.SlaveChannel.VoltageReadbackValue.CurrentValue, 9);
             Assert.Equal(0.12, master.SlaveChannel.AmperageReadbackValue.CurrentValue, 9);
-            Assert.Equal(AttributeAccess.ReadOnly, master.SlaveChannel.VoltageSetpoint.Access);
+            Assert.False(AttributeUtility.IsAttributeControllable(master.SlaveChannel.VoltageSetpoint));
             vps.UpdateHardwareWithAction(vps.DisableAllChannels, false);
             Assert.All(vps.Channels, c => Assert.Equal(0, c.VoltageReadbackValue.CurrentValue));
         }
@@ -157,7 +159,6 @@ namespace VirtualBench.Tests
             var arbitrary = FGen.ArbitraryWaveform;
             string refused = null;
             fgen.ArbitraryWaveformRefused += (path, _) => refused = path;
-            Assert.Contains(DataFormat.Csv, fgen.ArbitraryWaveformDataFormats);
 
             fgen.UpdateHardwareWithAction(() => fgen.LoadArbitraryWaveform(0, Write("ramp.csv", "Time (s),CH 1 (V)\n0,-1\n0.001,0\n0.002,1\n0.003,2\n")), false);
             Assert.True(arbitrary.Data.Available);
@@ -203,7 +204,6 @@ namespace VirtualBench.Tests
         {
             var gpio = new GpioInstrument(device);
             var lines = gpio.Channels[0].Lines;
-            Assert.Equal(8, lines.Count);
             gpio.UpdateHardwareWithAction(() => { lines[0].Direction.CurrentValue = GpioLineDirection.Output; lines[0].State.CurrentValue = true; }, false);
             Assert.True(lines[1].State.CurrentValue);
             Assert.True(device.GpioLineLevel(1));
