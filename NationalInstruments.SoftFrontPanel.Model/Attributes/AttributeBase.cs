@@ -17,6 +17,7 @@ namespace NationalInstruments.SoftFrontPanel.Model
         protected AttributeBase(Action<IAttribute> changed)
         {
             this.changed = changed;
+            (changed?.Target as Instrument)?.Own(this);
         }
 
         public bool Available

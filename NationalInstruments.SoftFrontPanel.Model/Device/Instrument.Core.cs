@@ -12,13 +12,15 @@ namespace NationalInstruments.SoftFrontPanel.Model
     {
         /// <summary>
         /// The device starts: the settings are written to the hardware and the state observer is told that the
-        /// configuration is read. An instrument that acquires overrides this to start acquiring (calling the base).
+        /// configuration is read (the first time, then all attributes). An instrument that acquires overrides this
+        /// to start acquiring (calling the base).
         /// </summary>
         internal virtual void OnDeviceStart()
         {
             UpdateHardwareWithAction(() => { });
             StateObserver?.OnStart(this);
             StateObserver?.OnQueryConfiguration(this);
+            TellConfigurationOnce();
         }
 
         internal virtual void OnDeviceStop() => StateObserver?.OnStop(this);

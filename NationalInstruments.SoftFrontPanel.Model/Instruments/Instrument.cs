@@ -14,6 +14,8 @@ namespace NationalInstruments.SoftFrontPanel.Model
     public abstract partial class Instrument : IInstrument
     {
         private readonly List<IAttribute> changedAttributes = new List<IAttribute>();
+        private readonly List<IAttribute> ownAttributes = new List<IAttribute>();
+        private bool configurationTold;
         private SynchronizationContext context;
         private IInstrumentAttributeObserver attributeObserver;
         private int batchDepth;
@@ -90,6 +92,22 @@ namespace NationalInstruments.SoftFrontPanel.Model
         {
             IsErrored = true;
             StateObserver?.OnError(this);
+        }
+
+        /// <summary>Keeps an attribute whose callback is <see cref="OnAttributeChanged"/>.</summary>
+        internal void Own(IAttribute attribute) => ownAttributes.Add(attribute);
+
+        /// <summary>
+        /// Tells, the first time, all attributes as changed so that the observer shows the whole configuration;
+        /// unavailable ones first, so that a control shared by several attributes ends with the available one.
+        /// </summary>
+        private void TellConfigurationOnce()
+        {
+            if (!configurationTold)
+            {
+                configurationTold = true;
+                InBatch(() => ownAttributes.OrderBy(attribute => attribute.Available).ToList().ForEach(OnAttributeChanged));
+            }
         }
 
         /// <summary>The callback of the attributes of this instrument and of its channels.</summary>

@@ -48,6 +48,19 @@ namespace VirtualBench.Tests
         }
 
         [Fact]
+        public void FirstStartTellsAllAttributesTheUnavailableFirst()
+        {
+            instrument.UpdateHardwareWithAction(() => instrument.Level.Available = false);
+            instrument.Batches.Clear();
+            instrument.OnDeviceStart();
+            instrument.OnDeviceStart();
+            var batch = Assert.Single(instrument.Batches);
+            Assert.Equal(instrument.Level, batch[0]);
+            Assert.Contains(instrument.Channel.Enabled, batch);
+            Assert.Contains(instrument.InstrumentMode, batch);
+        }
+
+        [Fact]
         public void ObserverIsNotToldWhenNothingChanged()
         {
             instrument.UpdateHardwareWithAction(() => instrument.Level.CurrentValue = 0, false);

@@ -241,7 +241,8 @@ namespace NationalInstruments.SoftFrontPanel.Model
 
         private void ShowAvailable()
         {
-            foreach (var f in functions.Values)
+            // The other types' ranges go first: the user interface hides the range box for an unavailable one.
+            foreach (var f in functions.Values.OrderBy(f => f.Type == measurementType.CurrentValue))
             {
                 bool current = f.Type == measurementType.CurrentValue;
                 f.Requested.Available = current;
