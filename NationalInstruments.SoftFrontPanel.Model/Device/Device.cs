@@ -144,7 +144,7 @@ namespace NationalInstruments.SoftFrontPanel.Model
                 return;
             }
             bool defaults = loadFactoryDefaults || uri == DefaultConfigurationUri;
-            string path = uri == null ? AutosavePath : uri == DefaultConfigurationUri ? null : uri.LocalPath;
+            string path = uri == null ? AutosavePath : uri == DefaultConfigurationUri ? null : DeviceUtility.PathOnHost(uri);
             JsonNode application = null;
             try
             {
@@ -184,8 +184,19 @@ namespace NationalInstruments.SoftFrontPanel.Model
                     window.Top.CurrentValue, window.Left.CurrentValue, window.Height.CurrentValue, window.Width.CurrentValue,
                     window.State.CurrentValue), JsonOptions);
             }
-            Directory.CreateDirectory(Path.GetDirectoryName(path));
-            File.WriteAllText(path, configuration.ToJsonString(JsonOptions));
+            void Write()
+            {
+                Directory.CreateDirectory(Path.GetDirectoryName(path));
+                File.WriteAllText(path, configuration.ToJsonString(JsonOptions));
+            }
+            if (uri == null)
+            {
+                Write();
+            }
+            else
+            {
+                WriteOrReport("The configuration could not be saved", path, Write);
+            }
             DeviceObserver?.OnSaveConfiguration(this, includeApplicationConfiguration);
         }
 
@@ -198,12 +209,17 @@ namespace NationalInstruments.SoftFrontPanel.Model
 
         public void SaveScreenshotToUri(Uri uri)
         {
+            WriteOrReport("The screenshot could not be saved", uri.LocalPath, () => WriteScreenshot(uri));
+            DeviceObserver?.OnExportScreenshot(this);
+        }
+
+        private void WriteScreenshot(Uri uri)
+        {
             using (var image = new MemoryStream())
             {
                 DeviceObserver?.OnGenerateScreenshot(this, image);
                 File.WriteAllBytes(uri.LocalPath, image.ToArray());
             }
-            DeviceObserver?.OnExportScreenshot(this);
         }
 
         /// <summary>Writes the data of <paramref name="instruments"/> as CSV; no other format is supported.</summary>
@@ -213,15 +229,31 @@ namespace NationalInstruments.SoftFrontPanel.Model
             {
                 throw new NotSupportedException($"Data cannot be exported as {format}.");
             }
-            using (var writer = new StreamWriter(uri.LocalPath))
+            WriteOrReport("The data could not be exported", uri.LocalPath, () =>
             {
-                writer.WriteLine("Instrument,Name,Value");
-                foreach (var instrument in instruments.OfType<Instrument>())
+                using (var writer = new StreamWriter(uri.LocalPath))
                 {
-                    instrument.WriteData(writer);
+                    writer.WriteLine("Instrument,Name,Value");
+                    foreach (var instrument in instruments.OfType<Instrument>())
+                    {
+                        instrument.WriteData(writer);
+                    }
                 }
-            }
+            });
             DeviceObserver?.OnExportData(this);
+        }
+
+        /// <summary>Runs <paramref name="write"/>; a file that cannot be written (e.g. open in another program) is told as a notification.</summary>
+        private static void WriteOrReport(string title, string path, Action write)
+        {
+            try
+            {
+                write();
+            }
+            catch (Exception exception) when (exception is IOException || exception is UnauthorizedAccessException)
+            {
+                NotificationCollection.Instance.Add(new Notification(NotificationType.Error, title, $"{path}: {exception.Message}"));
+            }
         }
 
         /// <summary>devfeat sets the device features (network, firmware, storage, calibration, name) here.</summary>

@@ -15,5 +15,19 @@ namespace NationalInstruments.SoftFrontPanel.Model
 
         /// <summary>Returns the file URI of a path on this computer.</summary>
         public static Uri UriFromPathOnHost(string path) => new Uri(Path.GetFullPath(path));
+
+        /// <summary>
+        /// Returns the path on this computer of a file URI; "file://localhost/C:/..." (as the --vbconfig option builds)
+        /// names a file of this computer, not a share.
+        /// </summary>
+        public static string PathOnHost(Uri uri)
+        {
+            if (!uri.IsUnc || !string.Equals(uri.Host, "localhost", StringComparison.OrdinalIgnoreCase))
+            {
+                return uri.LocalPath;
+            }
+            string path = Uri.UnescapeDataString(uri.AbsolutePath);
+            return Path.GetFullPath(Path.DirectorySeparatorChar == '\\' ? path.TrimStart('/') : path);
+        }
     }
 }

@@ -9,7 +9,7 @@ namespace NationalInstruments.SoftFrontPanel.Model
         partial void InitializeDeviceFeatures()
         {
             NameConfiguration = new NameConfiguration(hardware);
-            CaptureManager.Instance.SaveScreenshot = SaveScreenshotToUri;
+            CaptureManager.Instance.SaveScreenshot = WriteScreenshot;
             CaptureManager.Instance.SaveData = uri => DeviceObserver?.OnGenerateData(this, uri);
             if (hardware.IsSimulated)
             {

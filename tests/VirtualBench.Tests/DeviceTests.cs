@@ -112,6 +112,16 @@ namespace VirtualBench.Tests
             device.SaveScreenshotToUri(export);
             Assert.Equal(new byte[] { 1 }, File.ReadAllBytes(export.LocalPath));
             Assert.Equal(new[] { "exported", "screenshot" }, events.TakeLast(2));
+
+            // A file that cannot be written is told, and the device is told the export ended (it restarts).
+            var locked = new Uri(Path.Combine(folder, "missing", "x.csv"));
+            device.ExportDataForInstrumentsWithFormatToUri(new IInstrument[0].AsReadOnly(), DataFormat.Csv, locked);
+            Assert.Equal("exported", events.Last());
+            Assert.Contains(NotificationCollectionTitles(), title => title == "The data could not be exported");
+
+            // --vbconfig names its file file://localhost/<path>.
+            var fromOption = new UriBuilder { Scheme = Uri.UriSchemeFile, Host = "localhost", Path = file.LocalPath }.Uri;
+            Assert.Equal(file.LocalPath, DeviceUtility.PathOnHost(fromOption));
         }
 
         private IDoubleAttribute Frequency => device.FGenInstruments[0].Channels[0].Frequency;
