@@ -115,7 +115,7 @@ namespace NationalInstruments.SoftFrontPanel.Controls
             Content = new ScrollViewer { Content = panel, VerticalScrollBarVisibility = ScrollBarVisibility.Auto };
         }
 
-        /// <summary>Raised when an action button of a notification is clicked, after its action ran.</summary>
+        /// <summary>Raised when an action button of a notification is clicked, before its action runs (the list is still the one shown).</summary>
         public event RoutedEventHandler ActionButtonClick;
 
         public StackPanel ErrorsStackPanel { get; }
@@ -165,8 +165,8 @@ namespace NationalInstruments.SoftFrontPanel.Controls
         private void OnActionButtonClick(object sender, RoutedEventArgs e)
         {
             var namedAction = ((FrameworkElement)sender).DataContext as Model.NamedAction;
-            namedAction?.Action?.Invoke();
             ActionButtonClick?.Invoke(this, e);
+            namedAction?.Action?.Invoke();
         }
     }
 

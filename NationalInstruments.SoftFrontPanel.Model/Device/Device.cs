@@ -144,7 +144,7 @@ namespace NationalInstruments.SoftFrontPanel.Model
                 return;
             }
             bool defaults = loadFactoryDefaults || uri == DefaultConfigurationUri;
-            string path = uri == null ? AutosavePath : uri == DefaultConfigurationUri ? null : uri.LocalPath;
+            string path = uri == null ? AutosavePath : uri == DefaultConfigurationUri ? null : DeviceUtility.PathOnHost(uri);
             JsonNode application = null;
             try
             {
@@ -167,7 +167,7 @@ namespace NationalInstruments.SoftFrontPanel.Model
             {
                 application = null;
                 NotificationCollection.Instance.Add(new Notification(NotificationType.Error,
-                    "The configuration could not be loaded", $"{uri?.LocalPath ?? path}: {exception.Message}"));
+                    "The configuration could not be loaded", $"{path ?? uri?.LocalPath}: {exception.Message}"));
             }
             Start();
             DeviceObserver?.OnLoadConfiguration(this, application != null);

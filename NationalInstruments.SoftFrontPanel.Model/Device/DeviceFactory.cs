@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Threading;
 using NationalInstruments.VirtualBench;
 
 namespace NationalInstruments.SoftFrontPanel.Model
@@ -28,18 +29,34 @@ namespace NationalInstruments.SoftFrontPanel.Model
 
         public IDeviceFactoryObserver Observer { get; set; }
 
-        /// <summary>Makes <paramref name="configurationFolder"/> the folder of the settings and autosaved configurations, and loads the settings.</summary>
+        /// <summary>Makes <paramref name="configurationFolder"/> (created if missing) the folder of the settings, autosaved configurations and crash logs, and loads the settings.</summary>
         public static void LoadInitializationConfigurations(Uri configurationFolder)
         {
             LocalSettings.Folder = configurationFolder.LocalPath;
+            Directory.CreateDirectory(LocalSettings.Folder);
             Personalization.Instance.Load();
         }
 
-        /// <summary>Searches for devices and tells the observer of them; until <see cref="EndSearch"/>, also of changes to the list.</summary>
+        /// <summary>
+        /// Searches for devices and tells the observer of them; until <see cref="EndSearch"/>, also of changes to the list.
+        /// Like a search of the hardware, the first report comes later, posted to the caller's context (if it has one).
+        /// </summary>
         public void BeginSearch()
         {
             searching = true;
-            ReportAvailableDevices();
+            var context = SynchronizationContext.Current;
+            if (context == null)
+            {
+                ReportAvailableDevices();
+                return;
+            }
+            context.Post(_ =>
+            {
+                if (searching)
+                {
+                    ReportAvailableDevices();
+                }
+            }, null);
         }
 
         public void EndSearch()

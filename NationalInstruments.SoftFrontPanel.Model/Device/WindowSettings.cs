@@ -17,7 +17,7 @@ namespace NationalInstruments.SoftFrontPanel.Model
 
         public static WindowSettings Instance { get; } = new WindowSettings();
 
-        /// <summary>Gets the top of the window; NaN until known, as the other bounds.</summary>
+        /// <summary>Gets the top of the window; until known, as the other bounds, <see cref="double.MinValue"/>: off every screen, so the window is centered.</summary>
         public IDoubleAttribute Top => top;
 
         public IDoubleAttribute Left => left;
@@ -37,6 +37,6 @@ namespace NationalInstruments.SoftFrontPanel.Model
             this.state.Update(state);
         }
 
-        private static DoubleAttribute Create() => new DoubleAttribute(null, double.NaN, double.MinValue, double.MaxValue);
+        private static DoubleAttribute Create() => new DoubleAttribute(null, double.MinValue, double.MinValue, double.MaxValue);
     }
 }

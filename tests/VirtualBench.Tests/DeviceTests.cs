@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using NationalInstruments.SoftFrontPanel.Model;
 using Xunit;
 
@@ -33,7 +34,7 @@ namespace VirtualBench.Tests
         [Fact]
         public void SearchReportsTheDevicesAndAChosenOneOpens()
         {
-            DeviceFactory.Instance.BeginSearch();
+            Search();
             Assert.Equal(new[] { "NI VB-8012", "NI VB-8034", "NI VB-8054" },
                 available.Where(information => information.IsSimulated).Select(information => information.ProductType));
             var bench = available.Single(information => !information.IsSimulated && information.IsUsb);
@@ -96,7 +97,7 @@ namespace VirtualBench.Tests
             var file = new Uri(Path.Combine(folder, "a.vbconfig"));
             device.SaveConfigurationToUri(file, false);
             SetFrequency(2500);
-            device.LoadConfigurationFromUri(file, false);
+            device.LoadConfigurationFromUri(new UriBuilder { Scheme = Uri.UriSchemeFile, Host = "localhost", Path = file.LocalPath }.Uri, false);
             Assert.Equal(saved, Frequency.CurrentValue);
             Assert.Equal(new[] { "saved False", "licence", "start", "loaded False" }, events);
 
@@ -114,6 +115,24 @@ namespace VirtualBench.Tests
             Assert.Equal(new[] { "exported", "screenshot" }, events.TakeLast(2));
         }
 
+        [Fact]
+        public void SearchReportsLaterOnTheCallersContext()
+        {
+            var context = new QueueContext();
+            SynchronizationContext.SetSynchronizationContext(context);
+            DeviceFactory.Instance.BeginSearch();
+            Assert.Null(available);
+            context.Run();
+            Assert.Equal(3, available.Count(information => information.IsSimulated));
+        }
+
+        /// <summary>Searches with no context, so the devices are reported at once.</summary>
+        private static void Search()
+        {
+            SynchronizationContext.SetSynchronizationContext(null);
+            DeviceFactory.Instance.BeginSearch();
+        }
+
         private IDoubleAttribute Frequency => device.FGenInstruments[0].Channels[0].Frequency;
 
         private void SetFrequency(double hertz) => device.FGenInstruments[0].UpdateHardwareWithAction(() => Frequency.CurrentValue = hertz);
@@ -128,11 +147,26 @@ namespace VirtualBench.Tests
 
         private void OpenDemoDevice()
         {
-            DeviceFactory.Instance.BeginSearch();
+            Search();
             DeviceFactory.Instance.CreateDevice(available.First(information => information.IsSimulated));
             device.DeviceObserver = this;
             device.Legal.Observer = this;
             events.Clear();
+        }
+
+        private sealed class QueueContext : SynchronizationContext
+        {
+            private readonly Queue<Action> posted = new Queue<Action>();
+
+            public override void Post(SendOrPostCallback callback, object state) => posted.Enqueue(() => callback(state));
+
+            public void Run()
+            {
+                while (posted.Count > 0)
+                {
+                    posted.Dequeue()();
+                }
+            }
         }
 
         private sealed class NotificationRecorder : INotificationCollectionObserver
