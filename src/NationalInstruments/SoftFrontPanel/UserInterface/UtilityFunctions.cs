@@ -20,7 +20,7 @@ namespace NationalInstruments.SoftFrontPanel.UserInterface
     {
         public static void StartProcess(string fileName)
         {
-            NationalInstruments.SoftFrontPanel.Model.CommandUtility.Instance.BeginAction(() => Process.Start(fileName));
+            NationalInstruments.SoftFrontPanel.Model.CommandUtility.Instance.BeginAction(() => Process.Start(new ProcessStartInfo(fileName) { UseShellExecute = true }));
         }
 
         public static void HandleImportCommand(WindowController controller, Window windowToLoad, string filePath, StorageLocation storageLocation)

@@ -899,6 +899,7 @@ namespace NationalInstruments.SoftFrontPanel.UserInterface
         {
             var focusHelpCommand = new KeyBinding(openHelpCommand, Key.F1, ModifierKeys.None);
             window.InputBindings.Add(focusHelpCommand);
+            window.InputBindings.Add(new KeyBinding(debugToolsCommand, Key.D, ModifierKeys.Control | ModifierKeys.Shift));
 
             window.CommandBindings.AddRange(CollectCommands());
 
