@@ -167,7 +167,7 @@ namespace NationalInstruments.SoftFrontPanel.Model
             {
                 application = null;
                 NotificationCollection.Instance.Add(new Notification(NotificationType.Error,
-                    "The configuration could not be loaded", $"{uri?.LocalPath ?? path}: {exception.Message}"));
+                    "The configuration could not be loaded", $"{path ?? uri?.LocalPath}: {exception.Message}"));
             }
             Start();
             DeviceObserver?.OnLoadConfiguration(this, application != null);
