@@ -13,7 +13,6 @@ namespace NationalInstruments.SoftFrontPanel.Model
         Calibrate,
         Continuous,
         Digital,
-        GraphicalMonitor,
         Interactive,
         InteractiveWatch,
         Measure,
@@ -22,7 +21,10 @@ namespace NationalInstruments.SoftFrontPanel.Model
         Online,
         SingleAcquisition,
         Stopped,
-        VirtualInstrument
+        VirtualInstrument,
+
+        /// <summary>The MSO acquires: it is online and its waveforms can be captured as references.</summary>
+        GraphicalMonitor = Online
     }
 
     /// <summary>Told of the life of an instrument.</summary>

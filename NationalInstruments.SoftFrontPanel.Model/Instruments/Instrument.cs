@@ -22,7 +22,7 @@ namespace NationalInstruments.SoftFrontPanel.Model
         {
             Name = new StringAttribute(OnAttributeChanged, name) { Access = AttributeAccess.ReadOnly };
             InstrumentMode = new EnumAttribute<MonitorMode>(OnAttributeChanged, MonitorMode.Local,
-                Enum.GetValues<MonitorMode>().Select(mode => (mode, mode.ToString())).ToArray()) { Access = AttributeAccess.ReadOnly };
+                Enum.GetValues<MonitorMode>().Distinct().Select(mode => (mode, mode.ToString())).ToArray()) { Access = AttributeAccess.ReadOnly };
         }
 
         public StringAttribute Name { get; }

@@ -64,6 +64,8 @@ namespace NationalInstruments.SoftFrontPanel.Model
             InitializeDigital();
             InitializeAnalysis();
             trigger.AnalogChannels = Scope.Channels;
+            trigger.Source.Terminal.SetSupportedValues(trigger.Source.Terminal.SupportedEnumValuePairs.Take(Scope.Channels.Count)
+                .Select(pair => (pair.Key, pair.Value)).ToArray());
             trigger.AnalogSamples = channel => inputRecords[Scope.Channels.IndexOf((MsoAnalogChannel)channel)]?.Samples;
             Scope.AnalogMathChannels = AnalogMathChannels.ToList().AsReadOnly();
             Scope.AnalogFftChannels = AnalogFftChannels.ToList().AsReadOnly();

@@ -134,5 +134,20 @@ namespace VirtualBench.Tests
             Assert.Equal(TimePerDivision.Microseconds500, mso.Timing.TimePerDivision.CurrentValue);
             Assert.False(mso.AutoSetup.CurrentValue);
         }
+
+        [Fact]
+        public void TriggerSourcesFollowTheProductAndTheMathChannelCanBeStoredAsReference()
+        {
+            var small = new MsoInstrument(new VirtualBenchDevice("VB", "2", "VB-8012", true));
+            Assert.Equal(new[] { TriggerTerminalName.Ch1, TriggerTerminalName.Ch2 },
+                ((TriggerSource)small.Trigger.Triggers[0]).Terminal.SupportedEnumValuePairs.Select(pair => pair.Key));
+            Acquire();
+            var math = (MsoAnalogMathChannel)mso.Scope.AnalogMathChannels[0];
+            mso.UpdateHardwareWithAction(() => (math.Enabled.CurrentValue, math.SecondSource.Terminal.CurrentValue) = (true, AnalogChannelName.Channel1));
+            var reference = mso.Scope.AnalogReferenceChannels[0];
+            reference.StoreFromChannel(math.AnalogChannelName, mso);
+            Assert.Equal(AnalogChannelName.Math, reference.SourceChannel.CurrentValue);
+            Assert.Equal("Math", reference.SourceChannelDisplayName.CurrentValue);
+        }
     }
 }

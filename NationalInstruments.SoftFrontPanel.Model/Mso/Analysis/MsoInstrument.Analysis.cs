@@ -36,8 +36,10 @@ namespace NationalInstruments.SoftFrontPanel.Model
             var math = new MsoAnalogMathChannel(OnAttributeChanged, "Math", analysisInputs);
             var fft = new MsoAnalogFftChannel(OnAttributeChanged, "FFT", analysisInputs);
             var xy = new MsoXYChannel(OnAttributeChanged, "XY", analysisInputs);
+            var referenceSources = analysisInputs
+                .Append(new AnalysisInput(math.AnalogChannelName, "Math", math, () => math.Enabled.CurrentValue, () => math.Record)).ToList();
             var references = Enumerable.Range(1, ReferenceChannelCount)
-                .Select(number => new MsoAnalogReferenceChannel(OnAttributeChanged, "Reference " + number, analysisInputs)).ToList();
+                .Select(number => new MsoAnalogReferenceChannel(OnAttributeChanged, "Reference " + number, referenceSources)).ToList();
             AnalogMathChannels = new[] { math };
             AnalogFftChannels = new[] { fft };
             XYChannels = new[] { xy };
@@ -95,7 +97,7 @@ namespace NationalInstruments.SoftFrontPanel.Model
             }
             return terminal switch
             {
-                CursorTerminalName.Math0 => ((AnalysisChannel)AnalogMathChannels[0]).Record,
+                CursorTerminalName.AnalogMath => ((AnalysisChannel)AnalogMathChannels[0]).Record,
                 CursorTerminalName.MathFft => ((AnalysisChannel)AnalogFftChannels[0]).Record,
                 _ => null
             };
@@ -119,7 +121,7 @@ namespace NationalInstruments.SoftFrontPanel.Model
             }
             if (((AnalysisChannel)AnalogMathChannels[0]).Enabled.CurrentValue)
             {
-                yield return CursorTerminalName.Math0;
+                yield return CursorTerminalName.AnalogMath;
             }
             if (((AnalysisChannel)AnalogFftChannels[0]).Enabled.CurrentValue)
             {

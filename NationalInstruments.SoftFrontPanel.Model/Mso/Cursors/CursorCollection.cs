@@ -92,7 +92,7 @@ namespace NationalInstruments.SoftFrontPanel.Model
             Changed = changed;
             this.records = records;
             this.enabledTerminals = enabledTerminals;
-            var analogMath = Analog.Concat(References).Append(CursorTerminalName.Math0);
+            var analogMath = Analog.Concat(References).Append(CursorTerminalName.AnalogMath);
             groups = new Dictionary<CursorType, CursorGroup>
             {
                 { CursorType.Time, new CursorGroup(this, CursorType.Time, analogMath.Append(CursorTerminalName.MathFft).Concat(Digital).ToArray()) },
@@ -134,10 +134,10 @@ namespace NationalInstruments.SoftFrontPanel.Model
         {
             >= CursorTerminalName.Analog0 and <= CursorTerminalName.Analog3 => "Channel " + (terminal - CursorTerminalName.Analog0 + 1),
             >= CursorTerminalName.Reference0 and <= CursorTerminalName.Reference3 => "Reference " + (terminal - CursorTerminalName.Reference0 + 1),
-            CursorTerminalName.Math0 => "Math",
+            CursorTerminalName.AnalogMath => "Math",
             CursorTerminalName.MathFft => "FFT",
-            >= CursorTerminalName.DigitalChannel0 and <= CursorTerminalName.DigitalChannel7 => "D" + (terminal - CursorTerminalName.DigitalChannel0),
             CursorTerminalName.SoftwareBus => "Bus",
+            >= CursorTerminalName.DigitalChannel0 and <= CursorTerminalName.DigitalChannel6 => "D" + (terminal - CursorTerminalName.DigitalChannel0),
             _ => terminal.ToString()
         };
 

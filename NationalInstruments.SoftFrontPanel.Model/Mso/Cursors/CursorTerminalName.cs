@@ -2,7 +2,8 @@ namespace NationalInstruments.SoftFrontPanel.Model
 {
     /// <summary>
     /// What a cursor is placed on. Analog channels come first, in order (the value is the channel index);
-    /// reference and XY channels are consecutive from their first member.
+    /// reference and XY channels are consecutive from their first member. The math channel is Math1, the FFT
+    /// Math2 and a software bus DigitalChannel7, so that the user interface's tables by terminal hold them.
     /// </summary>
     public enum CursorTerminalName
     {
@@ -17,7 +18,6 @@ namespace NationalInstruments.SoftFrontPanel.Model
         Math0,
         Math1,
         Math2,
-        MathFft,
         XYChannel1,
         DigitalChannel0,
         DigitalChannel1,
@@ -27,8 +27,6 @@ namespace NationalInstruments.SoftFrontPanel.Model
         DigitalChannel5,
         DigitalChannel6,
         DigitalChannel7,
-        DigitalBus,
-        SoftwareBus,
         PortZero,
         PortOne,
         PortTwo,
@@ -61,7 +59,8 @@ namespace NationalInstruments.SoftFrontPanel.Model
         Ref2 = Reference1,
         Ref3 = Reference2,
         Ref4 = Reference3,
-        AnalogMath = Math0,
+        AnalogMath = Math1,
+        MathFft = Math2,
         AnalogFft = MathFft,
 
         /// <summary>The frequency-domain (FFT) terminal.</summary>
@@ -77,6 +76,8 @@ namespace NationalInstruments.SoftFrontPanel.Model
         D4 = DigitalChannel4,
         D5 = DigitalChannel5,
         D6 = DigitalChannel6,
-        D7 = DigitalChannel7
+        D7 = DigitalChannel7,
+        SoftwareBus = DigitalChannel7,
+        DigitalBus = SoftwareBus
     }
 }
