@@ -18,13 +18,13 @@ namespace NationalInstruments.SoftFrontPanel.Model
         Measure,
         MixedSignal,
         Normal,
-        Online,
         SingleAcquisition,
         Stopped,
         VirtualInstrument,
 
-        /// <summary>The MSO acquires: it is online and its waveforms can be captured as references.</summary>
-        GraphicalMonitor = Online
+        /// <summary>The MSO acquires: it is online, shows measurement indicators and its waveforms can be captured as references.</summary>
+        Online = Normal,
+        GraphicalMonitor = Normal
     }
 
     /// <summary>Told of the life of an instrument.</summary>
