@@ -13,16 +13,18 @@ namespace NationalInstruments.SoftFrontPanel.Model
         Calibrate,
         Continuous,
         Digital,
-        GraphicalMonitor,
         Interactive,
         InteractiveWatch,
         Measure,
         MixedSignal,
         Normal,
-        Online,
         SingleAcquisition,
         Stopped,
-        VirtualInstrument
+        VirtualInstrument,
+
+        /// <summary>The MSO acquires: it is online, shows measurement indicators and its waveforms can be captured as references.</summary>
+        Online = Normal,
+        GraphicalMonitor = Normal
     }
 
     /// <summary>Told of the life of an instrument.</summary>
