@@ -7,8 +7,9 @@ using Xunit;
 
 namespace VirtualBench.Tests
 {
-    public sealed class MsoTests : IDisposable
+    public sealed class MsoTests : IDisposable, IInstrumentAttributeObserver
     {
+        private readonly AutoResetEvent shown = new AutoResetEvent(false);
         private readonly VirtualBenchDevice hardware = new VirtualBenchDevice("VB", "1", "VB-8034", true);
         private readonly MsoInstrument mso;
         private readonly MsoAnalogChannel channel;
@@ -22,6 +23,16 @@ namespace VirtualBench.Tests
             mso.Trigger.Run(TriggerState.Stop, TriggerMode.Auto);
             mso.OnDeviceStart();
             channel = mso.Scope.Channels[0];
+            mso.AttributeObserver = this;
+        }
+
+        /// <summary>Told once an acquisition is written whole (the batch ends), not while its attributes change.</summary>
+        public void OnChangeAttributes(IInstrument instrument, System.Collections.ObjectModel.ReadOnlyCollection<IAttribute> attributes)
+        {
+            if (attributes.Contains(channel.Data.Samples))
+            {
+                shown.Set();
+            }
         }
 
         public void Dispose() => mso.OnDeviceClose();
@@ -29,9 +40,9 @@ namespace VirtualBench.Tests
         /// <summary>Runs as the run buttons do until a new waveform is shown.</summary>
         private double[] Acquire(bool single = true)
         {
-            var old = channel.Data.Samples.CurrentValue;
+            shown.Reset();
             mso.UpdateHardwareWithAction(() => mso.Trigger.Run(single ? TriggerState.TriggerOnce : TriggerState.Run, TriggerMode.Auto), true, true, false);
-            Assert.True(SpinWait.SpinUntil(() => channel.Data.Samples.CurrentValue != old, 5000));
+            Assert.True(shown.WaitOne(5000));
             return channel.Data.Samples.CurrentValue;
         }
 
