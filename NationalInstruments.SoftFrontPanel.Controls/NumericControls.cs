@@ -167,15 +167,28 @@ namespace NationalInstruments.SoftFrontPanel.Controls
         {
             double pasted;
             string text = e.DataObject.GetData(DataFormats.UnicodeText) as string;
+            var textBox = e.OriginalSource as TextBox;
+            string message = null;
             if (text == null || !double.TryParse(text.Trim(), NumberStyles.Float, CultureInfo.CurrentCulture, out pasted))
             {
-                e.CancelCommand();
-                ShowWarning(Strings.UnableToPasteText);
+                message = Strings.UnableToPasteText;
+            }
+            else if (textBox != null)
+            {
+                string remaining = textBox.Text.Remove(textBox.SelectionStart, textBox.SelectionLength);
+                message = DigitEntryRules.CountDigits(remaining + text) > MaximumDigits
+                    ? Strings.MaximumDigitsReached
+                    : DigitEntryRules.Check(textBox.Text, textBox.SelectionStart, textBox.SelectionLength, text.Trim(),
+                        Range == null || Range.Minimum < 0, MaximumDigits);
             }
             else if (DigitEntryRules.CountDigits(text) > MaximumDigits)
             {
+                message = Strings.MaximumDigitsReached;
+            }
+            if (message != null)
+            {
                 e.CancelCommand();
-                ShowWarning(Strings.MaximumDigitsReached);
+                ShowWarning(message);
             }
         }
 
@@ -211,33 +224,27 @@ namespace NationalInstruments.SoftFrontPanel.Controls.Numerics
             string remaining = text.Remove(caret, selectionLength);
             foreach (char c in input)
             {
+                string message = null;
                 if (c == '-')
                 {
-                    if (!negativeAllowed)
-                    {
-                        return Strings.NegativeNumbersNotValid;
-                    }
-                    if (remaining.Contains('-'))
-                    {
-                        return Strings.AlreadyContainsMinus;
-                    }
-                    if (caret != 0)
-                    {
-                        return Strings.MinusMustBeAtFront;
-                    }
+                    message = !negativeAllowed ? Strings.NegativeNumbersNotValid
+                        : remaining.Contains('-') ? Strings.AlreadyContainsMinus
+                        : caret != 0 ? Strings.MinusMustBeAtFront
+                        : null;
                 }
                 else if (char.IsDigit(c) && CountDigits(remaining) >= maximumDigits)
                 {
                     string separator = CultureInfo.CurrentCulture.NumberFormat.NumberDecimalSeparator;
                     int decimalIndex = remaining.IndexOf(separator, StringComparison.Ordinal);
-                    if (caret >= remaining.Length)
-                    {
-                        return Strings.CannotAddMoreDigitsPastEnd;
-                    }
-                    return decimalIndex >= 0 && caret > decimalIndex
-                        ? Strings.CannotAddMoreDigitsAfterDecimal
+                    message = caret >= remaining.Length ? Strings.CannotAddMoreDigitsPastEnd
+                        : decimalIndex >= 0 && caret > decimalIndex ? Strings.CannotAddMoreDigitsAfterDecimal
                         : Strings.CannotAddMoreDigitsBeforeDecimal;
                 }
+                if (message != null)
+                {
+                    return message;
+                }
+                remaining = remaining.Insert(caret++, c.ToString());
             }
             return null;
         }
