@@ -150,7 +150,12 @@ namespace NationalInstruments.SoftFrontPanel.Model
             Scope.AcquisitionSettings.ClearAveraging.CurrentValue = true;
         }
 
-        public void UpdateTimeMode(MsoTimeMode timeMode) => DisplaySettings.TimeMode.CurrentValue = timeMode;
+        /// <summary>Sets the time mode; the XY channel is on exactly in XY mode.</summary>
+        public void UpdateTimeMode(MsoTimeMode timeMode)
+        {
+            DisplaySettings.TimeMode.CurrentValue = timeMode;
+            ((AnalysisChannel)XYChannels[0]).Enabled.CurrentValue = DisplaySettings.TimeMode.CurrentValue == MsoTimeMode.XY;
+        }
 
         public void Refresh() => UpdateFromDevice(() =>
         {

@@ -57,7 +57,7 @@ namespace NationalInstruments.SoftFrontPanel.Model
 
         void UpdateHorizontalDivisionsOffset(double divisions);
 
-        /// <summary>Zooms both axes by <paramref name="increment"/> scale steps (positive: in) keeping the given point in place.</summary>
+        /// <summary>Zooms both axes by <paramref name="increment"/> scale steps (negative: in, as the time zoom) keeping the given point in place.</summary>
         void ZoomAroundDivisions(double horizontalDivisions, double verticalDivisions, int increment);
     }
 
@@ -152,7 +152,12 @@ namespace NationalInstruments.SoftFrontPanel.Model
             HorizontalDivisionsOffset = new DoubleAttribute(changed, 0, VerticalDivisionsOffset.Minimum, VerticalDivisionsOffset.Maximum, AttributeUnits.Empty);
         }
 
-        public void UpdateHorizontalDivisionsOffset(double divisions) => HorizontalDivisionsOffset.CurrentValue = divisions;
+        /// <summary>The horizontal offset is the X source's vertical offset (the graph pans from it).</summary>
+        public void UpdateHorizontalDivisionsOffset(double divisions)
+        {
+            XSource.Channel.UpdateVerticalDivisionsOffset(divisions);
+            HorizontalDivisionsOffset.CurrentValue = XSource.Channel.VerticalDivisionsOffset.CurrentValue;
+        }
 
         public void ZoomAroundDivisions(double horizontalDivisions, double verticalDivisions, int increment)
         {
@@ -166,15 +171,16 @@ namespace NationalInstruments.SoftFrontPanel.Model
 
         protected override void OnComputed()
         {
+            HorizontalDivisionsOffset.Update(XSource.Channel.VerticalDivisionsOffset.CurrentValue);
             xValues.Update(Pairs.Select(pair => pair.X).ToArray());
             yValues.Update(Pairs.Select(pair => pair.Y).ToArray());
         }
 
-        /// <summary>The supported scale <paramref name="increment"/> steps finer (positive) or coarser than the current one.</summary>
+        /// <summary>The supported scale <paramref name="increment"/> steps coarser (positive) or finer than the current one.</summary>
         private static VoltsPerDivision Step(EnumAttribute<VoltsPerDivision> scale, int increment)
         {
             var scales = scale.SupportedEnumValuePairs.Select(pair => pair.Key).ToList();
-            return scales[Math.Clamp(scales.IndexOf(scale.CurrentValue) - increment, 0, scales.Count - 1)];
+            return scales[Math.Clamp(scales.IndexOf(scale.CurrentValue) + increment, 0, scales.Count - 1)];
         }
     }
 
