@@ -127,6 +127,13 @@ namespace NationalInstruments.SoftFrontPanel.Model
             {
                 yield return CursorTerminalName.MathFft;
             }
+            if (LogicAnalyzer.Enabled.CurrentValue)
+            {
+                foreach (var terminal in Model.CursorCollection.Digital.Where(terminal => terminal != CursorTerminalName.SoftwareBus || LogicAnalyzer.SoftwareBuses.Count > 0))
+                {
+                    yield return terminal;
+                }
+            }
         }
     }
 }

@@ -75,10 +75,11 @@ namespace NationalInstruments.SoftFrontPanel.Model
         private static readonly CursorTerminalName[] Analog = { CursorTerminalName.Analog0, CursorTerminalName.Analog1, CursorTerminalName.Analog2, CursorTerminalName.Analog3 };
         private static readonly CursorTerminalName[] References = { CursorTerminalName.Reference0, CursorTerminalName.Reference1, CursorTerminalName.Reference2, CursorTerminalName.Reference3 };
 
-        private static readonly CursorTerminalName[] Digital =
+        /// <summary>The digital terminals of a time cursor: the ports of the logic analyzer and the software buses.</summary>
+        internal static readonly CursorTerminalName[] Digital =
         {
-            CursorTerminalName.DigitalChannel0, CursorTerminalName.DigitalChannel1, CursorTerminalName.DigitalChannel2, CursorTerminalName.DigitalChannel3,
-            CursorTerminalName.DigitalChannel4, CursorTerminalName.DigitalChannel5, CursorTerminalName.DigitalChannel6, CursorTerminalName.SoftwareBus
+            CursorTerminalName.PortZero, CursorTerminalName.PortOne, CursorTerminalName.PortTwo, CursorTerminalName.PortThree,
+            CursorTerminalName.LogicAnalyzerClocks, CursorTerminalName.SoftwareBus
         };
 
         private readonly Func<CursorTerminalName, AnalysisRecord> records;
@@ -95,7 +96,7 @@ namespace NationalInstruments.SoftFrontPanel.Model
             var analogMath = Analog.Concat(References).Append(CursorTerminalName.AnalogMath);
             groups = new Dictionary<CursorType, CursorGroup>
             {
-                { CursorType.Time, new CursorGroup(this, CursorType.Time, analogMath.Append(CursorTerminalName.MathFft).Concat(Digital).ToArray()) },
+                { CursorType.Time, new CursorGroup(this, CursorType.Time, Analog.Concat(Digital).ToArray()) },
                 { CursorType.Voltage, new CursorGroup(this, CursorType.Voltage, analogMath.ToArray()) },
                 { CursorType.Track, new CursorGroup(this, CursorType.Track, analogMath.Append(CursorTerminalName.MathFft).ToArray()) },
                 { CursorType.Manual, new CursorGroup(this, CursorType.Manual, analogMath.Append(CursorTerminalName.MathFft).ToArray()) }
@@ -137,7 +138,8 @@ namespace NationalInstruments.SoftFrontPanel.Model
             CursorTerminalName.AnalogMath => "Math",
             CursorTerminalName.MathFft => "FFT",
             CursorTerminalName.SoftwareBus => "Bus",
-            >= CursorTerminalName.DigitalChannel0 and <= CursorTerminalName.DigitalChannel6 => "D" + (terminal - CursorTerminalName.DigitalChannel0),
+            >= CursorTerminalName.PortZero and <= CursorTerminalName.PortThree => $"DIO{(terminal - CursorTerminalName.PortZero) * 8 + 7}-DIO{(terminal - CursorTerminalName.PortZero) * 8}",
+            CursorTerminalName.LogicAnalyzerClocks => "DIO33-DIO32",
             _ => terminal.ToString()
         };
 

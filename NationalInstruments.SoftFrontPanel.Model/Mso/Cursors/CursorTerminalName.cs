@@ -27,13 +27,6 @@ namespace NationalInstruments.SoftFrontPanel.Model
         DigitalChannel5,
         DigitalChannel6,
         DigitalChannel7,
-        PortZero,
-        PortOne,
-        PortTwo,
-        PortThree,
-        LogicAnalyzerClocks,
-        LogicAnalyzerGeneralPurposeInputOutput,
-        LogicAnalyzerMisc,
         AuxiliaryName,
         CalibrationName,
         Ext,
@@ -78,6 +71,13 @@ namespace NationalInstruments.SoftFrontPanel.Model
         D6 = DigitalChannel6,
         D7 = DigitalChannel7,
         SoftwareBus = DigitalChannel7,
+        PortZero = DigitalChannel0,
+        PortOne = DigitalChannel1,
+        PortTwo = DigitalChannel2,
+        PortThree = DigitalChannel3,
+        LogicAnalyzerClocks = DigitalChannel4,
+        LogicAnalyzerGeneralPurposeInputOutput = DigitalChannel5,
+        LogicAnalyzerMisc = DigitalChannel6,
         DigitalBus = SoftwareBus
     }
 }
