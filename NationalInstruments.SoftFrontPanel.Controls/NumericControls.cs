@@ -120,7 +120,8 @@ namespace NationalInstruments.SoftFrontPanel.Controls
         {
             warning.PlacementTarget = this;
             warningTimer.Tick += (sender, e) => { warningTimer.Stop(); warning.IsOpen = false; };
-            DataObject.AddPastingHandler(this, OnPasting);
+            TextBox.PreviewTextInput += OnTextInput;
+            DataObject.AddPastingHandler(TextBox, OnPasting);
             AddHandler(Keyboard.PreviewKeyDownEvent, new KeyEventHandler(OnPreviewKeyDownForShortcuts), true);
         }
 
@@ -147,44 +148,31 @@ namespace NationalInstruments.SoftFrontPanel.Controls
             ShowWarning(message);
         }
 
-        protected override void OnPreviewTextInput(TextCompositionEventArgs e)
+        private bool NegativeAllowed
         {
-            var textBox = e.OriginalSource as TextBox;
-            if (textBox != null)
+            get { return Range == null || Range.Minimum < 0; }
+        }
+
+        private void OnTextInput(object sender, TextCompositionEventArgs e)
+        {
+            string message = DigitEntryRules.Check(TextBox.Text, TextBox.SelectionStart, TextBox.SelectionLength, e.Text,
+                NegativeAllowed, MaximumDigits);
+            if (message != null)
             {
-                string message = DigitEntryRules.Check(textBox.Text, textBox.SelectionStart, textBox.SelectionLength, e.Text,
-                    Range == null || Range.Minimum < 0, MaximumDigits);
-                if (message != null)
-                {
-                    e.Handled = true;
-                    ShowWarning(message);
-                }
+                e.Handled = true;
+                ShowWarning(message);
             }
-            base.OnPreviewTextInput(e);
         }
 
         private void OnPasting(object sender, DataObjectPastingEventArgs e)
         {
             double pasted;
             string text = e.DataObject.GetData(DataFormats.UnicodeText) as string;
-            var textBox = e.OriginalSource as TextBox;
-            string message = null;
-            if (text == null || !double.TryParse(text.Trim(), NumberStyles.Float, CultureInfo.CurrentCulture, out pasted))
-            {
-                message = Strings.UnableToPasteText;
-            }
-            else if (textBox != null)
-            {
-                string remaining = textBox.Text.Remove(textBox.SelectionStart, textBox.SelectionLength);
-                message = DigitEntryRules.CountDigits(remaining + text) > MaximumDigits
-                    ? Strings.MaximumDigitsReached
-                    : DigitEntryRules.Check(textBox.Text, textBox.SelectionStart, textBox.SelectionLength, text.Trim(),
-                        Range == null || Range.Minimum < 0, MaximumDigits);
-            }
-            else if (DigitEntryRules.CountDigits(text) > MaximumDigits)
-            {
-                message = Strings.MaximumDigitsReached;
-            }
+            string message = text == null || !double.TryParse(text.Trim(), NumberStyles.Float, CultureInfo.CurrentCulture, out pasted)
+                ? Strings.UnableToPasteText
+                : DigitEntryRules.CountDigits(TextBox.Text.Remove(TextBox.SelectionStart, TextBox.SelectionLength) + text) > MaximumDigits
+                ? Strings.MaximumDigitsReached
+                : DigitEntryRules.Check(TextBox.Text, TextBox.SelectionStart, TextBox.SelectionLength, text.Trim(), NegativeAllowed, MaximumDigits);
             if (message != null)
             {
                 e.CancelCommand();
