@@ -24,6 +24,7 @@ namespace NationalInstruments.SoftFrontPanel.Controls
         public ItemPicker()
         {
             DisplayMemberPath = "Value";
+            SelectedValuePath = "Key";
         }
     }
 

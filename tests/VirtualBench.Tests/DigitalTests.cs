@@ -46,6 +46,15 @@ namespace VirtualBench.Tests
         }
 
         [Fact]
+        public void LoadedLineStatesTurnTheLogicAnalyzerOn()
+        {
+            analyzer.Channels[9].Enabled.CurrentValue = true;
+            analyzer.UpdateEnabled();
+            Assert.True(analyzer.Enabled.CurrentValue);
+            Assert.True(analyzer.HardwareBuses[1].Enabled.CurrentValue);
+        }
+
+        [Fact]
         public void DigitalLineMeasuresItsTiming()
         {
             analyzer.ToggleAll();

@@ -207,7 +207,8 @@ namespace NationalInstruments.SoftFrontPanel.Model
             UpdateEnabled();
         }
 
-        private void UpdateEnabled()
+        /// <summary>Turns the logic analyzer and the ports on exactly when a signal is on (also after a configuration is loaded).</summary>
+        internal void UpdateEnabled()
         {
             Enabled.Update(signals.Any(signal => EnabledOf(signal).CurrentValue));
             foreach (MsoHardwareBus port in HardwareBuses)

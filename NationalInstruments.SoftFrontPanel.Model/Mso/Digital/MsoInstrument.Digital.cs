@@ -59,6 +59,7 @@ namespace NationalInstruments.SoftFrontPanel.Model
 
         partial void ApplyDigitalSettings()
         {
+            logicAnalyzer.UpdateEnabled();
             double rate = hardware.ConfigureDigital(logicAnalyzer.Threshold.CurrentValue, logicAnalyzer.SampleRate.CurrentValue,
                 (int)logicAnalyzer.MaximumBufferSize.CurrentValue);
             logicAnalyzer.ActualSampleRate.Update(rate);
