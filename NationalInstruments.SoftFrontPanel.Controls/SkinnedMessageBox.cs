@@ -85,7 +85,7 @@ namespace NationalInstruments.SoftFrontPanel.Controls
                     box.AddButton(cancelButtonContent ?? Strings.No, MessageBoxResult.No, false, true);
                     break;
                 case MessageBoxButton.YesNoCancel:
-                    box.AddButton(Strings.Yes, MessageBoxResult.Yes, true, false);
+                    box.AddButton(okButtonContent ?? Strings.Yes, MessageBoxResult.Yes, true, false);
                     box.AddButton(Strings.No, MessageBoxResult.No, false, false);
                     box.AddButton(cancelButtonContent ?? Strings.Cancel, MessageBoxResult.Cancel, false, true);
                     break;
@@ -100,6 +100,11 @@ namespace NationalInstruments.SoftFrontPanel.Controls
             if (dontDisplayAgain != null && dontDisplayAgain.IsChecked == true)
             {
                 SuppressedMessages.Add(key);
+            }
+            if (box.result == MessageBoxResult.None)
+            {
+                // Closed without a button: the answer of the box's cancel button, as the system message box gives.
+                return button == MessageBoxButton.OK ? MessageBoxResult.OK : button == MessageBoxButton.YesNo ? MessageBoxResult.No : MessageBoxResult.Cancel;
             }
             return box.result;
         }

@@ -1,16 +1,18 @@
 using System;
-using System.ComponentModel;
 using System.Windows;
+using System.Windows.Interop;
 
 namespace NationalInstruments.SoftFrontPanel.Controls
 {
     /// <summary>
     /// Base of the program's dialogs and settings windows. When <see cref="CloseOverride"/> has handlers,
-    /// a close request from the user goes to them instead of closing the window.
+    /// a close request from the user (title bar button, Alt+F4) goes to them instead of closing the window;
+    /// <see cref="Window.Close"/> called by the program always closes it.
     /// </summary>
     public class SettingsWindow : Window
     {
-        private bool closeAllowed;
+        private const int WM_SYSCOMMAND = 0x0112;
+        private const int SC_CLOSE = 0xF060;
 
         /// <param name="owner">The owner window, or null for none.</param>
         public SettingsWindow(Window owner)
@@ -33,26 +35,21 @@ namespace NationalInstruments.SoftFrontPanel.Controls
             set { WindowStyle = value == Visibility.Visible ? WindowStyle.SingleBorderWindow : WindowStyle.None; }
         }
 
-        protected override void OnClosing(CancelEventArgs e)
+        protected override void OnSourceInitialized(EventArgs e)
         {
-            if (CloseOverride != null && !closeAllowed)
+            base.OnSourceInitialized(e);
+            HwndSource.FromHwnd(new WindowInteropHelper(this).Handle)?.AddHook(WndProc);
+        }
+
+        private IntPtr WndProc(IntPtr hwnd, int msg, IntPtr wParam, IntPtr lParam, ref bool handled)
+        {
+            if (msg == WM_SYSCOMMAND && (wParam.ToInt64() & 0xFFF0) == SC_CLOSE && CloseOverride != null)
             {
-                // The handlers decide; they may close the window, which is allowed while they run.
-                e.Cancel = true;
-                Dispatcher.BeginInvoke(new Action(() =>
-                {
-                    closeAllowed = true;
-                    try
-                    {
-                        CloseOverride?.Invoke(this, EventArgs.Empty);
-                    }
-                    finally
-                    {
-                        closeAllowed = false;
-                    }
-                }));
+                // The handlers decide (they may ask the user first, then close the window).
+                handled = true;
+                Dispatcher.BeginInvoke(new Action(() => CloseOverride?.Invoke(this, EventArgs.Empty)));
             }
-            base.OnClosing(e);
+            return IntPtr.Zero;
         }
     }
 
