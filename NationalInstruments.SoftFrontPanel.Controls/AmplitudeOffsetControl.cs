@@ -16,6 +16,7 @@ namespace NationalInstruments.SoftFrontPanel.Controls
         private double amplitude;
         private double offset;
         private bool linked;
+        private Range<double> fullRange = new Range<double>(-1, 1);
         private int dragPart; // 1 upper edge, -1 lower edge, 0 middle
         private double dragStartY;
         private double dragStartOffset;
@@ -26,7 +27,11 @@ namespace NationalInstruments.SoftFrontPanel.Controls
 
         public event EventHandler LinkedChanged;
 
-        public Range<double> FullRange { get; set; } = new Range<double>(-1, 1);
+        public Range<double> FullRange
+        {
+            get { return fullRange; }
+            set { fullRange = value; InvalidateVisual(); }
+        }
 
         public AmplitudeOffsetControlMode Mode { get; set; }
 
@@ -115,8 +120,8 @@ namespace NationalInstruments.SoftFrontPanel.Controls
             double low = dragPart < 0 ? level : offset - amplitude / 2;
             if (linked)
             {
-                // Both edges move symmetrically around the offset.
-                double half = Math.Abs(level - offset);
+                // Both edges move symmetrically around the offset, as far as the nearer end of the range allows.
+                double half = CoerceAmplitude(2 * Math.Abs(level - offset), offset, FullRange) / 2;
                 high = offset + half;
                 low = offset - half;
             }

@@ -20,6 +20,7 @@ namespace NationalInstruments.SoftFrontPanel.Controls
         private IEnumerable<string> lines = new string[0];
         private bool isExpanded;
         private string text;
+        private double signalHeight, lineHeight, linePadding;
 
         public new string Text
         {
@@ -41,13 +42,25 @@ namespace NationalInstruments.SoftFrontPanel.Controls
         }
 
         /// <summary>Height of the bus's own row in pixels.</summary>
-        public double SignalHeight { get; set; }
+        public double SignalHeight
+        {
+            get { return signalHeight; }
+            set { signalHeight = value; UpdateContent(); }
+        }
 
         /// <summary>Height of the row of each line in pixels.</summary>
-        public double LineHeight { get; set; }
+        public double LineHeight
+        {
+            get { return lineHeight; }
+            set { lineHeight = value; UpdateContent(); }
+        }
 
         /// <summary>Space between the rows of the lines in pixels.</summary>
-        public double LinePadding { get; set; }
+        public double LinePadding
+        {
+            get { return linePadding; }
+            set { linePadding = value; UpdateContent(); }
+        }
 
         /// <summary>Keeps the lines shown when the name is set through <see cref="Handle.Text"/>.</summary>
         protected override void OnContentChanged(object oldContent, object newContent)
@@ -63,12 +76,12 @@ namespace NationalInstruments.SoftFrontPanel.Controls
         private void UpdateContent()
         {
             var panel = new StackPanel();
-            panel.Children.Add(new TextBlock { Text = text, Height = SignalHeight > 0 ? SignalHeight : double.NaN, VerticalAlignment = VerticalAlignment.Center });
+            panel.Children.Add(new TextBlock { Text = text, Height = signalHeight > 0 ? signalHeight : double.NaN, VerticalAlignment = VerticalAlignment.Center });
             if (isExpanded)
             {
                 foreach (string line in lines)
                 {
-                    panel.Children.Add(new TextBlock { Text = line, Height = LineHeight > 0 ? LineHeight : double.NaN, Margin = new Thickness(0, LinePadding, 0, 0) });
+                    panel.Children.Add(new TextBlock { Text = line, Height = lineHeight > 0 ? lineHeight : double.NaN, Margin = new Thickness(0, linePadding, 0, 0) });
                 }
             }
             Content = panel;

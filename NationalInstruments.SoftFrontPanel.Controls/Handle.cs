@@ -1,5 +1,6 @@
 using System;
 using System.Windows;
+using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Input;
 using System.Windows.Media;
@@ -19,9 +20,15 @@ namespace NationalInstruments.SoftFrontPanel.Controls
         private Point lastMousePoint;
         private bool dragging;
 
+        private static readonly ControlTemplate DefaultTemplate = CreateTemplate();
+
         public Handle()
         {
             RenderTransform = translate;
+            Template = DefaultTemplate;
+            // Placed from the parent's top left corner by the transform.
+            HorizontalAlignment = HorizontalAlignment.Left;
+            VerticalAlignment = VerticalAlignment.Top;
         }
 
         public event EventHandler ChangeStarted;
@@ -92,22 +99,7 @@ namespace NationalInstruments.SoftFrontPanel.Controls
         /// <summary>Position as a fraction of the parent, 0 at the top or left.</summary>
         public double RelativePosition
         {
-            get
-            {
-                bool vertical = Orientation == LineRendererOrientation.Horizontal;
-                switch (PositionMode)
-                {
-                    case HandlePositionMode.Free:
-                        double size = vertical ? ParentSize.Height : ParentSize.Width;
-                        return size > 0 ? position / size : 0;
-                    case HandlePositionMode.Custom:
-                        double divisions = DivisionInformation == null ? 1
-                            : vertical ? DivisionInformation.VerticalDivisionsOnScreen : DivisionInformation.HorizontalDivisionsOnScreen;
-                        return vertical ? 0.5 - position / divisions : 0.5 + position / divisions;
-                    default:
-                        return vertical ? 0.5 - position : 0.5 + position;
-                }
-            }
+            get { return ToRelative(position); }
         }
 
         public HandleOffScreenVisibility OffScreen
@@ -179,12 +171,15 @@ namespace NationalInstruments.SoftFrontPanel.Controls
                 : vertical ? DivisionInformation.VerticalDivisionsOnScreen : DivisionInformation.HorizontalDivisionsOnScreen;
             double change = PositionMode == HandlePositionMode.Free ? pixels
                 : PositionMode == HandlePositionMode.Custom ? pixels / size * divisions : pixels / size;
-            double oldPosition = position;
-            Position += vertical && PositionMode != HandlePositionMode.Free ? -change : change;
-            if (LockRangeEnds && (RelativePosition < 0 || RelativePosition > 1))
+            double newPosition = position + (vertical && PositionMode != HandlePositionMode.Free ? -change : change);
+            double relative = ToRelative(newPosition);
+            if (LockRangeEnds && (relative < 0 || relative > 1))
             {
-                Position = oldPosition;
+                // Stop at the nearer end: the relative position is linear in the position.
+                double atZero = ToRelative(0), slope = ToRelative(1) - atZero;
+                newPosition = slope == 0 ? position : ((relative < 0 ? 0 : 1) - atZero) / slope;
             }
+            Position = newPosition;
         }
 
         protected override void OnLostMouseCapture(MouseEventArgs e)
@@ -210,6 +205,38 @@ namespace NationalInstruments.SoftFrontPanel.Controls
         {
             base.OnRenderSizeChanged(sizeInfo);
             UpdateTranslateTransform();
+        }
+
+        private static ControlTemplate CreateTemplate()
+        {
+            var border = new FrameworkElementFactory(typeof(Border));
+            border.SetValue(Border.BackgroundProperty, new TemplateBindingExtension(BackgroundProperty));
+            border.SetValue(Border.PaddingProperty, new Thickness(3, 1, 3, 1));
+            border.SetValue(Border.CornerRadiusProperty, new CornerRadius(2));
+            border.SetValue(MinWidthProperty, 10.0);
+            border.SetValue(MinHeightProperty, 10.0);
+            border.AppendChild(new FrameworkElementFactory(typeof(ContentPresenter)));
+            var template = new ControlTemplate(typeof(Handle)) { VisualTree = border };
+            template.Seal();
+            return template;
+        }
+
+        /// <summary>Turns a <see cref="Position"/> value into a fraction of the parent from the top or left.</summary>
+        private double ToRelative(double value)
+        {
+            bool vertical = Orientation == LineRendererOrientation.Horizontal;
+            switch (PositionMode)
+            {
+                case HandlePositionMode.Free:
+                    double size = vertical ? ParentSize.Height : ParentSize.Width;
+                    return size > 0 ? value / size : 0;
+                case HandlePositionMode.Custom:
+                    double divisions = DivisionInformation == null ? 1
+                        : vertical ? DivisionInformation.VerticalDivisionsOnScreen : DivisionInformation.HorizontalDivisionsOnScreen;
+                    return vertical ? 0.5 - value / divisions : 0.5 + value / divisions;
+                default:
+                    return vertical ? 0.5 - value : 0.5 + value;
+            }
         }
 
         private Size ParentSize

@@ -41,7 +41,8 @@ namespace NationalInstruments.SoftFrontPanel.Controls
             set
             {
                 state = value;
-                IsHitTestVisible = value == GpioLineState.Output;
+                // Only outputs can be toggled, by mouse or keyboard.
+                IsHitTestVisible = Focusable = value == GpioLineState.Output;
             }
         }
 
@@ -59,8 +60,10 @@ namespace NationalInstruments.SoftFrontPanel.Controls
         private readonly TextBlock operatingMode = new TextBlock();
         private readonly TextBlock voltageReadback = new TextBlock();
         private readonly TextBlock amperageReadback = new TextBlock();
-        private readonly NumericTextBoxDouble voltageSetpoint = new NumericTextBoxDouble();
-        private readonly NumericTextBoxDouble amperageSetpoint = new NumericTextBoxDouble();
+        // Setpoints the user types or steps; they report only the user's changes.
+        private readonly DigitControl voltageSetpoint = new DigitControl();
+        private readonly DigitControl amperageSetpoint = new DigitControl();
+        private VpsComplianceMode complianceMode;
         private string voltageReadbackText, voltageReadbackUnits, amperageReadbackText, amperageReadbackUnits;
 
         public VpsChannelControl()
@@ -95,10 +98,10 @@ namespace NationalInstruments.SoftFrontPanel.Controls
 
         public VpsComplianceMode OperatingMode
         {
-            get { return (VpsComplianceMode)operatingMode.Tag; }
+            get { return complianceMode; }
             set
             {
-                operatingMode.Tag = value;
+                complianceMode = value;
                 operatingMode.Text = value == VpsComplianceMode.ConstantVoltage ? NationalInstruments.SoftFrontPanel.Resources.Strings.ConstantVoltage
                     : value == VpsComplianceMode.ConstantCurrent ? NationalInstruments.SoftFrontPanel.Resources.Strings.ConstantCurrent : string.Empty;
             }
@@ -142,14 +145,14 @@ namespace NationalInstruments.SoftFrontPanel.Controls
 
         public string VoltageSetpointUnits
         {
-            get { return voltageSetpoint.ToolTip as string; }
-            set { voltageSetpoint.ToolTip = value; }
+            get { return voltageSetpoint.Units; }
+            set { voltageSetpoint.Units = value; }
         }
 
         public string AmperageSetpointUnits
         {
-            get { return amperageSetpoint.ToolTip as string; }
-            set { amperageSetpoint.ToolTip = value; }
+            get { return amperageSetpoint.Units; }
+            set { amperageSetpoint.Units = value; }
         }
 
         public double VoltageSetpointValue

@@ -18,12 +18,13 @@ namespace NationalInstruments.SoftFrontPanel.Controls
     {
     }
 
-    /// <summary>Picks one of a list of key/value items, showing the values.</summary>
+    /// <summary>Picks one of a list of key/value items, showing the values; SelectedValue is the key.</summary>
     public class ItemPicker : ComboBox
     {
         public ItemPicker()
         {
             DisplayMemberPath = "Value";
+            SelectedValuePath = "Key";
         }
     }
 
