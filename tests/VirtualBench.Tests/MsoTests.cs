@@ -27,7 +27,7 @@ namespace VirtualBench.Tests
         }
 
         /// <summary>Told once an acquisition is written whole (the batch ends), not while its attributes change.</summary>
-        public void OnChangeAttributes(IInstrument instrument, System.Collections.ObjectModel.ReadOnlyCollection<IAttribute> attributes)
+        void IInstrumentAttributeObserver.OnChangeAttributes(IInstrument instrument, System.Collections.ObjectModel.ReadOnlyCollection<IAttribute> attributes)
         {
             if (attributes.Contains(channel.Data.Samples))
             {
