@@ -1,3 +1,4 @@
+// Stand-in for the calibration data a connected NI VirtualBench keeps: dates and temperatures of its last calibration.
 using System;
 
 // Stand-in for the calibration data an NI VirtualBench keeps; a simulated device keeps none.

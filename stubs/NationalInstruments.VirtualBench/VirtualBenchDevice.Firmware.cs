@@ -1,3 +1,4 @@
+// Stand-in for the firmware of a connected NI VirtualBench: the image and version it runs, replaced by an update.
 using System;
 using System.IO;
 

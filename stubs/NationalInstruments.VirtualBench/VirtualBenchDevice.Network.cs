@@ -1,3 +1,4 @@
+// Stand-in for the network interfaces of a connected NI VirtualBench: ethernet and wireless settings on loopback addresses.
 using System.Collections.Generic;
 using System.Linq;
 using System.Net;

@@ -1,3 +1,4 @@
+// Stand-in for the file storage of a connected NI VirtualBench: configuration files in a folder of this computer.
 using System;
 using System.Collections.Generic;
 using System.IO;
