@@ -16,7 +16,7 @@ namespace NationalInstruments.SoftFrontPanel.Model
     /// </summary>
     internal sealed partial class Device : IDevice
     {
-        private static readonly JsonSerializerOptions JsonOptions = new JsonSerializerOptions
+        internal static readonly JsonSerializerOptions JsonOptions = new JsonSerializerOptions
         {
             WriteIndented = true,
             NumberHandling = JsonNumberHandling.AllowNamedFloatingPointLiterals,
@@ -267,13 +267,7 @@ namespace NationalInstruments.SoftFrontPanel.Model
             var settings = new JsonObject();
             foreach (var instrument in instruments)
             {
-                var section = new JsonObject();
-                foreach (var setting in instrument.Settings)
-                {
-                    var property = Instrument.ValueProperty(setting.Value);
-                    section[setting.Key] = JsonSerializer.SerializeToNode(property.GetValue(setting.Value), property.PropertyType, JsonOptions);
-                }
-                settings[instrument.Name.CurrentValue] = section;
+                settings[instrument.Name.CurrentValue] = instrument.SaveSettings();
             }
             return settings;
         }
@@ -285,14 +279,7 @@ namespace NationalInstruments.SoftFrontPanel.Model
             {
                 if (settings?[instrument.Name.CurrentValue] is JsonObject section)
                 {
-                    instrument.UpdateHardwareWithAction(() =>
-                    {
-                        foreach (var setting in instrument.Settings.Where(setting => section[setting.Key] != null))
-                        {
-                            var property = Instrument.ValueProperty(setting.Value);
-                            property.SetValue(setting.Value, section[setting.Key].Deserialize(property.PropertyType, JsonOptions));
-                        }
-                    }, false);
+                    instrument.UpdateHardwareWithAction(() => instrument.LoadSettings(section), false);
                 }
             }
         }

@@ -1,4 +1,7 @@
 using System.Collections.Generic;
+using System.Linq;
+using System.Text.Json;
+using System.Text.Json.Nodes;
 
 namespace NationalInstruments.SoftFrontPanel.Model
 {
@@ -15,6 +18,32 @@ namespace NationalInstruments.SoftFrontPanel.Model
         {
             settings[key] = attribute;
             return attribute;
+        }
+
+        /// <summary>Gets the settings as a configuration section; an instrument adds those that are no registered attribute (e.g. objects the user adds).</summary>
+        internal virtual JsonObject SaveSettings() => SaveAttributes(Settings);
+
+        /// <summary>Sets the settings found in a configuration section as the user would.</summary>
+        internal virtual void LoadSettings(JsonObject section) => LoadAttributes(Settings, section);
+
+        internal static JsonObject SaveAttributes(IEnumerable<KeyValuePair<string, IAttribute>> attributes)
+        {
+            var section = new JsonObject();
+            foreach (var (key, attribute) in attributes)
+            {
+                var property = ValueProperty(attribute);
+                section[key] = JsonSerializer.SerializeToNode(property.GetValue(attribute), property.PropertyType, Device.JsonOptions);
+            }
+            return section;
+        }
+
+        internal static void LoadAttributes(IEnumerable<KeyValuePair<string, IAttribute>> attributes, JsonObject section)
+        {
+            foreach (var (key, attribute) in attributes.Where(setting => section[setting.Key] != null))
+            {
+                var property = ValueProperty(attribute);
+                property.SetValue(attribute, section[key].Deserialize(property.PropertyType, Device.JsonOptions));
+            }
         }
     }
 }

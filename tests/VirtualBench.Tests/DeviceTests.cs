@@ -9,7 +9,7 @@ using Xunit;
 
 namespace VirtualBench.Tests
 {
-    public class DeviceTests : IDeviceFactoryObserver, IDeviceObserver, ILegalObserver, IDisposable
+    public class DeviceTests : IDeviceFactoryObserver, IDeviceObserver, ILegalObserver, ILogicAnalyzerObserver, IDisposable
     {
         private readonly string folder = Path.Combine(Path.GetTempPath(), "vb-tests-" + Guid.NewGuid().ToString("N"));
         private readonly List<string> events = new List<string>();
@@ -126,6 +126,39 @@ namespace VirtualBench.Tests
         }
 
         [Fact]
+        public void ConfigurationRestoresTheSoftwareBusesInAFreshDevice()
+        {
+            OpenDemoDevice();
+            var mso = device.MsoInstruments[0];
+            mso.UpdateHardwareWithAction(() =>
+            {
+                mso.LogicAnalyzer.AddSoftwareBus(BusType.I2c);
+                mso.LogicAnalyzer.AddSoftwareBus(BusType.Spi);
+                var spi = (ISpiBus)mso.LogicAnalyzer.SoftwareBuses[1];
+                spi.Clock.Terminal.CurrentValue = DigitalChannelName.Channel5;
+                spi.ChipSelectPolarity.CurrentValue = ChipSelectPolarity.None;
+                spi.WordSizeInBits.CurrentValue = 16;
+                spi.NameAlias.CurrentValue = "flash";
+                ((II2cBus)mso.LogicAnalyzer.SoftwareBuses[0]).AddressDisplayFormat.CurrentValue = DataDisplayFormatType.Decimal;
+            });
+            var file = new Uri(Path.Combine(folder, "buses.vbconfig"));
+            device.SaveConfigurationToUri(file, false);
+            device.Close();
+
+            OpenDemoDevice();
+            var analyzer = device.MsoInstruments[0].LogicAnalyzer;
+            analyzer.AddSoftwareBus(BusType.Parallel);
+            analyzer.Observer = this;
+            answers.Enqueue(true);
+            device.LoadConfigurationFromUri(file, false);
+            Assert.Equal(new[] { "licence", "-Parallel 1", "+I2C 1", "+SPI 1", "start", "loaded False" }, events);
+            var restored = (ISpiBus)analyzer.DigitalSignals[0];
+            Assert.Equal(("flash", DigitalChannelName.Channel5, 16L, false), (restored.NameAlias.CurrentValue, restored.Clock.Terminal.CurrentValue,
+                restored.WordSizeInBits.CurrentValue, restored.ChipSelect.Terminal.Available));
+            Assert.Equal(DataDisplayFormatType.Decimal, analyzer.SoftwareBuses.OfType<II2cBus>().Single().AddressDisplayFormat.CurrentValue);
+        }
+
+        [Fact]
         public void SearchReportsLaterOnTheCallersContext()
         {
             var context = new QueueContext();
@@ -232,5 +265,9 @@ namespace VirtualBench.Tests
         void IDeviceObserver.OnSummonConnectToDeviceDialog(IDevice d) { }
 
         void IDeviceObserver.OnError(IDevice d) => events.Add("device error");
+
+        void ILogicAnalyzerObserver.OnAddSoftwareBus(ILogicAnalyzer l, ISoftwareBus bus) => events.Add("+" + bus.Name.CurrentValue);
+
+        void ILogicAnalyzerObserver.OnRemoveSoftwareBus(ILogicAnalyzer l, ISoftwareBus bus) => events.Add("-" + bus.Name.CurrentValue);
     }
 }

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using NationalInstruments.SoftFrontPanel.SoftwareBuses;
 
 namespace NationalInstruments.SoftFrontPanel.Model
@@ -24,6 +25,11 @@ namespace NationalInstruments.SoftFrontPanel.Model
         IDigitalChannelSource II2cBus.Data => Data;
 
         public override IReadOnlyList<int> Lines => new[] { Clock.Line, Data.Line };
+
+        protected override IEnumerable<KeyValuePair<string, IAttribute>> Settings => base.Settings.Concat(new Dictionary<string, IAttribute>
+        {
+            ["Clock"] = Clock.Terminal, ["Data"] = Data.Terminal, ["AddressDisplayFormat"] = AddressDisplayFormat
+        });
 
         protected override IEnumerable<(long Index, string Text)> DecodeWords(ulong[] samples)
         {

@@ -2,6 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
+using System.Text.Json;
+using System.Text.Json.Nodes;
 
 namespace NationalInstruments.SoftFrontPanel.Model
 {
@@ -128,6 +130,20 @@ namespace NationalInstruments.SoftFrontPanel.Model
                 UpdateEnabled();
                 AreBusesExhausted.Update(false);
                 Observer?.OnRemoveSoftwareBus(this, bus);
+            }
+        }
+
+        /// <summary>Gets the software buses as configuration entries, the top one first.</summary>
+        internal JsonArray SaveBuses() => new JsonArray(signals.OfType<SoftwareBus>().Select(bus => (JsonNode)bus.Save()).ToArray());
+
+        /// <summary>Replaces the software buses by those of a configuration, added as the user adds them (the bottom one first).</summary>
+        internal void LoadBuses(JsonArray buses)
+        {
+            softwareBuses.ToList().ForEach(RemoveSoftwareBus);
+            foreach (var entry in buses.OfType<JsonObject>().Reverse().Take(MaximumSoftwareBuses))
+            {
+                AddSoftwareBus(entry["Type"].Deserialize<BusType>(Device.JsonOptions));
+                softwareBuses[^1].Load(entry);
             }
         }
 

@@ -1,4 +1,5 @@
 using System;
+using System.Text.Json.Nodes;
 using NationalInstruments.VirtualBench;
 
 namespace NationalInstruments.SoftFrontPanel.Model
@@ -6,6 +7,7 @@ namespace NationalInstruments.SoftFrontPanel.Model
     /// <summary>The logic analyzer and the trigger of the MSO.</summary>
     internal sealed partial class MsoInstrument
     {
+        private const string BusesKey = "LogicAnalyzer.Buses";
         private LogicAnalyzer logicAnalyzer;
         private Trigger trigger;
 
@@ -52,6 +54,23 @@ namespace NationalInstruments.SoftFrontPanel.Model
                     Setting($"Trigger.Glitch.{channel.SourceChannel.Name.CurrentValue}", channel.Enabled);
                 }
             }
+        }
+
+        internal override JsonObject SaveSettings()
+        {
+            var section = base.SaveSettings();
+            section[BusesKey] = logicAnalyzer.SaveBuses();
+            return section;
+        }
+
+        /// <summary>Replaces the software buses first: adding a bus sets the lines' states from their history, which the settings then overwrite.</summary>
+        internal override void LoadSettings(JsonObject section)
+        {
+            if (section[BusesKey] is JsonArray buses)
+            {
+                logicAnalyzer.LoadBuses(buses);
+            }
+            base.LoadSettings(section);
         }
 
         /// <summary>Clears the persisted digital traces; the display settings implement it.</summary>

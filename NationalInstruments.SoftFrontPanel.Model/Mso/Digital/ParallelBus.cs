@@ -1,5 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
+using System.Text.Json;
+using System.Text.Json.Nodes;
 
 namespace NationalInstruments.SoftFrontPanel.Model
 {
@@ -16,6 +18,24 @@ namespace NationalInstruments.SoftFrontPanel.Model
         public IParallelBusObserver Observer { get; set; }
 
         public override IReadOnlyList<int> Lines => lines.ToArray();
+
+        internal override JsonObject Save()
+        {
+            var entry = base.Save();
+            entry["Lines"] = new JsonArray(lines.Select(line => (JsonNode)line).ToArray());
+            return entry;
+        }
+
+        internal override void Load(JsonObject entry)
+        {
+            base.Load(entry);
+            if (entry["Lines"] is JsonArray saved)
+            {
+                lines.Clear();
+                lines.AddRange(saved.Deserialize<int[]>(Device.JsonOptions).Where(line => line >= 0 && line < LogicAnalyzer.LineCount).Distinct());
+                Observer?.OnDigitalChannelsChanged(this);
+            }
+        }
 
         public void AddDataChannel(IMsoDigitalChannel channel) => InsertDataChannel(channel, lines.Count);
 

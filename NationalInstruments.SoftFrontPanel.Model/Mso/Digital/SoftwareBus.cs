@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Globalization;
 using System.Linq;
+using System.Text.Json.Nodes;
 
 namespace NationalInstruments.SoftFrontPanel.Model
 {
@@ -73,6 +74,24 @@ namespace NationalInstruments.SoftFrontPanel.Model
 
         public ReadOnlyCollection<IMsoDigitalChannel> DigitalChannels =>
             Lines.Select(line => (IMsoDigitalChannel)Owner.Channels[line]).ToList().AsReadOnly();
+
+        /// <summary>Gets the user's settings of the bus by their configuration keys.</summary>
+        protected virtual IEnumerable<KeyValuePair<string, IAttribute>> Settings => new Dictionary<string, IAttribute>
+        {
+            ["NameAlias"] = NameAlias, ["Enabled"] = Enabled, ["EnabledHistory"] = EnabledHistory, ["Expanded"] = Expanded,
+            ["DataDisplayFormat"] = DataDisplayFormat
+        };
+
+        /// <summary>Gets the bus as a configuration entry: its type and settings.</summary>
+        internal virtual JsonObject Save()
+        {
+            var entry = Instrument.SaveAttributes(Settings);
+            entry["Type"] = BusType.ToString();
+            return entry;
+        }
+
+        /// <summary>Sets the settings of a configuration entry as the user would.</summary>
+        internal virtual void Load(JsonObject entry) => Instrument.LoadAttributes(Settings, entry);
 
         public bool HasSource(IMsoDigitalChannel channel) => DigitalChannels.Contains(channel);
 

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
+using System.Text.Json.Nodes;
 using NationalInstruments.SoftFrontPanel.SoftwareBuses;
 
 namespace NationalInstruments.SoftFrontPanel.Model
@@ -63,6 +64,19 @@ namespace NationalInstruments.SoftFrontPanel.Model
 
         public override IReadOnlyList<int> Lines =>
             HasChipSelect ? new[] { Clock.Line, Data.Line, ChipSelect.Line } : new[] { Clock.Line, Data.Line };
+
+        protected override IEnumerable<KeyValuePair<string, IAttribute>> Settings => base.Settings.Concat(new Dictionary<string, IAttribute>
+        {
+            ["Clock"] = Clock.Terminal, ["Data"] = Data.Terminal, ["ChipSelect"] = ChipSelect.Terminal, ["BitOrder"] = BitOrder,
+            ["ChipSelectPolarity"] = ChipSelectPolarity, ["ClockEdge"] = ClockEdge, ["WordSize"] = WordSizeInBits,
+            ["ChipSelectIdleTime"] = ChipSelectIdleTime
+        });
+
+        internal override void Load(JsonObject entry)
+        {
+            base.Load(entry);
+            OnUpdateChipSelectPolarity();
+        }
 
         public void OnUpdateChipSelectPolarity()
         {
