@@ -98,15 +98,11 @@ namespace NationalInstruments.SoftFrontPanel.Model
     public interface IIntegerArrayAttribute : IAttribute
     {
         long[] CurrentValue { get; set; }
-
-        int Length { get; }
     }
 
     /// <summary>Digital samples; bit n of a sample is the state of line n.</summary>
     public interface IDigitalSampleArrayAttribute : IAttribute
     {
-        ulong[] CurrentValue { get; set; }
-
         int Length { get; }
     }
 }

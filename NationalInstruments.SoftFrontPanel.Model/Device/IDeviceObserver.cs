@@ -11,10 +11,6 @@ namespace NationalInstruments.SoftFrontPanel.Model
 
         void OnClose(IDevice device);
 
-        /// <summary>Chooses which of the configurations to load; returns one of them.</summary>
-        string OnResolveConfigurationConflict(IDevice device, string liveConfiguration, string hostConfiguration,
-            string defaultConfiguration);
-
         void OnLoadConfiguration(IDevice device, bool includesApplicationConfiguration);
 
         void OnSaveConfiguration(IDevice device, bool includesApplicationConfiguration);

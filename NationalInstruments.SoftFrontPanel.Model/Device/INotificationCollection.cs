@@ -2,6 +2,5 @@ namespace NationalInstruments.SoftFrontPanel.Model
 {
     public partial interface INotificationCollection
     {
-        INotificationCollectionObserver Observer { get; set; }
     }
 }

@@ -7,8 +7,6 @@ namespace NationalInstruments.SoftFrontPanel.Model
         void OnAddNotification(INotificationCollection collection, INotification notification,
             ReadOnlyCollection<INotification> allNotifications);
 
-        void OnError(INotificationCollection collection, string message);
-
         void OnUpdateNotifications(INotificationCollection collection, ReadOnlyCollection<INotification> allNotifications);
     }
 }

@@ -55,18 +55,6 @@ namespace NationalInstruments.SoftFrontPanel.Model
 
         public StringAttribute FilePrefix { get; } = new StringAttribute(null, "Capture");
 
-        IBooleanAttribute ICaptureManager.Enabled => Enabled;
-
-        IEnumAttribute<MsoCaptureAction> ICaptureManager.CaptureAction => CaptureAction;
-
-        IEnumAttribute<MsoCaptureSignalSensitivity> ICaptureManager.SignalSensitivity => SignalSensitivity;
-
-        IEnumAttribute<MsoCaptureRequiredStableTime> ICaptureManager.RequiredStableTime => RequiredStableTime;
-
-        IStringAttribute ICaptureManager.OutputFolder => OutputFolder;
-
-        IStringAttribute ICaptureManager.FilePrefix => FilePrefix;
-
         /// <summary>Gets or sets how the device saves a screenshot to a file URI.</summary>
         internal Action<Uri> SaveScreenshot { get; set; }
 

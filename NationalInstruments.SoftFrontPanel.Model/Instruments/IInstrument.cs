@@ -30,16 +30,12 @@ namespace NationalInstruments.SoftFrontPanel.Model
     /// <summary>Told of the life of an instrument.</summary>
     public interface IInstrumentStateObserver
     {
-        void OnInitialize(IInstrument instrument);
-
         void OnStart(IInstrument instrument);
 
         void OnStop(IInstrument instrument);
 
         /// <summary>The instrument has read its configuration from the device.</summary>
         void OnQueryConfiguration(IInstrument instrument);
-
-        void OnUpdateConfiguration(IInstrument instrument);
 
         void OnClose(IInstrument instrument);
 
@@ -49,13 +45,6 @@ namespace NationalInstruments.SoftFrontPanel.Model
         /// <summary>The instrument waits for the device; the observer may let its user interface run.</summary>
         void OnWait(IInstrument instrument);
 
-        void OnExportData(IInstrument instrument);
-
-        void OnLoadConfiguration(IInstrument instrument);
-
-        void OnReset(IInstrument instrument);
-
-        void OnSaveConfiguration(IInstrument instrument);
     }
 
     /// <summary>Told, once per batch, of the attributes of an instrument that changed.</summary>

@@ -185,8 +185,6 @@ namespace VirtualBench.Tests
 
             public void OnAddNotification(INotificationCollection c, INotification n, ReadOnlyCollection<INotification> all) => Titles = all.Select(x => x.Title);
 
-            public void OnError(INotificationCollection c, string message) { }
-
             public void OnUpdateNotifications(INotificationCollection c, ReadOnlyCollection<INotification> all) => Titles = all.Select(x => x.Title);
         }
 
@@ -214,8 +212,6 @@ namespace VirtualBench.Tests
         void IDeviceObserver.OnStop(IDevice d) => events.Add("stop");
 
         void IDeviceObserver.OnClose(IDevice d) => events.Add("close");
-
-        string IDeviceObserver.OnResolveConfigurationConflict(IDevice d, string live, string host, string defaults) => live;
 
         void IDeviceObserver.OnLoadConfiguration(IDevice d, bool application) => events.Add("loaded " + application);
 
