@@ -9,9 +9,6 @@ namespace Microsoft.WindowsAPICodePack.Dialogs
     /// <summary>How a common file dialog was closed.</summary>
     public enum CommonFileDialogResult
     {
-        /// <summary>Not shown yet.</summary>
-        None,
-
         /// <summary>Confirmed.</summary>
         Ok,
 

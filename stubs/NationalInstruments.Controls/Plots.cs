@@ -116,19 +116,6 @@ namespace NationalInstruments.Controls
             get { return AnalogPlot ?? DigitalPlot; }
         }
 
-        /// <summary>Whether the digital plot shows expanded.</summary>
-        public bool IsExpanded
-        {
-            get { return DigitalPlot != null && DigitalPlot.IsExpanded; }
-            set
-            {
-                if (DigitalPlot != null)
-                {
-                    DigitalPlot.IsExpanded = value;
-                }
-            }
-        }
-
         /// <summary>Position in the graph's plots, or -1.</summary>
         public int Index
         {

@@ -36,13 +36,6 @@ namespace NationalInstruments.Controls
         /// <summary>Upper bound.</summary>
         public T Maximum { get; private set; }
 
-        /// <summary>True if <paramref name="value"/> lies within the bounds.</summary>
-        public bool Contains(T value)
-        {
-            var comparer = Comparer<T>.Default;
-            return comparer.Compare(value, Minimum) >= 0 && comparer.Compare(value, Maximum) <= 0;
-        }
-
         /// <inheritdoc/>
         public bool Equals(Range<T> other)
         {
