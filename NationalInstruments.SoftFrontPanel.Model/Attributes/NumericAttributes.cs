@@ -21,7 +21,7 @@ namespace NationalInstruments.SoftFrontPanel.Model
 
         public T Maximum { get; private set; }
 
-        public AttributeUnits Units { get; }
+        public AttributeUnits Units { get; internal set; }
 
         /// <summary>Changes the valid range and clamps the current value into it.</summary>
         public void SetRange(T minimum, T maximum)

@@ -19,8 +19,20 @@ namespace VirtualBench.Tests
             Assert.Equal(0.25e-3, group.DeltaX.CurrentValue, 12);
             Assert.Equal(4000, group.InverseDeltaX.CurrentValue, 6);
             Assert.Equal(1, group.DeltaY.CurrentValue, 3);
+            Assert.Equal(("ms", "\u00b5s", "kHz"), (group.TimeCursor1.Time.FormattedUnits, group.DeltaX.FormattedUnits, group.InverseDeltaX.FormattedUnits));
             group.TimeCursor2.UpdateTime(1e-3);
             Assert.False(group.InverseDeltaX.Available);
+        }
+
+        [Fact]
+        public void FftCursorsReadFrequencies()
+        {
+            var group = Cursors(AnalysisTests.Sine(1e3, 1)).ManualCursorGroup;
+            group.ManualCursor1.UpdateTerminal(CursorTerminalName.MathFft);
+            group.ManualCursor2.UpdateTerminal(CursorTerminalName.MathFft);
+            group.ManualCursor1.UpdateFrequency(1e6);
+            group.ManualCursor2.UpdateFrequency(1.5e6);
+            Assert.Equal(("MHz", "kHz", "\u00b5s"), (group.ManualCursor1.Time.FormattedUnits, group.DeltaX.FormattedUnits, group.InverseDeltaX.FormattedUnits));
         }
 
         [Fact]

@@ -17,9 +17,9 @@ namespace NationalInstruments.SoftFrontPanel.Model
             Second = new MsoCursor(owner, type, 0.75, terminals);
             Cursors = new ICursor[] { First, Second };
             Available = new BooleanAttribute(owner.Changed, true) { Access = AttributeAccess.ReadOnly };
-            deltaX = new DoubleAttribute(owner.Changed, 0, double.MinValue, double.MaxValue, new AttributeUnits("s"));
-            deltaY = new DoubleAttribute(owner.Changed, double.NaN, double.MinValue, double.MaxValue, new AttributeUnits("V"));
-            inverseDeltaX = new DoubleAttribute(owner.Changed, double.NaN, double.MinValue, double.MaxValue, new AttributeUnits("Hz"));
+            deltaX = new DoubleAttribute(owner.Changed, 0, double.MinValue, double.MaxValue, First.Time.Units);
+            deltaY = new DoubleAttribute(owner.Changed, double.NaN, double.MinValue, double.MaxValue, MsoCursor.Units("V"));
+            inverseDeltaX = new DoubleAttribute(owner.Changed, double.NaN, double.MinValue, double.MaxValue, InverseUnits(First.Domain.CurrentValue));
         }
 
         public MsoCursor First { get; }
@@ -57,8 +57,14 @@ namespace NationalInstruments.SoftFrontPanel.Model
             { CursorTerminalName.LogicAnalyzerClocks, 2 }
         };
 
+        /// <summary>Units of 1/ΔX: hertz for times, seconds for frequencies.</summary>
+        private static AttributeUnits InverseUnits(CursorDomain domain) =>
+            MsoCursor.Units(domain == CursorDomain.Frequency ? "s" : domain == CursorDomain.Voltage ? "/V" : "Hz");
+
         internal void UpdateDeltas()
         {
+            deltaX.Units = First.Time.Units;
+            inverseDeltaX.Units = InverseUnits(First.Domain.CurrentValue);
             double dx = Second.Time.CurrentValue - First.Time.CurrentValue;
             double dy = Second.Voltage.CurrentValue - First.Voltage.CurrentValue;
             deltaX.Update(dx);

@@ -29,11 +29,12 @@ namespace NationalInstruments.SoftFrontPanel.Model
             terminal = new EnumAttribute<CursorTerminalName>(changed =>
             {
                 domain.Update(DomainOf(terminal.CurrentValue));
+                time.Units = XUnits(domain.CurrentValue);
                 owner.Changed?.Invoke(changed);
             }, terminals[0], terminals.Select(t => (t, CursorCollection.DisplayName(t))).ToArray());
             enabledTerminals = new EnumArrayAttribute<CursorTerminalName>(owner.Changed);
-            time = new DoubleAttribute(owner.Changed, 0, double.MinValue, double.MaxValue, new AttributeUnits("s"));
-            voltage = new DoubleAttribute(owner.Changed, double.NaN, double.MinValue, double.MaxValue, new AttributeUnits("V"));
+            time = new DoubleAttribute(owner.Changed, 0, double.MinValue, double.MaxValue, XUnits(domain.CurrentValue));
+            voltage = new DoubleAttribute(owner.Changed, double.NaN, double.MinValue, double.MaxValue, Units("V"));
             TerminalId = new StringAttribute(owner.Changed, string.Empty);
         }
 
@@ -41,6 +42,14 @@ namespace NationalInstruments.SoftFrontPanel.Model
 
         /// <summary>Gets the axis the cursor measures along: frequency on the FFT, voltage on the XY channel, else time.</summary>
         public IEnumAttribute<CursorDomain> Domain => domain;
+
+        /// <summary>Units of a cursor value, with the prefixes that scale it for display.</summary>
+        internal static AttributeUnits Units(string symbol) => new AttributeUnits(symbol,
+            MetricPrefix.Pico, MetricPrefix.Nano, MetricPrefix.Micro, MetricPrefix.Milli, MetricPrefix.None, MetricPrefix.Kilo, MetricPrefix.Mega, MetricPrefix.Giga);
+
+        /// <summary>Units of the position along the axis (<see cref="Time"/>): seconds, hertz on the FFT, volts on the XY channel.</summary>
+        internal static AttributeUnits XUnits(CursorDomain domain) =>
+            Units(domain == CursorDomain.Frequency ? "Hz" : domain == CursorDomain.Voltage ? "V" : "s");
 
         private static CursorDomain DomainOf(CursorTerminalName name) =>
             name == CursorTerminalName.Math ? CursorDomain.Frequency
