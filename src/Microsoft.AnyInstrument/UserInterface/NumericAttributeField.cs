@@ -23,13 +23,13 @@ namespace NationalInstruments.SoftFrontPanel.UserInterface
         /// <summary>The value with its units and metric prefix.</summary>
         FormattedValueWithUnits,
 
-        /// <summary>The value as coerced by the device.</summary>
-        CoercedValue,
-
-        /// <summary>The lower bound of the value.</summary>
-        LowerBound,
-
         /// <summary>The unformatted value followed by the units.</summary>
-        UnformattedValueWithUnitExponent
+        UnformattedValueWithUnitExponent,
+
+        /// <summary>The value as coerced into the attribute's range: its current value.</summary>
+        CoercedValue = Value,
+
+        /// <summary>The lower bound of the attribute's range.</summary>
+        LowerBound = Minimum
     }
 }
