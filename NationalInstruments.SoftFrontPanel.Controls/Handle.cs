@@ -47,6 +47,9 @@ namespace NationalInstruments.SoftFrontPanel.Controls
         /// <summary>Side the handle's arrow points to.</summary>
         public ArrowDirection ArrowDirection { get; set; }
 
+        /// <summary>Whether the position grows towards the left or bottom (the trigger position: a longer delay puts the trigger further left).</summary>
+        public bool IsReversed { get; set; }
+
         /// <summary>Whether dragging stops at the ends of the parent instead of moving the handle off screen.</summary>
         public bool LockRangeEnds { get; set; }
 
@@ -96,7 +99,7 @@ namespace NationalInstruments.SoftFrontPanel.Controls
             }
         }
 
-        /// <summary>Position as a fraction of the parent, 0 at the top or left.</summary>
+        /// <summary>Position as a fraction of the parent, 0 at the top or left (at the bottom or right if reversed).</summary>
         public double RelativePosition
         {
             get { return ToRelative(position); }
@@ -122,15 +125,17 @@ namespace NationalInstruments.SoftFrontPanel.Controls
         /// <summary>Moves the handle to its position within the parent's current size.</summary>
         public void UpdateTranslateTransform()
         {
-            double relative = RelativePosition;
+            double relative = ShownRelative(position);
             bool vertical = Orientation == LineRendererOrientation.Horizontal;
-            double size = vertical ? ParentSize.Height : ParentSize.Width;
+            Size parentSize = ParentSize;
+            double size = vertical ? parentSize.Height : parentSize.Width;
             double clamped = Math.Max(0, Math.Min(1, relative)) * size + Offset;
-            if (vertical)
+            // Outside a parent (not yet shown) only the off-screen side is known.
+            if (!parentSize.IsEmpty && vertical)
             {
                 translate.Y = clamped - ActualHeight / 2;
             }
-            else
+            else if (!parentSize.IsEmpty)
             {
                 translate.X = clamped - ActualWidth / 2;
             }
@@ -171,12 +176,12 @@ namespace NationalInstruments.SoftFrontPanel.Controls
                 : vertical ? DivisionInformation.VerticalDivisionsOnScreen : DivisionInformation.HorizontalDivisionsOnScreen;
             double change = PositionMode == HandlePositionMode.Free ? pixels
                 : PositionMode == HandlePositionMode.Custom ? pixels / size * divisions : pixels / size;
-            double newPosition = position + (vertical && PositionMode != HandlePositionMode.Free ? -change : change);
-            double relative = ToRelative(newPosition);
+            double newPosition = position + ((vertical && PositionMode != HandlePositionMode.Free) != IsReversed ? -change : change);
+            double relative = ShownRelative(newPosition);
             if (LockRangeEnds && (relative < 0 || relative > 1))
             {
                 // Stop at the nearer end: the relative position is linear in the position.
-                double atZero = ToRelative(0), slope = ToRelative(1) - atZero;
+                double atZero = ShownRelative(0), slope = ShownRelative(1) - atZero;
                 newPosition = slope == 0 ? position : ((relative < 0 ? 0 : 1) - atZero) / slope;
             }
             Position = newPosition;
@@ -207,6 +212,25 @@ namespace NationalInstruments.SoftFrontPanel.Controls
             UpdateTranslateTransform();
         }
 
+        /// <summary>Follows the size of the parent the handle is placed in.</summary>
+        protected override void OnVisualParentChanged(DependencyObject oldParent)
+        {
+            base.OnVisualParentChanged(oldParent);
+            if (oldParent is FrameworkElement oldElement)
+            {
+                oldElement.SizeChanged -= OnParentSizeChanged;
+            }
+            if (VisualTreeHelper.GetParent(this) is FrameworkElement parent)
+            {
+                parent.SizeChanged += OnParentSizeChanged;
+            }
+        }
+
+        private void OnParentSizeChanged(object sender, SizeChangedEventArgs e)
+        {
+            UpdateTranslateTransform();
+        }
+
         private static ControlTemplate CreateTemplate()
         {
             var border = new FrameworkElementFactory(typeof(Border));
@@ -221,7 +245,13 @@ namespace NationalInstruments.SoftFrontPanel.Controls
             return template;
         }
 
-        /// <summary>Turns a <see cref="Position"/> value into a fraction of the parent from the top or left.</summary>
+        /// <summary>Fraction of the parent from the top or left where <paramref name="value"/> is shown.</summary>
+        private double ShownRelative(double value)
+        {
+            return IsReversed ? 1 - ToRelative(value) : ToRelative(value);
+        }
+
+        /// <summary>Turns a <see cref="Position"/> value into a fraction of the parent from the top or left (from the bottom or right if reversed).</summary>
         private double ToRelative(double value)
         {
             bool vertical = Orientation == LineRendererOrientation.Horizontal;

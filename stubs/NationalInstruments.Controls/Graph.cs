@@ -129,7 +129,7 @@ namespace NationalInstruments.Controls
     {
         private readonly Collection<ICartesianAxis> axes = new Collection<ICartesianAxis>();
         private readonly ObservableCollection<MixedPlot> plots;
-        private readonly ObservableCollection<object> data = new ObservableCollection<object>();
+        private readonly GraphDataCollection data = new GraphDataCollection();
         private readonly ObservableCollection<object> children = new ObservableCollection<object>();
         private readonly DigitalAxis digitalAxis = new DigitalAxis();
 
@@ -153,7 +153,7 @@ namespace NationalInstruments.Controls
         }
 
         /// <summary>Data of the plots, by plot index.</summary>
-        public ObservableCollection<object> Data
+        public GraphDataCollection Data
         {
             get { return data; }
         }
@@ -208,6 +208,24 @@ namespace NationalInstruments.Controls
 
 namespace NationalInstruments.Controls.Graphs
 {
+    /// <summary>The data of a graph's plots; setting an index past the end grows the collection to it.</summary>
+    public sealed class GraphDataCollection : ObservableCollection<object>
+    {
+        /// <summary>Gets or sets the data of the plot at <paramref name="index"/>.</summary>
+        public new object this[int index]
+        {
+            get { return base[index]; }
+            set
+            {
+                while (Count <= index)
+                {
+                    Add(null);
+                }
+                base[index] = value;
+            }
+        }
+    }
+
     /// <summary>The plots of a graph; tells each plot its graph.</summary>
     internal sealed class PlotCollection : ObservableCollection<MixedPlot>
     {

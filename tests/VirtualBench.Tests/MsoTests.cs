@@ -89,6 +89,18 @@ namespace VirtualBench.Tests
         }
 
         [Fact]
+        public void TriggerLevelFromGraphLosesChannelOffset()
+        {
+            var source = (IEdgeTriggerChannelSource)mso.Trigger.Triggers[0];
+            mso.UpdateHardwareWithAction(() =>
+            {
+                channel.UpdateVerticalDivisionsOffset(2);
+                source.UpdateAnalogTriggerLevel(channel.ConvertDivisionsToVolts(3));
+            });
+            Assert.Equal(channel.ConvertDivisionsToVolts(1), source.AnalogTriggerLevel.CurrentValue, 9);
+        }
+
+        [Fact]
         public void NormalModeShowsNothingWithoutTrigger()
         {
             mso.UpdateHardwareWithAction(() => ((IEdgeTriggerChannelSource)mso.Trigger.Triggers[0]).UpdateAnalogTriggerLevel(1.5));

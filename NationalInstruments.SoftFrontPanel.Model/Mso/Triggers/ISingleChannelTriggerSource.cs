@@ -10,6 +10,7 @@ namespace NationalInstruments.SoftFrontPanel.Model
 
         IDoubleAttribute AnalogTriggerLevel { get; }
 
+        /// <summary>Sets the level from one shown on the graph, which includes the channel's vertical offset.</summary>
         void UpdateAnalogTriggerLevel(double level);
 
         /// <summary>Sets the level halfway between the lowest and highest value last acquired on the channel.</summary>

@@ -90,7 +90,8 @@ namespace NationalInstruments.SoftFrontPanel.Model
 
         IDoubleAttribute IPulseWidthTriggerChannelSource.LimitTwo => LimitTwo;
 
-        public void UpdateAnalogTriggerLevel(double level) => AnalogTriggerLevel.CurrentValue = level;
+        public void UpdateAnalogTriggerLevel(double level) => AnalogTriggerLevel.CurrentValue =
+            Channel is IMsoAnalogChannel channel ? level - channel.ConvertDivisionsToVolts(channel.VerticalDivisionsOffset.CurrentValue) : level;
 
         public void CenterAnalogTriggerLevel()
         {
