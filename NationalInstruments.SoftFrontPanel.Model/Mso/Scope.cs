@@ -25,8 +25,9 @@ namespace NationalInstruments.SoftFrontPanel.Model
 
         public ReadOnlyCollection<IMsoAnalogChannel> AnalogChannels { get; }
 
+        /// <summary>Gets the analog, math, FFT and reference channels (the graph stacks their handles by this count).</summary>
         public ReadOnlyCollection<IMsoAnalogChannel> AllChannels =>
-            AnalogChannels.Concat(AnalogMathChannels).Concat(AnalogFftChannels).ToList().AsReadOnly();
+            AnalogChannels.Concat(AnalogMathChannels).Concat(AnalogFftChannels).Concat(AnalogReferenceChannels).ToList().AsReadOnly();
 
         public ReadOnlyCollection<IMsoAnalogMathChannel> AnalogMathChannels { get; internal set; }
 
