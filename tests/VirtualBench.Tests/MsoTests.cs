@@ -5,6 +5,9 @@ using NationalInstruments.SoftFrontPanel.Model;
 using NationalInstruments.VirtualBench;
 using Xunit;
 
+// The model's singletons (smart capture, notifications, settings folder, device factory) are shared: run the tests one class at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace VirtualBench.Tests
 {
     public sealed class MsoTests : IDisposable, IInstrumentAttributeObserver
