@@ -180,9 +180,10 @@ namespace VirtualBench.Tests
             Assert.Equal(new[] { "ramp.csv", "steps.txt" }, arbitrary.AvailableWaveforms.CurrentValue);
             Assert.Equal(3, arbitrary.WaveformSize.CurrentValue);
             var binary = Path.Combine(folder, "codes.bin");
-            File.WriteAllBytes(binary, new byte[] { 0xFF, 0x7F, 0x00, 0x00 });
+            File.WriteAllBytes(binary, new byte[] { 0xFF, 0x7F, 0x01, 0x80 });
             fgen.UpdateHardwareWithAction(() => fgen.LoadArbitraryWaveform(0, binary), false);
             Assert.Equal(1, arbitrary.WaveformSourceMaximum.CurrentValue, 9);
+            Assert.Equal(-1, arbitrary.WaveformSourceMinimum.CurrentValue, 9);
 
             foreach (var bad in new[] { Write("bad.txt", "1 2 three"), Write("empty.csv", "Time,Value\n"), Path.Combine(folder, "missing.txt") })
             {

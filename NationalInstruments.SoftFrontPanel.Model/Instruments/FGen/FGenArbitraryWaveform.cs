@@ -7,9 +7,9 @@ using System.Linq;
 namespace NationalInstruments.SoftFrontPanel.Model
 {
     /// <summary>
-    /// The arbitrary waveform of the function generator, read from a file: decimal text (samples separated by
-    /// spaces, commas or lines), CSV (header lines skipped; time and value columns, or values only) or signed
-    /// 16-bit little-endian binary (full scale is 1 V).
+    /// The arbitrary waveform of the function generator, read from a file by its extension: decimal text (samples
+    /// separated by spaces, commas or lines), CSV (.csv: header lines skipped; time and value columns, or values
+    /// only) or signed 16-bit little-endian binary (.bin: full scale is 1 V).
     /// </summary>
     internal sealed class FGenArbitraryWaveform : IFGenArbitraryWaveform
     {
@@ -180,7 +180,7 @@ namespace NationalInstruments.SoftFrontPanel.Model
             {
                 samples = ReadCsv(File.ReadAllLines(path), out sampleRate);
             }
-            else if (Array.IndexOf(bytes, (byte)0) < 0)
+            else if (!string.Equals(Path.GetExtension(path), ".bin", StringComparison.OrdinalIgnoreCase))
             {
                 samples = File.ReadAllText(path).Split(TextSeparators, StringSplitOptions.RemoveEmptyEntries).Select(Parse).ToArray();
             }
