@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
 using System.IO;
 using System.Linq;
 using NationalInstruments.SoftFrontPanel.Controls;
@@ -9,8 +11,9 @@ using Xunit;
 
 namespace VirtualBench.Tests
 {
-    public class SmallInstrumentTests
+    public class SmallInstrumentTests : IInstrumentAttributeObserver
     {
+        private readonly List<IAttribute> told = new List<IAttribute>();
         private readonly VirtualBenchDevice device = new VirtualBenchDevice("VB8012-Demo", "DEMO8012", "VB-8012", true);
         private readonly VpsInstrument vps;
         private readonly DmmInstrument dmm;
@@ -24,6 +27,8 @@ namespace VirtualBench.Tests
         }
 
         private IDmmChannel Dmm => dmm.Channels[0];
+
+        void IInstrumentAttributeObserver.OnChangeAttributes(IInstrument instrument, ReadOnlyCollection<IAttribute> attributes) => told.AddRange(attributes);
 
         private IFGenChannel FGen => fgen.Channels[0];
 
@@ -89,8 +94,10 @@ namespace VirtualBench.Tests
         public void DmmNullOffsetShowsTheReadingLessTheStoredReference()
         {
             void NullOffset() => dmm.UpdateHardwareWithAction(() => Dmm.UpdateNullOffset(AttributeUtility.NewNullOffsetFromBooleanValue(true)), false);
+            dmm.AttributeObserver = this;
             NullOffset();
             Assert.Equal(DmmNullOffset.Off, Dmm.NullOffset.CurrentValue);
+            Assert.Contains(Dmm.NullOffset, told);
             SetSupply(0, 2, 1);
             Measure(DmmMeasurementType.DCVoltage);
             NullOffset();

@@ -192,6 +192,10 @@ namespace NationalInstruments.SoftFrontPanel.Model
                 Current.Reference.Update(lastReading);
             }
             NullOffset.Update(on ? DmmNullOffset.On : DmmNullOffset.Off);
+            if (nullOffset != NullOffset.CurrentValue)
+            {
+                changed(NullOffset); // refused (no valid reading): the view that asked for it follows the model
+            }
             ShowReading();
         }
 
