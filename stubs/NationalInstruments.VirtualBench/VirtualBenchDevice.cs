@@ -39,8 +39,9 @@ namespace NationalInstruments.VirtualBench
 
         /// <summary>
         /// Finds the demo devices, one of each product, and the connected devices that
-        /// <paramref name="connectedDevicesFile"/> lists, one a line: name, product type, serial number and, for a
-        /// device on USB, "usb" (a '#' starts a comment). A device found again is the same object.
+        /// <paramref name="connectedDevicesFile"/> lists, one a line: name, product type, serial number, for a
+        /// device on USB "usb", and for a device that asks for a log-in its "user:password" (a '#' starts a comment).
+        /// A device found again is the same object.
         /// </summary>
         public static IReadOnlyList<VirtualBenchDevice> Find(string connectedDevicesFile)
         {
@@ -52,7 +53,16 @@ namespace NationalInstruments.VirtualBench
                 if (fields.Length >= 3 && ProductTypes.Contains(fields[1]))
                 {
                     bool usb = fields.Length > 3 && fields[3].Equals("usb", StringComparison.OrdinalIgnoreCase);
-                    devices.Add(Get(fields[2], () => new VirtualBenchDevice(fields[0], fields[2], fields[1], false, usb)));
+                    string[] credentials = fields.Skip(3).FirstOrDefault(field => field.Contains(':'))?.Split(':', 2);
+                    devices.Add(Get(fields[2], () =>
+                    {
+                        var device = new VirtualBenchDevice(fields[0], fields[2], fields[1], false, usb);
+                        if (credentials != null)
+                        {
+                            device.SetCredentials(credentials[0], credentials[1]);
+                        }
+                        return device;
+                    }));
                 }
             }
             return devices;

@@ -56,6 +56,20 @@ namespace VirtualBench.Tests
         }
 
         [Fact]
+        public void ADeviceListedWithCredentialsAsksForThemAndRefusesWrongOnes()
+        {
+            string list = Path.Combine(folder, "ConnectedDevices.txt");
+            File.WriteAllText(list, "Lab VB-8054 FEED0002 admin:right\nOpen VB-8054 FEED0003 usb\n");
+            passwords.Enqueue("wrong");
+            passwords.Enqueue("right");
+            foreach (var listed in VirtualBenchDevice.Find(list).Where(device => !device.IsSimulated))
+            {
+                new EthernetConfiguration(listed) { Observer = this, AuthenticationObserver = this }.UpdateConfiguration();
+            }
+            Assert.Equal(new[] { "authenticate", "authenticate", "updated", "updated" }, events);
+        }
+
+        [Fact]
         public void WirelessJoinsTheNetworkAnotherDeviceHostsWithItsKey()
         {
             var host = new WirelessConfiguration(new VirtualBenchDevice("Host", "FEED0001", "VB-8054", false));
