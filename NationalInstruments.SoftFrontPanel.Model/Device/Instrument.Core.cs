@@ -1,5 +1,6 @@
 using System;
 using System.Collections;
+using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
@@ -27,13 +28,18 @@ namespace NationalInstruments.SoftFrontPanel.Model
 
         internal virtual void OnDeviceClose() => StateObserver?.OnClose(this);
 
+        private readonly Dictionary<string, IAttribute> readings = new Dictionary<string, IAttribute>();
+
+        /// <summary>Registers <paramref name="attribute"/> as a reading the data export writes under <paramref name="key"/>.</summary>
+        protected void Reading(string key, IAttribute attribute) => readings[key] = attribute;
+
         /// <summary>
-        /// Writes the data of the instrument as CSV lines "instrument,name,value"; by default its settings.
-        /// An instrument with acquired data or readings overrides this to add them.
+        /// Writes the data of the instrument as CSV lines "instrument,name,value": its settings, then its readings.
+        /// An instrument with acquired data overrides this to add them.
         /// </summary>
         internal virtual void WriteData(TextWriter writer)
         {
-            foreach (var setting in Settings)
+            foreach (var setting in Settings.Concat(readings))
             {
                 object value = ValueProperty(setting.Value).GetValue(setting.Value);
                 string text = value is IEnumerable items && !(value is string)

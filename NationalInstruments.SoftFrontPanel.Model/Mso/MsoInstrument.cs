@@ -116,14 +116,39 @@ namespace NationalInstruments.SoftFrontPanel.Model
             base.OnDeviceStop();
         }
 
-        /// <summary>Writes the settings, then the samples of each analog channel with data ("CH 1 samples", values separated by ';').</summary>
+        /// <summary>
+        /// Writes the settings, then each trace shown (analog, math, FFT, reference, digital line and bus): the time of
+        /// its first sample (the frequency for the FFT), its sample interval and its samples (separated by ';').
+        /// </summary>
         internal override void WriteData(TextWriter writer)
         {
             base.WriteData(writer);
-            foreach (var channel in Scope.Channels.Where(channel => channel.Data.Samples.Length > 0))
+            var analog = Scope.Channels.Select((channel, i) => (channel.Name.CurrentValue, channel.Enabled.CurrentValue ? inputRecords[i] : null, "s"))
+                .Concat(analysisChannels.Where(channel => !(channel is MsoXYChannel))
+                    .Select(channel => (channel.Name.CurrentValue, channel.Record, channel is MsoAnalogFftChannel ? "Hz" : "s")));
+            foreach (var (name, record, unit) in analog.Where(trace => trace.Item2?.Length > 0))
             {
-                string samples = string.Join(";", channel.Data.Samples.CurrentValue.Select(value => value.ToString("R", CultureInfo.InvariantCulture)));
-                writer.WriteLine(string.Join(",", new[] { Name.CurrentValue, channel.Name.CurrentValue + " samples", samples }.Select(CsvField)));
+                WriteTrace(writer, name, unit, record.StartTime, record.SampleInterval, record.Samples.Select(value => value.ToString("R", CultureInfo.InvariantCulture)));
+            }
+            ulong[] samples = logicAnalyzer.Samples;
+            var digital = logicAnalyzer.Channels.Where(line => line.Enabled.CurrentValue)
+                .Select(line => (line.Name.CurrentValue, samples.Select(sample => (sample >> line.Line) & 1)))
+                .Concat(logicAnalyzer.SoftwareBuses.Cast<SoftwareBus>().Where(bus => bus.Enabled.CurrentValue)
+                    .Select(bus => (bus.Name.CurrentValue, bus.DigitalSamples.CurrentValue.AsEnumerable())));
+            foreach (var (name, values) in digital.Where(_ => samples.Length > 0))
+            {
+                WriteTrace(writer, name, "s", logicAnalyzer.FirstSampleTime, 1 / logicAnalyzer.ActualSampleRate.CurrentValue,
+                    values.Select(value => value.ToString(CultureInfo.InvariantCulture)));
+            }
+        }
+
+        private void WriteTrace(TextWriter writer, string name, string unit, double start, double interval, IEnumerable<string> samples)
+        {
+            var rows = new[] { ($"{name} start ({unit})", start.ToString("R", CultureInfo.InvariantCulture)),
+                ($"{name} interval ({unit})", interval.ToString("R", CultureInfo.InvariantCulture)), (name + " samples", string.Join(";", samples)) };
+            foreach (var (key, value) in rows)
+            {
+                writer.WriteLine(string.Join(",", new[] { Name.CurrentValue, key, value }.Select(CsvField)));
             }
         }
 

@@ -1,4 +1,6 @@
 using System;
+using System.Globalization;
+using System.IO;
 using System.Linq;
 using System.Threading;
 using NationalInstruments.SoftFrontPanel.Model;
@@ -79,6 +81,25 @@ namespace VirtualBench.Tests
             Assert.Equal(TriggerState.Stop, mso.Trigger.TriggerState.CurrentValue);
             Assert.Equal(10001, channel.Data.Samples.Length);
             Assert.Equal(1e7, mso.Scope.SampleRate.CurrentValue);
+        }
+
+        [Fact]
+        public void ExportWritesEachShownTraceWithTheTimeOfItsFirstSampleAndItsInterval()
+        {
+            var fft = (MsoAnalogFftChannel)mso.Scope.AnalogFftChannels[0];
+            var line = mso.LogicAnalyzer.DigitalSignals[8];
+            mso.UpdateHardwareWithAction(() => { fft.Enabled.CurrentValue = true; mso.LogicAnalyzer.SetSignalEnabled(line, true); });
+            Acquire();
+            var writer = new StringWriter();
+            mso.WriteData(writer);
+            string[] lines = writer.ToString().Split(Environment.NewLine);
+            string Row(string name) => lines.Single(row => row.StartsWith($"Mso,{name},")).Substring(name.Length + 5);
+            Assert.Equal(channel.Data.Start.CurrentValue / 1e12, double.Parse(Row("CH 1 start (s)"), CultureInfo.InvariantCulture), 12);
+            Assert.Equal(10001, Row("CH 1 samples").Split(';').Length);
+            Assert.Equal(("0", fft.Record.SampleInterval), (Row("FFT start (Hz)"), double.Parse(Row("FFT interval (Hz)"), CultureInfo.InvariantCulture)));
+            Assert.Equal("1E-08", Row("DIO8 interval (s)"));
+            Assert.Equal(10000, Row("DIO8 samples").Split(';').Length);
+            Assert.DoesNotContain(lines, row => row.StartsWith("Mso,CH 2 s") || row.StartsWith("Mso,Math s"));
         }
 
         [Fact]

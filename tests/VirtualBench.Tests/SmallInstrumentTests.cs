@@ -112,6 +112,20 @@ namespace VirtualBench.Tests
         }
 
         [Fact]
+        public void ExportWritesTheDmmReadingAndTheSupplyReadbacks()
+        {
+            SetSupply(0, 5, 1);
+            Measure(DmmMeasurementType.DCVoltage);
+            var writer = new StringWriter();
+            dmm.WriteData(writer);
+            vps.WriteData(writer);
+            string[] lines = writer.ToString().Split(Environment.NewLine);
+            Assert.Contains("Dmm,Dmm.Reading,5", lines);
+            Assert.Contains("Vps,Vps.+6V.VoltageReadback,5", lines);
+            Assert.Contains("Vps,Vps.+6V.CurrentReadback,0.5", lines);
+        }
+
+        [Fact]
         public void PowerSupplySwitchesToConstantCurrentAndTracks()
         {
             var output = vps.Channels[0];

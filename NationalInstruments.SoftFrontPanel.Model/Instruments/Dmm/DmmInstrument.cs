@@ -29,6 +29,7 @@ namespace NationalInstruments.SoftFrontPanel.Model
             {
                 Setting("Dmm.Range." + type, channel.Requested(type));
             }
+            Reading("Dmm.Reading", channel.MeasurementValue);
         }
 
         public ReadOnlyCollection<IDmmChannel> Channels { get; }

@@ -24,6 +24,8 @@ namespace NationalInstruments.SoftFrontPanel.Model
             {
                 Setting("Vps." + channel.Name.CurrentValue + ".Voltage", channel.VoltageSetpoint);
                 Setting("Vps." + channel.Name.CurrentValue + ".Current", channel.AmperageSetpoint);
+                Reading("Vps." + channel.Name.CurrentValue + ".VoltageReadback", channel.VoltageReadbackValue);
+                Reading("Vps." + channel.Name.CurrentValue + ".CurrentReadback", channel.AmperageReadbackValue);
             }
             Channels = Array.AsReadOnly<IVpsChannel>(channels);
         }

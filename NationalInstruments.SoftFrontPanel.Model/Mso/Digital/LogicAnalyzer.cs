@@ -79,6 +79,9 @@ namespace NationalInstruments.SoftFrontPanel.Model
         /// <summary>Gets or sets the time of the first sample of the record, in seconds from the trigger.</summary>
         public double FirstSampleTime { get; set; }
 
+        /// <summary>Gets the record last taken (bit n of a sample = line n).</summary>
+        internal ulong[] Samples => lastSamples;
+
         /// <summary>Gets or sets the rate of the common timebase that cursors give times in.</summary>
         public double TicksPerSecond { get; set; } = 1e12;
 
