@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
 using System.IO;
 using System.Linq;
 using NationalInstruments.SoftFrontPanel.Controls;
@@ -9,8 +11,9 @@ using Xunit;
 
 namespace VirtualBench.Tests
 {
-    public class SmallInstrumentTests
+    public class SmallInstrumentTests : IInstrumentAttributeObserver
     {
+        private readonly List<IAttribute> told = new List<IAttribute>();
         private readonly VirtualBenchDevice device = new VirtualBenchDevice("VB8012-Demo", "DEMO8012", "VB-8012", true);
         private readonly VpsInstrument vps;
         private readonly DmmInstrument dmm;
@@ -24,6 +27,8 @@ namespace VirtualBench.Tests
         }
 
         private IDmmChannel Dmm => dmm.Channels[0];
+
+        void IInstrumentAttributeObserver.OnChangeAttributes(IInstrument instrument, ReadOnlyCollection<IAttribute> attributes) => told.AddRange(attributes);
 
         private IFGenChannel FGen => fgen.Channels[0];
 
@@ -89,8 +94,10 @@ namespace VirtualBench.Tests
         public void DmmNullOffsetShowsTheReadingLessTheStoredReference()
         {
             void NullOffset() => dmm.UpdateHardwareWithAction(() => Dmm.UpdateNullOffset(AttributeUtility.NewNullOffsetFromBooleanValue(true)), false);
+            dmm.AttributeObserver = this;
             NullOffset();
             Assert.Equal(DmmNullOffset.Off, Dmm.NullOffset.CurrentValue);
+            Assert.Contains(Dmm.NullOffset, told);
             SetSupply(0, 2, 1);
             Measure(DmmMeasurementType.DCVoltage);
             NullOffset();
@@ -102,6 +109,20 @@ namespace VirtualBench.Tests
             Measure(DmmMeasurementType.DCCurrent);
             Assert.Equal(DmmNullOffset.Off, Dmm.NullOffset.CurrentValue);
             Assert.False(Dmm.NullReferenceValue.Available);
+        }
+
+        [Fact]
+        public void ExportWritesTheDmmReadingAndTheSupplyReadbacks()
+        {
+            SetSupply(0, 5, 1);
+            Measure(DmmMeasurementType.DCVoltage);
+            var writer = new StringWriter();
+            dmm.WriteData(writer);
+            vps.WriteData(writer);
+            string[] lines = writer.ToString().Split(Environment.NewLine);
+            Assert.Contains("Dmm,Dmm.Reading,5", lines);
+            Assert.Contains("Vps,Vps.+6V.VoltageReadback,5", lines);
+            Assert.Contains("Vps,Vps.+6V.CurrentReadback,0.5", lines);
         }
 
         [Fact]
@@ -180,9 +201,10 @@ namespace VirtualBench.Tests
             Assert.Equal(new[] { "ramp.csv", "steps.txt" }, arbitrary.AvailableWaveforms.CurrentValue);
             Assert.Equal(3, arbitrary.WaveformSize.CurrentValue);
             var binary = Path.Combine(folder, "codes.bin");
-            File.WriteAllBytes(binary, new byte[] { 0xFF, 0x7F, 0x00, 0x00 });
+            File.WriteAllBytes(binary, new byte[] { 0xFF, 0x7F, 0x01, 0x80 });
             fgen.UpdateHardwareWithAction(() => fgen.LoadArbitraryWaveform(0, binary), false);
             Assert.Equal(1, arbitrary.WaveformSourceMaximum.CurrentValue, 9);
+            Assert.Equal(-1, arbitrary.WaveformSourceMinimum.CurrentValue, 9);
 
             foreach (var bad in new[] { Write("bad.txt", "1 2 three"), Write("empty.csv", "Time,Value\n"), Path.Combine(folder, "missing.txt") })
             {
