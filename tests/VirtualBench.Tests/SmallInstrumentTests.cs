@@ -217,6 +217,13 @@ namespace VirtualBench.Tests
             fgen.UpdateHardwareWithAction(() => arbitrary.ReloadWaveform.CurrentValue = true, false);
             Assert.Equal(7, arbitrary.WaveformSourceMaximum.CurrentValue);
             Assert.False(arbitrary.ReloadWaveform.CurrentValue);
+
+            var other = Directory.CreateTempSubdirectory().FullName + "/other.txt";
+            File.WriteAllText(other, "3");
+            fgen.UpdateHardwareWithAction(() => { fgen.LoadArbitraryWaveform(0, other); fgen.LoadArbitraryWaveform(0, Write("last.txt", "5")); }, false);
+            Assert.Equal(new[] { "ramp.csv", "steps.txt", "codes.bin", "last.txt", "other.txt" }, arbitrary.AvailableWaveforms.CurrentValue);
+            fgen.UpdateHardwareWithAction(() => arbitrary.UpdateOutputWaveform(3), false);
+            Assert.Equal("last.txt", arbitrary.WaveformFileName.CurrentValue);
         }
 
         [Fact]

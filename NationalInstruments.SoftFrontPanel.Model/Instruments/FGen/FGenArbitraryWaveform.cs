@@ -136,7 +136,9 @@ namespace NationalInstruments.SoftFrontPanel.Model
             }
             if (!files.Contains(path))
             {
-                files.Add(path);
+                // after the files of its folder: the list groups them by folder and hands back the position
+                int last = Enumerable.Range(0, files.Count).LastOrDefault(i => GetGroupFromWaveformIndex(i) == Path.GetFileName(Path.GetDirectoryName(path)), -1);
+                files.Insert(last < 0 ? files.Count : last + 1, path);
                 AvailableWaveforms.Update(files.Select(Path.GetFileName).ToArray());
                 OutputIndex.SetRange(0, files.Count - 1);
             }
