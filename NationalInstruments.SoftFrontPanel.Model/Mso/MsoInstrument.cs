@@ -244,6 +244,7 @@ namespace NationalInstruments.SoftFrontPanel.Model
             settings.TriggerChannel = source.CoercedType.CurrentValue == TriggerType.Edge ? (int)source.Terminal.CurrentValue : -1;
             settings.TriggerLevel = source.AnalogTriggerLevel.CurrentValue;
             settings.TriggerRisingEdge = source.Edge.CurrentValue == TriggerEdge.Rising;
+            settings.TriggerHysteresis = source.HysteresisInVolts;
             settings.TriggerDelay = trigger.Delay.CurrentValue;
 
             if (started && trigger.TriggerState.CurrentValue != TriggerState.Stop && timer == null)

@@ -50,6 +50,9 @@ namespace NationalInstruments.VirtualBench
 
         public bool TriggerRisingEdge { get; set; } = true;
 
+        /// <summary>Gets or sets how far in volts the signal must first be on the other side of the level for an edge to count.</summary>
+        public double TriggerHysteresis { get; set; }
+
         /// <summary>Gets or sets the time from the trigger to the centre of the record in seconds.</summary>
         public double TriggerDelay { get; set; }
     }
@@ -109,20 +112,22 @@ namespace NationalInstruments.VirtualBench
             return result;
         }
 
-        /// <summary>The time of the first edge crossing of the trigger level after <paramref name="from"/>; NaN if none.</summary>
+        /// <summary>
+        /// The time of the first edge crossing of the trigger level after <paramref name="from"/> that follows the signal
+        /// having been beyond the hysteresis on the other side; NaN if none.
+        /// </summary>
         private double FindTrigger(MsoSettings s, MsoAnalogInputSettings input, double from, double dt)
         {
             double dc = input.AcCoupled ? Enumerable.Range(0, 1000).Average(i => MsoInput(from + i * dt * 10)) : 0;
             double Level(double t) => (MsoInput(t) - dc) * input.ProbeAttenuation;
-            double previous = Level(from);
+            double sign = s.TriggerRisingEdge ? 1 : -1, previous = Level(from);
+            bool armed = false;
             for (int i = 1; i < TriggerSearchLimit; i++)
             {
                 double t = from + i * dt;
                 double value = Level(t);
-                bool crossed = s.TriggerRisingEdge
-                    ? previous < s.TriggerLevel && value >= s.TriggerLevel
-                    : previous > s.TriggerLevel && value <= s.TriggerLevel;
-                if (crossed)
+                armed |= sign * (previous - s.TriggerLevel) <= -s.TriggerHysteresis;
+                if (armed && sign * (previous - s.TriggerLevel) < 0 && sign * (value - s.TriggerLevel) >= 0)
                 {
                     return t - dt + dt * (s.TriggerLevel - previous) / (value - previous);
                 }

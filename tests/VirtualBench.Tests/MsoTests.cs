@@ -114,6 +114,19 @@ namespace VirtualBench.Tests
         }
 
         [Fact]
+        public void EdgeTriggerUsesTheHysteresisChosen()
+        {
+            // The sine goes 100 mV below a level of -0.9 V: beyond the low hysteresis, not the high one.
+            var source = (IEdgeTriggerChannelSource)mso.Trigger.Triggers[0];
+            mso.UpdateHardwareWithAction(() => (source.AnalogTriggerLevel.CurrentValue, source.EdgeHysteresis.CurrentValue) = (-0.9, TriggerHysteresis.High));
+            Acquire();
+            Assert.Equal(TriggerReason.AutoTriggered, mso.Trigger.TriggerReason.CurrentValue);
+            mso.UpdateHardwareWithAction(() => source.EdgeHysteresis.CurrentValue = TriggerHysteresis.Low);
+            Acquire();
+            Assert.Equal(TriggerReason.Triggered, mso.Trigger.TriggerReason.CurrentValue);
+        }
+
+        [Fact]
         public void PanningMovesTheVisibleSamplesAndTheDelayMovesTheRecord()
         {
             Acquire();
