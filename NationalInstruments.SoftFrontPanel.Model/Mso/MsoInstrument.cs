@@ -392,7 +392,7 @@ namespace NationalInstruments.SoftFrontPanel.Model
 
         /// <summary>
         /// Writes an acquisition into the waveforms (averaged if asked) unless the trigger refuses it (normal mode
-        /// without trigger), then runs the acquisition hooks.
+        /// without trigger), placing a digital trigger at time 0, then runs the acquisition hooks.
         /// </summary>
         private void Show(MsoAcquisition acquisition)
         {
@@ -416,6 +416,13 @@ namespace NationalInstruments.SoftFrontPanel.Model
                     return;
                 }
             }
+            double? digitalTriggerTime = OnDigitalAcquired();
+            if (digitalTriggerTime == null)
+            {
+                CaptureManager.Instance.OnWaitingForTrigger();
+                return;
+            }
+            startTime -= digitalTriggerTime.Value;
 
             var samples = mode == MsoSampleMode.Averaging ? Average(acquisition.Samples, (int)acquisitionSettings.AveragingMode.CurrentValue) : acquisition.Samples;
             int points = samples.Where(s => s != null).Select(s => s.Length / (int)stride).FirstOrDefault();
@@ -434,7 +441,6 @@ namespace NationalInstruments.SoftFrontPanel.Model
             UpdateWindow();
             DisplaySettings.ClearPersistence.Update(false);
             UpdateRates(acquisition.Triggered);
-            OnDigitalAcquired();
             OnAnalysisAcquired();
             ShowAnalysis();
             CaptureManager.Instance.OnAcquired(samples.Where(s => s != null).Select(s => Values(s, stride)).ToList(), DateTime.Now);
@@ -522,8 +528,11 @@ namespace NationalInstruments.SoftFrontPanel.Model
 
         partial void ApplyAnalysisSettings();
 
-        /// <summary>Reads the digital data of the acquisition just shown; digital triggers decide there.</summary>
-        partial void OnDigitalAcquired();
+        /// <summary>
+        /// Reads the digital data of a new acquisition; digital triggers decide there. Returns the time of the trigger
+        /// found in the digital record from the acquisition's time 0 (0 if none), or null when the record is not shown.
+        /// </summary>
+        private partial double? OnDigitalAcquired();
 
         /// <summary>Computes math, FFT, XY, cursors and measurements from the waveforms just shown.</summary>
         partial void OnAnalysisAcquired();

@@ -127,6 +127,25 @@ namespace VirtualBench.Tests
         }
 
         [Fact]
+        public void PatternTriggerShowsOnlyMatchingRecordsOnTheDigitalTimeAxis()
+        {
+            (hardware.FGen.Function, hardware.FGen.Frequency, hardware.FGen.Offset) = (FGenFunction.Square, 50e3, 1);
+            var source = (IPatternTriggerChannelSource)mso.Trigger.Triggers[0];
+            var lines = source.DigitalPattern[1].DigitalPatternChannels; // DIO8 and DIO9 read the 0-2 V square
+            mso.UpdateHardwareWithAction(() => (source.DesiredType.CurrentValue, lines[0].DigitalPatternState.CurrentValue, lines[1].DigitalPatternState.CurrentValue)
+                = (TriggerType.Pattern, DigitalPatternState.ConstantOne, DigitalPatternState.ConstantZero), true, true, false);
+            mso.UpdateHardwareWithAction(() => mso.Trigger.Run(TriggerState.Run, TriggerMode.Normal), true, true, false);
+            Thread.Sleep(300);
+            Assert.Equal((0, TriggerReason.Waiting), (channel.Data.Samples.Length, mso.Trigger.TriggerReason.CurrentValue));
+
+            mso.UpdateHardwareWithAction(() => (lines[0].DigitalPatternState.CurrentValue, lines[1].DigitalPatternState.CurrentValue)
+                = (DigitalPatternState.Rising, DigitalPatternState.DontCare), true, true, false);
+            var samples = Acquire();
+            Assert.Equal(((LogicAnalyzer)mso.LogicAnalyzer).FirstSampleTime * 1e12, channel.Data.Start.CurrentValue, 0);
+            Assert.Equal(2, samples[(int)Math.Round(-channel.Data.Start.CurrentValue / channel.Data.Delta.CurrentValue) + 10], 2);
+        }
+
+        [Fact]
         public void PanningMovesTheVisibleSamplesAndTheDelayMovesTheRecord()
         {
             Acquire();

@@ -88,34 +88,32 @@ namespace NationalInstruments.SoftFrontPanel.Model
         }
 
         /// <summary>
-        /// Reads the digital record of the new acquisition. Digital and immediate triggers are found here (the record
-        /// is then placed so that the trigger is at time 0); a record without trigger in normal mode is not shown.
+        /// Reads the digital record of the new acquisition. Digital and immediate triggers are found here; the record
+        /// is then placed so that a digital trigger is at time 0. A record without trigger in normal mode is not shown.
         /// </summary>
-        partial void OnDigitalAcquired()
+        private partial double? OnDigitalAcquired()
         {
-            UpdateFromDevice(() =>
+            var type = trigger.Source.CoercedType.CurrentValue;
+            bool digitalTrigger = type is TriggerType.Pattern or TriggerType.Glitch or TriggerType.Immediate;
+            if (!logicAnalyzer.Enabled.CurrentValue && !digitalTrigger)
             {
-                var type = trigger.Source.CoercedType.CurrentValue;
-                bool digitalTrigger = type is TriggerType.Pattern or TriggerType.Glitch or TriggerType.Immediate;
-                if (!logicAnalyzer.Enabled.CurrentValue && !digitalTrigger)
+                logicAnalyzer.OnAcquired(Array.Empty<ulong>());
+                return 0;
+            }
+            var samples = hardware.ReadDigitalSamples();
+            double rate = logicAnalyzer.ActualSampleRate.CurrentValue, triggerTime = 0;
+            if (digitalTrigger)
+            {
+                int index = trigger.Source.Find(samples, null, 1 / rate);
+                if (!trigger.OnAcquired(index))
                 {
-                    logicAnalyzer.OnAcquired(Array.Empty<ulong>());
-                    return;
+                    return null;
                 }
-                var samples = hardware.ReadDigitalSamples();
-                double rate = logicAnalyzer.ActualSampleRate.CurrentValue;
-                logicAnalyzer.FirstSampleTime = hardware.DigitalRecordStart;
-                if (digitalTrigger)
-                {
-                    int index = trigger.Source.Find(samples, null, 1 / rate);
-                    if (!trigger.OnAcquired(index))
-                    {
-                        return;
-                    }
-                    logicAnalyzer.FirstSampleTime = -Math.Max(index, 0) / rate;
-                }
-                logicAnalyzer.OnAcquired(logicAnalyzer.Enabled.CurrentValue ? samples : Array.Empty<ulong>());
-            });
+                triggerTime = index >= 0 && type != TriggerType.Immediate ? hardware.DigitalRecordStart + index / rate : 0;
+            }
+            logicAnalyzer.FirstSampleTime = hardware.DigitalRecordStart - triggerTime;
+            logicAnalyzer.OnAcquired(logicAnalyzer.Enabled.CurrentValue ? samples : Array.Empty<ulong>());
+            return triggerTime;
         }
     }
 }
