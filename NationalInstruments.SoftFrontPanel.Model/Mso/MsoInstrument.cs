@@ -492,7 +492,7 @@ namespace NationalInstruments.SoftFrontPanel.Model
         private void UpdateWindow()
         {
             double center = recordCenter - Timing.OffsetSeconds, half = Timing.WindowSize.CurrentValue / 2;
-            trigger.WindowCenter = center;
+            trigger.WindowCenter = -Timing.OffsetSeconds;
             var channels = Scope.Channels.Concat<MsoAnalogChannel>(analysisChannels.Where(channel => !(channel is MsoAnalogFftChannel)));
             foreach (var channel in channels)
             {

@@ -159,6 +159,20 @@ namespace VirtualBench.Tests
         }
 
         [Fact]
+        public void TriggerDelayTypedIsTheTriggerPositionFromTheWindowCentre()
+        {
+            mso.UpdateHardwareWithAction(() => mso.Trigger.UpdateDelay(200e-6), true, true);
+            Acquire();
+            for (int i = 0; i < 2; i++)
+            {
+                mso.UpdateHardwareWithAction(() => mso.Trigger.UpdateDelayIndicatorRelativeToWindowCenter(100e-6), false, false);
+                Acquire();
+                Assert.Equal(100e-6, mso.Trigger.Delay.CurrentValue, 12);
+                Assert.Equal(100e-6, mso.Trigger.DelayIndicatorRelativeToWindowCenter.CurrentValue, 12);
+            }
+        }
+
+        [Fact]
         public void ScaleAndOffsetAreCoercedToWhatTheProbeAllows()
         {
             channel.UpdateVoltsPerDivision(VoltsPerDivision.Volts100);

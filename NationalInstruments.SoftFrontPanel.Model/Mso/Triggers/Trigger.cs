@@ -51,7 +51,7 @@ namespace NationalInstruments.SoftFrontPanel.Model
 
         public IReadOnlyDictionary<TriggerType, string> StringForTriggerType { get; }
 
-        /// <summary>Gets or sets the time of the center of the displayed window, in seconds from the trigger.</summary>
+        /// <summary>Gets or sets the centre of the displayed window, in seconds from the centre of the record (which follows the delay).</summary>
         public double WindowCenter { get; set; }
 
         /// <summary>Gets or sets the analog channels, in the order of <see cref="TriggerTerminalName"/>.</summary>
@@ -88,10 +88,10 @@ namespace NationalInstruments.SoftFrontPanel.Model
         public void UpdateDelayIndicator(double delayInSeconds)
         {
             DelayIndicator.Update(Math.Clamp(delayInSeconds, DelayIndicator.Minimum, DelayIndicator.Maximum));
-            DelayIndicatorRelativeToWindowCenter.Update(DelayIndicator.CurrentValue - WindowCenter);
+            DelayIndicatorRelativeToWindowCenter.Update(DelayIndicator.CurrentValue + WindowCenter);
         }
 
-        public void UpdateDelayIndicatorRelativeToWindowCenter(double delayInSeconds) => UpdateDelay(delayInSeconds + WindowCenter);
+        public void UpdateDelayIndicatorRelativeToWindowCenter(double delayInSeconds) => UpdateDelay(delayInSeconds - WindowCenter);
 
         /// <summary>
         /// Takes the result of a trigger search (-1: not found) for a new record; false when the record must not be
