@@ -221,5 +221,23 @@ namespace VirtualBench.Tests
             Assert.Equal(AnalogChannelName.Math, reference.SourceChannel.CurrentValue);
             Assert.Equal("Math", reference.SourceChannelDisplayName.CurrentValue);
         }
+
+        [Fact]
+        public void XYModeOffersTheManualCursorsOnTheXYChannel()
+        {
+            mso.UpdateHardwareWithAction(() =>
+            {
+                mso.Scope.Channels[1].Enabled.CurrentValue = true;
+                mso.UpdateTimeMode(MsoTimeMode.XY);
+            }, false);
+            Acquire();
+            var cursors = mso.CursorCollection;
+            Assert.Equal((CursorType.Manual, false), (cursors.ActiveCursorType.CurrentValue, cursors.TimeCursorGroup.Available.CurrentValue));
+            var cursor = cursors.ManualCursorGroup.ManualCursor1;
+            Assert.Equal((CursorTerminalName.XYChannel1, "V"), (cursor.Terminal.CurrentValue, cursor.Time.Units.Units));
+            cursor.Reset();
+            Assert.Equal(-0.5, cursor.Time.CurrentValue, 2);
+            Assert.Equal(-0.5, cursor.Voltage.CurrentValue, 2);
+        }
     }
 }

@@ -128,6 +128,13 @@ namespace NationalInstruments.SoftFrontPanel.Model
         /// <summary>Gets the (X, Y) pairs of the last records of the two sources.</summary>
         public (double X, double Y)[] Pairs { get; private set; } = Array.Empty<(double, double)>();
 
+        /// <summary>
+        /// Gets the trace as a cursor on it reads it, X in volts along the horizontal axis: the Y samples spread over the
+        /// range of X (null without data).
+        /// </summary>
+        public AnalysisRecord CursorRecord => Pairs.Length == 0 ? null : new AnalysisRecord(Pairs.Select(pair => pair.Y).ToArray(),
+            (Pairs.Max(pair => pair.X) - Pairs.Min(pair => pair.X)) / Math.Max(Pairs.Length - 1, 1), Pairs.Min(pair => pair.X));
+
         public void UpdateXSource(AnalogChannelName name) => XSource.Terminal.CurrentValue = name;
 
         public void UpdateYSource(AnalogChannelName name) => YSource.Terminal.CurrentValue = name;

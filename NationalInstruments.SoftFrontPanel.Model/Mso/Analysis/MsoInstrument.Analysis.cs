@@ -99,6 +99,7 @@ namespace NationalInstruments.SoftFrontPanel.Model
             {
                 CursorTerminalName.AnalogMath => ((AnalysisChannel)AnalogMathChannels[0]).Record,
                 CursorTerminalName.MathFft => ((AnalysisChannel)AnalogFftChannels[0]).Record,
+                CursorTerminalName.XYChannel1 => ((MsoXYChannel)XYChannels[0]).CursorRecord,
                 _ => null
             };
         }
@@ -126,6 +127,10 @@ namespace NationalInstruments.SoftFrontPanel.Model
             if (((AnalysisChannel)AnalogFftChannels[0]).Enabled.CurrentValue)
             {
                 yield return CursorTerminalName.MathFft;
+            }
+            if (((AnalysisChannel)XYChannels[0]).Enabled.CurrentValue)
+            {
+                yield return CursorTerminalName.XYChannel1;
             }
             if (LogicAnalyzer.Enabled.CurrentValue)
             {

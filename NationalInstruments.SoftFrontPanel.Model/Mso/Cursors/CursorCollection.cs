@@ -10,13 +10,14 @@ namespace NationalInstruments.SoftFrontPanel.Model
         private readonly DoubleAttribute deltaX;
         private readonly DoubleAttribute deltaY;
         private readonly DoubleAttribute inverseDeltaX;
+        private readonly BooleanAttribute available;
 
         public CursorGroup(CursorCollection owner, CursorType type, params CursorTerminalName[] terminals)
         {
             First = new MsoCursor(owner, type, 0.25, terminals);
             Second = new MsoCursor(owner, type, 0.75, terminals);
             Cursors = new ICursor[] { First, Second };
-            Available = new BooleanAttribute(owner.Changed, true) { Access = AttributeAccess.ReadOnly };
+            available = new BooleanAttribute(owner.Changed, true) { Access = AttributeAccess.ReadOnly };
             deltaX = new DoubleAttribute(owner.Changed, 0, double.MinValue, double.MaxValue, First.Time.Units);
             deltaY = new DoubleAttribute(owner.Changed, double.NaN, double.MinValue, double.MaxValue, MsoCursor.Units("V"));
             inverseDeltaX = new DoubleAttribute(owner.Changed, double.NaN, double.MinValue, double.MaxValue, InverseUnits(First.Domain.CurrentValue));
@@ -26,7 +27,7 @@ namespace NationalInstruments.SoftFrontPanel.Model
 
         public MsoCursor Second { get; }
 
-        public IBooleanAttribute Available { get; }
+        public IBooleanAttribute Available => available;
 
         public IList<ICursor> Cursors { get; }
 
@@ -60,6 +61,14 @@ namespace NationalInstruments.SoftFrontPanel.Model
         /// <summary>Units of 1/ΔX: hertz for times, seconds for frequencies.</summary>
         private static AttributeUnits InverseUnits(CursorDomain domain) =>
             MsoCursor.Units(domain == CursorDomain.Frequency ? "s" : domain == CursorDomain.Voltage ? "/V" : "Hz");
+
+        /// <summary>In XY mode (the XY channel on) only the cursors that can be placed on the XY channel are offered.</summary>
+        internal void Validate(ICollection<CursorTerminalName> enabled)
+        {
+            available.Update(!enabled.Contains(CursorTerminalName.XYChannel1) || First.PlacesOnXYChannel);
+            First.Validate(enabled);
+            Second.Validate(enabled);
+        }
 
         internal void UpdateDeltas()
         {
@@ -105,7 +114,7 @@ namespace NationalInstruments.SoftFrontPanel.Model
                 { CursorType.Time, new CursorGroup(this, CursorType.Time, Analog.Concat(Digital).ToArray()) },
                 { CursorType.Voltage, new CursorGroup(this, CursorType.Voltage, analogMath.ToArray()) },
                 { CursorType.Track, new CursorGroup(this, CursorType.Track, analogMath.Append(CursorTerminalName.MathFft).ToArray()) },
-                { CursorType.Manual, new CursorGroup(this, CursorType.Manual, analogMath.Append(CursorTerminalName.MathFft).ToArray()) }
+                { CursorType.Manual, new CursorGroup(this, CursorType.Manual, analogMath.Append(CursorTerminalName.MathFft).Append(CursorTerminalName.XYChannel1).ToArray()) }
             };
             Enabled = new BooleanAttribute(changed, false);
             ActiveCursorType = new EnumAttribute<CursorType>(changed, CursorType.Time,
@@ -154,9 +163,13 @@ namespace NationalInstruments.SoftFrontPanel.Model
         public void ValidateCursorTerminals()
         {
             var enabled = enabledTerminals().ToHashSet();
-            foreach (var cursor in groups.Values.SelectMany(group => new[] { group.First, group.Second }))
+            foreach (var group in groups.Values)
             {
-                cursor.Validate(enabled);
+                group.Validate(enabled);
+            }
+            if (!ActiveCursorGroup.Available.CurrentValue)
+            {
+                ActiveCursorType.CurrentValue = CursorType.Manual;
             }
             Refresh();
         }

@@ -69,6 +69,8 @@ namespace NationalInstruments.SoftFrontPanel.Model
 
         private bool FollowsWaveform => ShowInThumbnail;
 
+        internal bool PlacesOnXYChannel => terminal.SupportedEnumValuePairs.Any(pair => pair.Key == CursorTerminalName.XYChannel1);
+
         public void UpdateTerminal(CursorTerminalName name)
         {
             terminal.CurrentValue = name;
@@ -107,12 +109,20 @@ namespace NationalInstruments.SoftFrontPanel.Model
             Track();
         }
 
-        /// <summary>Limits the terminals to <paramref name="enabled"/> and leaves a terminal that is not among them.</summary>
+        /// <summary>
+        /// Limits the terminals to <paramref name="enabled"/> and leaves a terminal that is not among them. The XY channel
+        /// is not chosen: with it on (XY mode) a cursor that can be placed on it goes there.
+        /// </summary>
         internal void Validate(ICollection<CursorTerminalName> enabled)
         {
-            var selectable = terminal.SupportedEnumValuePairs.Select(pair => pair.Key).Where(enabled.Contains).ToArray();
+            var selectable = terminal.SupportedEnumValuePairs.Select(pair => pair.Key)
+                .Where(name => name != CursorTerminalName.XYChannel1 && enabled.Contains(name)).ToArray();
             enabledTerminals.Update(selectable);
-            if (selectable.Length > 0 && !selectable.Contains(terminal.CurrentValue))
+            if (PlacesOnXYChannel && enabled.Contains(CursorTerminalName.XYChannel1))
+            {
+                terminal.Update(CursorTerminalName.XYChannel1);
+            }
+            else if (selectable.Length > 0 && !selectable.Contains(terminal.CurrentValue))
             {
                 terminal.Update(selectable[0]);
             }
