@@ -11,8 +11,8 @@ namespace VirtualBench.Tests
         internal static AnalysisRecord Sine(double frequency, double amplitude, int length = 10000, double interval = 1e-6, double offset = 0) =>
             new AnalysisRecord(Enumerable.Range(0, length).Select(i => offset + amplitude * Math.Sin(2 * Math.PI * frequency * i * interval)).ToArray(), interval);
 
-        private static AnalysisInput Input(AnalysisRecord record) =>
-            new AnalysisInput(default, "Channel 1", null, () => true, () => record);
+        private static AnalysisInput Input(AnalysisRecord record, MsoAnalogChannel channel = null) =>
+            new AnalysisInput(default, "Channel 1", channel ?? new MsoAnalogChannel(null, "Channel 1", default, true), () => true, () => record);
 
         [Theory]
         [InlineData(FftWindowType.Rectangular)]
@@ -97,6 +97,18 @@ namespace VirtualBench.Tests
             {
                 File.Delete(path);
             }
+        }
+
+        [Fact]
+        public void StoredReferenceKeepsTheScaleAndOffsetOfItsSource()
+        {
+            var channel = new MsoAnalogChannel(null, "Channel 1", default, true);
+            channel.UpdateVoltsPerDivision(VoltsPerDivision.Millivolts500);
+            channel.UpdateVerticalDivisionsOffset(2);
+            var reference = new MsoAnalogReferenceChannel(null, "Reference 1", new[] { Input(Sine(1e3, 1, 500), channel) });
+            reference.StoreFromChannel(default, null);
+            Assert.Equal((VoltsPerDivision.Millivolts500, 2.0), (reference.VoltsPerDivision.CurrentValue, reference.VerticalDivisionsOffset.CurrentValue));
+            Assert.Equal((0.5, 2.0), (reference.OriginalVoltsPerDivision.CurrentValue, reference.OriginalVerticalDivisionsOffset.CurrentValue));
         }
     }
 }

@@ -204,7 +204,7 @@ namespace NationalInstruments.SoftFrontPanel.Model
 
         IDoubleAttribute IMsoAnalogReferenceChannel.OriginalVerticalDivisionsOffset => OriginalVerticalDivisionsOffset;
 
-        /// <summary>Stores the last record of <paramref name="channel"/> and shows it.</summary>
+        /// <summary>Stores the last record of <paramref name="channel"/> and shows it at the channel's scale and offset.</summary>
         public void StoreFromChannel(AnalogChannelName channel, IMsoInstrument instrument)
         {
             var input = inputs.First(candidate => candidate.Name.Equals(channel));
@@ -214,6 +214,11 @@ namespace NationalInstruments.SoftFrontPanel.Model
                 return;
             }
             Show(record, input.DisplayName, DateTime.Now);
+            UpdateVoltsPerDivision(input.Channel.VoltsPerDivision.CurrentValue);
+            UpdateVerticalDivisionsOffset(input.Channel.VerticalDivisionsOffset.CurrentValue);
+            OriginalVoltsPerDivision.Update(MsoScales.Volts(input.Channel.VoltsPerDivision.CurrentValue));
+            OriginalVerticalDivisionsOffset.Update(input.Channel.VerticalDivisionsOffset.CurrentValue);
+            OriginalVoltsPerDivision.Available = OriginalVerticalDivisionsOffset.Available = true;
             SourceChannel.Update(channel);
             SourceChannel.Available = true;
             SourceFileName.Available = false;
@@ -248,7 +253,7 @@ namespace NationalInstruments.SoftFrontPanel.Model
                 }
                 Show(new AnalysisRecord(samples, interval, Parse(header["StartTime"])), header["Source"],
                     DateTime.Parse(header["Stored"], CultureInfo.InvariantCulture, DateTimeStyles.RoundtripKind));
-                SourceChannel.Available = false;
+                SourceChannel.Available = OriginalVoltsPerDivision.Available = OriginalVerticalDivisionsOffset.Available = false;
                 SourceFileName.Update(Path.GetFileName(uri.LocalPath));
                 SourceFileName.Available = true;
                 return true;
