@@ -135,6 +135,38 @@ namespace VirtualBench.Tests
         }
 
         [Fact]
+        public void EdgeTriggerUsesTheHysteresisChosen()
+        {
+            // The sine goes 100 mV below a level of -0.9 V: beyond the low hysteresis, not the high one.
+            var source = (IEdgeTriggerChannelSource)mso.Trigger.Triggers[0];
+            mso.UpdateHardwareWithAction(() => (source.AnalogTriggerLevel.CurrentValue, source.EdgeHysteresis.CurrentValue) = (-0.9, TriggerHysteresis.High));
+            Acquire();
+            Assert.Equal(TriggerReason.AutoTriggered, mso.Trigger.TriggerReason.CurrentValue);
+            mso.UpdateHardwareWithAction(() => source.EdgeHysteresis.CurrentValue = TriggerHysteresis.Low);
+            Acquire();
+            Assert.Equal(TriggerReason.Triggered, mso.Trigger.TriggerReason.CurrentValue);
+        }
+
+        [Fact]
+        public void PatternTriggerShowsOnlyMatchingRecordsOnTheDigitalTimeAxis()
+        {
+            (hardware.FGen.Function, hardware.FGen.Frequency, hardware.FGen.Offset) = (FGenFunction.Square, 50e3, 1);
+            var source = (IPatternTriggerChannelSource)mso.Trigger.Triggers[0];
+            var lines = source.DigitalPattern[1].DigitalPatternChannels; // DIO8 and DIO9 read the 0-2 V square
+            mso.UpdateHardwareWithAction(() => (source.DesiredType.CurrentValue, lines[0].DigitalPatternState.CurrentValue, lines[1].DigitalPatternState.CurrentValue)
+                = (TriggerType.Pattern, DigitalPatternState.ConstantOne, DigitalPatternState.ConstantZero), true, true, false);
+            mso.UpdateHardwareWithAction(() => mso.Trigger.Run(TriggerState.Run, TriggerMode.Normal), true, true, false);
+            Thread.Sleep(300);
+            Assert.Equal((0, TriggerReason.Waiting), (channel.Data.Samples.Length, mso.Trigger.TriggerReason.CurrentValue));
+
+            mso.UpdateHardwareWithAction(() => (lines[0].DigitalPatternState.CurrentValue, lines[1].DigitalPatternState.CurrentValue)
+                = (DigitalPatternState.Rising, DigitalPatternState.DontCare), true, true, false);
+            var samples = Acquire();
+            Assert.Equal(((LogicAnalyzer)mso.LogicAnalyzer).FirstSampleTime * 1e12, channel.Data.Start.CurrentValue, 0);
+            Assert.Equal(2, samples[(int)Math.Round(-channel.Data.Start.CurrentValue / channel.Data.Delta.CurrentValue) + 10], 2);
+        }
+
+        [Fact]
         public void PanningMovesTheVisibleSamplesAndTheDelayMovesTheRecord()
         {
             Acquire();
@@ -145,6 +177,20 @@ namespace VirtualBench.Tests
             mso.UpdateHardwareWithAction(() => mso.Trigger.UpdateDelay(0.4e-3), true, true);
             Acquire();
             Assert.Equal(0, channel.Data.Samples.CurrentValue[1000], 2);
+        }
+
+        [Fact]
+        public void TriggerDelayTypedIsTheTriggerPositionFromTheWindowCentre()
+        {
+            mso.UpdateHardwareWithAction(() => mso.Trigger.UpdateDelay(200e-6), true, true);
+            Acquire();
+            for (int i = 0; i < 2; i++)
+            {
+                mso.UpdateHardwareWithAction(() => mso.Trigger.UpdateDelayIndicatorRelativeToWindowCenter(100e-6), false, false);
+                Acquire();
+                Assert.Equal(100e-6, mso.Trigger.Delay.CurrentValue, 12);
+                Assert.Equal(100e-6, mso.Trigger.DelayIndicatorRelativeToWindowCenter.CurrentValue, 12);
+            }
         }
 
         [Fact]
@@ -195,6 +241,24 @@ namespace VirtualBench.Tests
             reference.StoreFromChannel(math.AnalogChannelName, mso);
             Assert.Equal(AnalogChannelName.Math, reference.SourceChannel.CurrentValue);
             Assert.Equal("Math", reference.SourceChannelDisplayName.CurrentValue);
+        }
+
+        [Fact]
+        public void XYModeOffersTheManualCursorsOnTheXYChannel()
+        {
+            mso.UpdateHardwareWithAction(() =>
+            {
+                mso.Scope.Channels[1].Enabled.CurrentValue = true;
+                mso.UpdateTimeMode(MsoTimeMode.XY);
+            }, false);
+            Acquire();
+            var cursors = mso.CursorCollection;
+            Assert.Equal((CursorType.Manual, false), (cursors.ActiveCursorType.CurrentValue, cursors.TimeCursorGroup.Available.CurrentValue));
+            var cursor = cursors.ManualCursorGroup.ManualCursor1;
+            Assert.Equal((CursorTerminalName.XYChannel1, "V"), (cursor.Terminal.CurrentValue, cursor.Time.Units.Units));
+            cursor.Reset();
+            Assert.Equal(-0.5, cursor.Time.CurrentValue, 2);
+            Assert.Equal(-0.5, cursor.Voltage.CurrentValue, 2);
         }
     }
 }

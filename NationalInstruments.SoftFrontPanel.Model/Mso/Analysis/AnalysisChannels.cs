@@ -128,6 +128,13 @@ namespace NationalInstruments.SoftFrontPanel.Model
         /// <summary>Gets the (X, Y) pairs of the last records of the two sources.</summary>
         public (double X, double Y)[] Pairs { get; private set; } = Array.Empty<(double, double)>();
 
+        /// <summary>
+        /// Gets the trace as a cursor on it reads it, X in volts along the horizontal axis: the Y samples spread over the
+        /// range of X (null without data).
+        /// </summary>
+        public AnalysisRecord CursorRecord => Pairs.Length == 0 ? null : new AnalysisRecord(Pairs.Select(pair => pair.Y).ToArray(),
+            (Pairs.Max(pair => pair.X) - Pairs.Min(pair => pair.X)) / Math.Max(Pairs.Length - 1, 1), Pairs.Min(pair => pair.X));
+
         public void UpdateXSource(AnalogChannelName name) => XSource.Terminal.CurrentValue = name;
 
         public void UpdateYSource(AnalogChannelName name) => YSource.Terminal.CurrentValue = name;
@@ -197,7 +204,7 @@ namespace NationalInstruments.SoftFrontPanel.Model
 
         IDoubleAttribute IMsoAnalogReferenceChannel.OriginalVerticalDivisionsOffset => OriginalVerticalDivisionsOffset;
 
-        /// <summary>Stores the last record of <paramref name="channel"/> and shows it.</summary>
+        /// <summary>Stores the last record of <paramref name="channel"/> and shows it at the channel's scale and offset.</summary>
         public void StoreFromChannel(AnalogChannelName channel, IMsoInstrument instrument)
         {
             var input = inputs.First(candidate => candidate.Name.Equals(channel));
@@ -207,6 +214,11 @@ namespace NationalInstruments.SoftFrontPanel.Model
                 return;
             }
             Show(record, input.DisplayName, DateTime.Now);
+            UpdateVoltsPerDivision(input.Channel.VoltsPerDivision.CurrentValue);
+            UpdateVerticalDivisionsOffset(input.Channel.VerticalDivisionsOffset.CurrentValue);
+            OriginalVoltsPerDivision.Update(MsoScales.Volts(input.Channel.VoltsPerDivision.CurrentValue));
+            OriginalVerticalDivisionsOffset.Update(input.Channel.VerticalDivisionsOffset.CurrentValue);
+            OriginalVoltsPerDivision.Available = OriginalVerticalDivisionsOffset.Available = true;
             SourceChannel.Update(channel);
             SourceChannel.Available = true;
             SourceFileName.Available = false;
@@ -241,7 +253,7 @@ namespace NationalInstruments.SoftFrontPanel.Model
                 }
                 Show(new AnalysisRecord(samples, interval, Parse(header["StartTime"])), header["Source"],
                     DateTime.Parse(header["Stored"], CultureInfo.InvariantCulture, DateTimeStyles.RoundtripKind));
-                SourceChannel.Available = false;
+                SourceChannel.Available = OriginalVoltsPerDivision.Available = OriginalVerticalDivisionsOffset.Available = false;
                 SourceFileName.Update(Path.GetFileName(uri.LocalPath));
                 SourceFileName.Available = true;
                 return true;
