@@ -117,7 +117,9 @@ namespace NationalInstruments.SoftFrontPanel.Model
             }
         }
 
-        public string GetGroupFromWaveformIndex(int index) => Path.GetFileName(Path.GetDirectoryName(files[index]));
+        public string GetGroupFromWaveformIndex(int index) => Folder(files[index]);
+
+        private static string Folder(string path) => Path.GetFileName(Path.GetDirectoryName(path));
 
         /// <summary>Reads a waveform file and outputs it; a file that cannot be read is reported in the notifications.</summary>
         internal void Load(string path)
@@ -137,7 +139,7 @@ namespace NationalInstruments.SoftFrontPanel.Model
             if (!files.Contains(path))
             {
                 // after the files of its folder: the list groups them by folder and hands back the position
-                int last = Enumerable.Range(0, files.Count).LastOrDefault(i => GetGroupFromWaveformIndex(i) == Path.GetFileName(Path.GetDirectoryName(path)), -1);
+                int last = files.FindLastIndex(file => Folder(file) == Folder(path));
                 files.Insert(last < 0 ? files.Count : last + 1, path);
                 AvailableWaveforms.Update(files.Select(Path.GetFileName).ToArray());
                 OutputIndex.SetRange(0, files.Count - 1);
