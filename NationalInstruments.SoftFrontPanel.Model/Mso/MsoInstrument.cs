@@ -433,7 +433,7 @@ namespace NationalInstruments.SoftFrontPanel.Model
                 if (type == TriggerType.PulseWidth)
                 {
                     index = watched == null ? -1 : trigger.Source.Find(null, Values(watched, stride), interval);
-                    startTime = index >= 0 ? -index * interval : startTime;
+                    acquisition = index >= 0 ? hardware.RetakeMso(startTime + index * interval) : acquisition;
                 }
                 if (!trigger.OnAcquired(index))
                 {
@@ -441,13 +441,13 @@ namespace NationalInstruments.SoftFrontPanel.Model
                     return;
                 }
             }
-            double? digitalTriggerTime = OnDigitalAcquired();
-            if (digitalTriggerTime == null)
+            acquisition = OnDigitalAcquired(acquisition);
+            if (acquisition == null)
             {
                 CaptureManager.Instance.OnWaitingForTrigger();
                 return;
             }
-            startTime -= digitalTriggerTime.Value;
+            startTime = acquisition.StartTime;
 
             var samples = mode == MsoSampleMode.Averaging ? Average(acquisition.Samples, (int)acquisitionSettings.AveragingMode.CurrentValue) : acquisition.Samples;
             int points = samples.Where(s => s != null).Select(s => s.Length / (int)stride).FirstOrDefault();
@@ -554,10 +554,10 @@ namespace NationalInstruments.SoftFrontPanel.Model
         partial void ApplyAnalysisSettings();
 
         /// <summary>
-        /// Reads the digital data of a new acquisition; digital triggers decide there. Returns the time of the trigger
-        /// found in the digital record from the acquisition's time 0 (0 if none), or null when the record is not shown.
+        /// Reads the digital data of a new acquisition; digital triggers decide there. Returns the acquisition to show
+        /// (taken again around a digital trigger found in it), or null when the record is not shown.
         /// </summary>
-        private partial double? OnDigitalAcquired();
+        private partial MsoAcquisition OnDigitalAcquired(MsoAcquisition acquisition);
 
         /// <summary>Computes math, FFT, XY, cursors and measurements from the waveforms just shown.</summary>
         partial void OnAnalysisAcquired();

@@ -1,5 +1,6 @@
 // Stand-in for the mixed-signal oscilloscope of an NI VirtualBench and its driver: the analog inputs are wired to
-// the function generator output and sampled at the settings it is sent, aligned on the edge trigger.
+// the function generator output and sampled at the settings it is sent, aligned on the edge trigger or taken again
+// around a trigger the model finds in a record.
 using System;
 using System.Diagnostics;
 using System.Linq;
@@ -76,6 +77,7 @@ namespace NationalInstruments.VirtualBench
         private const int TriggerSearchLimit = 1000000;
         private readonly Stopwatch msoClock = Stopwatch.StartNew();
         private MsoSettings mso;
+        private double msoOrigin;
 
         public int MsoAnalogChannelCount => ProductType == "VB-8012" ? 2 : 4;
 
@@ -93,22 +95,35 @@ namespace NationalInstruments.VirtualBench
         public MsoAcquisition AcquireMso()
         {
             var s = Mso;
-            double dt = 1 / s.SampleRate;
-            int n = Math.Max(2, s.RecordLength);
             double now = msoClock.Elapsed.TotalSeconds;
             double trigger = s.TriggerChannel >= 0 && s.TriggerChannel < s.Channels.Length
-                ? FindTrigger(s, s.Channels[s.TriggerChannel], now, dt)
+                ? FindTrigger(s, s.Channels[s.TriggerChannel], now, 1 / s.SampleRate)
                 : now;
+            return Take(double.IsNaN(trigger) ? now : trigger, !double.IsNaN(trigger));
+        }
+
+        /// <summary>
+        /// Takes the last record again around a trigger found in it, <paramref name="triggerTime"/> seconds from its
+        /// time 0, as the device does for the triggers it does not search itself.
+        /// </summary>
+        public MsoAcquisition RetakeMso(double triggerTime) => Take(msoOrigin + triggerTime, true);
+
+        /// <summary>Samples the record around <paramref name="origin"/> (its time 0) at the trigger delay.</summary>
+        private MsoAcquisition Take(double origin, bool triggered)
+        {
+            var s = Mso;
+            double dt = 1 / s.SampleRate;
+            int n = Math.Max(2, s.RecordLength);
             var result = new MsoAcquisition
             {
                 StartTime = s.TriggerDelay - (n - 1) * dt / 2,
                 SampleInterval = dt,
-                Triggered = !double.IsNaN(trigger),
+                Triggered = triggered,
             };
-            double origin = double.IsNaN(trigger) ? now : trigger;
             result.Samples = s.Channels.Select(c => c.Enabled ? Sample(c, origin + result.StartTime, dt, n, Math.Max(1, s.PeakDetectSpan)) : null).ToArray();
             DigitalRecordStart = result.StartTime;
             FGenVoltageSource = t => MsoInput(origin + t);
+            msoOrigin = origin;
             return result;
         }
 

@@ -161,9 +161,41 @@ namespace VirtualBench.Tests
 
             mso.UpdateHardwareWithAction(() => (lines[0].DigitalPatternState.CurrentValue, lines[1].DigitalPatternState.CurrentValue)
                 = (DigitalPatternState.Rising, DigitalPatternState.DontCare), true, true, false);
-            var samples = Acquire();
-            Assert.Equal(((LogicAnalyzer)mso.LogicAnalyzer).FirstSampleTime * 1e12, channel.Data.Start.CurrentValue, 0);
-            Assert.Equal(2, samples[(int)Math.Round(-channel.Data.Start.CurrentValue / channel.Data.Delta.CurrentValue) + 10], 2);
+            mso.UpdateHardwareWithAction(() => mso.Trigger.Run(TriggerState.Stop, TriggerMode.Auto), false);
+            Thread.Sleep(100);
+            AssertEachDelayTakesTheRecordAroundTheTrigger(0, 2);
+        }
+
+        [Fact]
+        public void PulseWidthTriggerTakesTheRecordAroundTheEndOfThePulse()
+        {
+            (hardware.FGen.Function, hardware.FGen.Frequency, hardware.FGen.Offset) = (FGenFunction.Square, 10e3, 1);
+            var source = (IPulseWidthTriggerChannelSource)mso.Trigger.Triggers[0];
+            mso.UpdateHardwareWithAction(() =>
+            {
+                (source.DesiredType.CurrentValue, source.AnalogTriggerLevel.CurrentValue, source.LimitOne.CurrentValue) = (TriggerType.PulseWidth, 1, 40e-6);
+                mso.LogicAnalyzer.SetSignalEnabled(mso.LogicAnalyzer.DigitalSignals[8], true);
+            }, true, true, false);
+            AssertEachDelayTakesTheRecordAroundTheTrigger(2, 0);
+        }
+
+        /// <summary>
+        /// With no delay and with a typed one, a triggered record spans delay - T/2 ... delay + T/2 (T = 1 ms) with CH 1
+        /// at <paramref name="before"/> one sample before the trigger and <paramref name="after"/> at it, and the logic
+        /// analyzer on the same time axis.
+        /// </summary>
+        private void AssertEachDelayTakesTheRecordAroundTheTrigger(double before, double after)
+        {
+            foreach (double delay in new[] { 250e-6, 0 })
+            {
+                mso.UpdateHardwareWithAction(() => mso.Trigger.UpdateDelay(delay), true, true);
+                var samples = Acquire();
+                Assert.Equal(TriggerReason.Triggered, mso.Trigger.TriggerReason.CurrentValue);
+                Assert.Equal((delay - 0.5e-3) * 1e12, channel.Data.Start.CurrentValue, 1e5);
+                Assert.Equal(channel.Data.Start.CurrentValue, ((LogicAnalyzer)mso.LogicAnalyzer).FirstSampleTime * 1e12, 1);
+                int trigger = (int)Math.Round(-channel.Data.Start.CurrentValue / channel.Data.Delta.CurrentValue);
+                Assert.Equal((before, after), (Math.Round(samples[trigger - 1], 2), Math.Round(samples[trigger], 2)));
+            }
         }
 
         [Fact]

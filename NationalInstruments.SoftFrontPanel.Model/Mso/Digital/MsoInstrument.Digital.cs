@@ -88,20 +88,21 @@ namespace NationalInstruments.SoftFrontPanel.Model
         }
 
         /// <summary>
-        /// Reads the digital record of the new acquisition. Digital and immediate triggers are found here; the record
-        /// is then placed so that a digital trigger is at time 0. A record without trigger in normal mode is not shown.
+        /// Reads the digital record of the new acquisition. Digital and immediate triggers are found here; the records
+        /// are then taken again around a digital trigger, so that it is at time 0. A record without trigger in normal
+        /// mode is not shown.
         /// </summary>
-        private partial double? OnDigitalAcquired()
+        private partial MsoAcquisition OnDigitalAcquired(MsoAcquisition acquisition)
         {
             var type = trigger.Source.CoercedType.CurrentValue;
             bool digitalTrigger = type is TriggerType.Pattern or TriggerType.Glitch or TriggerType.Immediate;
             if (!logicAnalyzer.Enabled.CurrentValue && !digitalTrigger)
             {
                 logicAnalyzer.OnAcquired(Array.Empty<ulong>());
-                return 0;
+                return acquisition;
             }
             var samples = hardware.ReadDigitalSamples();
-            double rate = logicAnalyzer.ActualSampleRate.CurrentValue, triggerTime = 0;
+            double rate = logicAnalyzer.ActualSampleRate.CurrentValue;
             if (digitalTrigger)
             {
                 int index = trigger.Source.Find(samples, null, 1 / rate);
@@ -109,11 +110,15 @@ namespace NationalInstruments.SoftFrontPanel.Model
                 {
                     return null;
                 }
-                triggerTime = index >= 0 && type != TriggerType.Immediate ? hardware.DigitalRecordStart + index / rate : 0;
+                if (index >= 0 && type != TriggerType.Immediate)
+                {
+                    acquisition = hardware.RetakeMso(hardware.DigitalRecordStart + index / rate);
+                    samples = hardware.ReadDigitalSamples();
+                }
             }
-            logicAnalyzer.FirstSampleTime = hardware.DigitalRecordStart - triggerTime;
+            logicAnalyzer.FirstSampleTime = hardware.DigitalRecordStart;
             logicAnalyzer.OnAcquired(logicAnalyzer.Enabled.CurrentValue ? samples : Array.Empty<ulong>());
-            return triggerTime;
+            return acquisition;
         }
     }
 }
