@@ -51,10 +51,11 @@ namespace VirtualBench.Tests
             return channel.Data.Samples.CurrentValue;
         }
 
-        private double ValueAtTrigger()
+        /// <summary>CH 1's sample at the trigger, or <paramref name="offset"/> samples from it.</summary>
+        private double ValueAtTrigger(int offset = 0)
         {
             var data = channel.Data;
-            return data.Samples.CurrentValue[(int)Math.Round(-data.Start.CurrentValue / data.Delta.CurrentValue)];
+            return data.Samples.CurrentValue[(int)Math.Round(-data.Start.CurrentValue / data.Delta.CurrentValue) + offset];
         }
 
         [Fact]
@@ -189,12 +190,11 @@ namespace VirtualBench.Tests
             foreach (double delay in new[] { 250e-6, 0 })
             {
                 mso.UpdateHardwareWithAction(() => mso.Trigger.UpdateDelay(delay), true, true);
-                var samples = Acquire();
+                Acquire();
                 Assert.Equal(TriggerReason.Triggered, mso.Trigger.TriggerReason.CurrentValue);
                 Assert.Equal((delay - 0.5e-3) * 1e12, channel.Data.Start.CurrentValue, 1e5);
                 Assert.Equal(channel.Data.Start.CurrentValue, ((LogicAnalyzer)mso.LogicAnalyzer).FirstSampleTime * 1e12, 1);
-                int trigger = (int)Math.Round(-channel.Data.Start.CurrentValue / channel.Data.Delta.CurrentValue);
-                Assert.Equal((before, after), (Math.Round(samples[trigger - 1], 2), Math.Round(samples[trigger], 2)));
+                Assert.Equal((before, after), (Math.Round(ValueAtTrigger(-1), 2), Math.Round(ValueAtTrigger(), 2)));
             }
         }
 
