@@ -125,7 +125,7 @@ namespace NationalInstruments.SoftFrontPanel.Controls
                 high = offset + half;
                 low = offset - half;
             }
-            high = Math.Min(FullRange.Maximum, high);
+            high = Math.Max(FullRange.Minimum, Math.Min(FullRange.Maximum, high));
             low = Math.Max(FullRange.Minimum, Math.Min(low, high));
             Amplitude = high - low;
             AmplitudeChanged?.Invoke(this, EventArgs.Empty);
