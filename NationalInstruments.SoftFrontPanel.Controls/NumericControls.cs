@@ -97,6 +97,10 @@ namespace NationalInstruments.SoftFrontPanel.Controls
 
         private void CommitText()
         {
+            if (textBox.Text == EngineeringFormat.Format(value, DigitsToDisplay) + Units)
+            {
+                return;
+            }
             double parsed;
             string text = Units != null && textBox.Text.EndsWith(Units, StringComparison.Ordinal)
                 ? textBox.Text.Substring(0, textBox.Text.Length - Units.Length) : textBox.Text;
