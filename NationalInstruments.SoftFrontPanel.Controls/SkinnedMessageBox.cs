@@ -15,6 +15,9 @@ namespace NationalInstruments.SoftFrontPanel.Controls
         // Messages the user chose not to see again in this session.
         private static readonly HashSet<string> SuppressedMessages = new HashSet<string>();
 
+        // The answer the user gave to each of those messages.
+        private static readonly Dictionary<string, MessageBoxResult> SuppressedResults = new Dictionary<string, MessageBoxResult>();
+
         private readonly StackPanel buttonPanel = new StackPanel { Orientation = Orientation.Horizontal, HorizontalAlignment = HorizontalAlignment.Right };
         private readonly bool allowClose;
         private MessageBoxResult result = MessageBoxResult.None;
@@ -64,7 +67,7 @@ namespace NationalInstruments.SoftFrontPanel.Controls
             string key = title + "\n" + message;
             if (allowDontDisplayThisAgainCheckbox && SuppressedMessages.Contains(key))
             {
-                return MessageBoxResult.OK;
+                return SuppressedResults[key];
             }
             if (useTitleCase && title != null)
             {
@@ -97,14 +100,15 @@ namespace NationalInstruments.SoftFrontPanel.Controls
                 box.Body.Children.Insert(1, dontDisplayAgain);
             }
             box.ShowDialog();
-            if (dontDisplayAgain != null && dontDisplayAgain.IsChecked == true)
-            {
-                SuppressedMessages.Add(key);
-            }
             if (box.result == MessageBoxResult.None)
             {
                 // Closed without a button: the answer of the box's cancel button, as the system message box gives.
-                return button == MessageBoxButton.OK ? MessageBoxResult.OK : button == MessageBoxButton.YesNo ? MessageBoxResult.No : MessageBoxResult.Cancel;
+                box.result = button == MessageBoxButton.OK ? MessageBoxResult.OK : button == MessageBoxButton.YesNo ? MessageBoxResult.No : MessageBoxResult.Cancel;
+            }
+            if (dontDisplayAgain != null && dontDisplayAgain.IsChecked == true)
+            {
+                SuppressedMessages.Add(key);
+                SuppressedResults[key] = box.result;
             }
             return box.result;
         }
