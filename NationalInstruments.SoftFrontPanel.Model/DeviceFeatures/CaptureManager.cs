@@ -99,7 +99,7 @@ namespace NationalInstruments.SoftFrontPanel.Model
                 return;
             }
             var previous = reference;
-            bool dc = waveforms.All(waveform => Span(waveform) <= 0.01 * waveform.Max(Math.Abs));
+            bool dc = waveforms.All(waveform => Span(waveform) <= 0.01 * Peak(waveform));
             if (previous == null || previous.Count != waveforms.Count || previous.Zip(waveforms).Any(pair => pair.First.Length != pair.Second.Length))
             {
                 reference = waveforms;
@@ -107,8 +107,8 @@ namespace NationalInstruments.SoftFrontPanel.Model
                 SetStatus(dc ? MsoCaptureStatus.SignalIsDC : MsoCaptureStatus.Searching);
                 return;
             }
-            double change = previous.Zip(waveforms).Max(pair => pair.First.Zip(pair.Second).Max(sample => Math.Abs(sample.First - sample.Second)));
-            double scale = dc ? previous.Max(waveform => waveform.Max(Math.Abs)) : previous.Max(Span);
+            double change = previous.Zip(waveforms).Max(pair => pair.First.Length == 0 ? 0 : pair.First.Zip(pair.Second).Max(sample => Math.Abs(sample.First - sample.Second)));
+            double scale = dc ? previous.Max(Peak) : previous.Max(Span);
             if (change <= scale * (int)SignalSensitivity.CurrentValue / 100)
             {
                 SetStatus(dc ? MsoCaptureStatus.SignalIsDC : MsoCaptureStatus.Searching);
@@ -184,6 +184,8 @@ namespace NationalInstruments.SoftFrontPanel.Model
         }
 
         private static double Span(double[] waveform) => waveform.Length == 0 ? 0 : waveform.Max() - waveform.Min();
+
+        private static double Peak(double[] waveform) => waveform.Length == 0 ? 0 : waveform.Max(Math.Abs);
 
         private sealed class Information : ICaptureInformation
         {
