@@ -28,6 +28,7 @@ namespace NationalInstruments.SoftFrontPanel.Model
             MacAddress.Update(hardware.MacAddress(1));
             ReadState();
             SelectedMode.Update(Mode.CurrentValue);
+            SelectedPreferredLinkSpeed.Update(PreferredLinkSpeed.CurrentValue);
         }
 
         public bool IsValid => hardware.HasNetwork;
