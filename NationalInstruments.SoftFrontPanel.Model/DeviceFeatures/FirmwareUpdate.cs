@@ -105,7 +105,7 @@ namespace NationalInstruments.SoftFrontPanel.Model
                         Tell(observer => observer.OnUpdateProgress(this, percent, percent < 100 ? remaining.ToString(@"m\:ss") : string.Empty));
                     });
                 }
-                catch (Exception exception) when (exception is IOException || exception is InvalidDataException || exception is UnauthorizedAccessException)
+                catch (Exception exception)
                 {
                     Tell(observer => observer.OnUpdateError(this, exception.Message));
                     return;
