@@ -224,6 +224,9 @@ namespace VirtualBench.Tests
             Assert.Equal(new[] { "ramp.csv", "steps.txt", "codes.bin", "last.txt", "other.txt" }, arbitrary.AvailableWaveforms.CurrentValue);
             fgen.UpdateHardwareWithAction(() => arbitrary.UpdateOutputWaveform(3), false);
             Assert.Equal("last.txt", arbitrary.WaveformFileName.CurrentValue);
+
+            fgen.UpdateHardwareWithAction(() => fgen.LoadArbitraryWaveform(0, Write("blank rows.csv", "Value\n1\n,,\n2\n")), false);
+            Assert.Equal(2, arbitrary.WaveformSize.CurrentValue);
         }
 
         [Fact]

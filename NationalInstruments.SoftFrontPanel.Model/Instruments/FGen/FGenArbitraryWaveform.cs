@@ -208,6 +208,7 @@ namespace NationalInstruments.SoftFrontPanel.Model
         {
             var rows = lines.Where(line => line.Trim().Length > 0)
                 .Select(line => line.Split(',').Select(field => field.Trim()).Where(field => field.Length > 0).ToArray())
+                .Where(fields => fields.Length > 0)
                 .SkipWhile(fields => !double.TryParse(fields[0], NumberStyles.Float, CultureInfo.InvariantCulture, out _))
                 .Select(fields => fields.Select(Parse).ToArray()).ToList();
             bool timed = rows.Count > 0 && rows.All(row => row.Length >= 2);
