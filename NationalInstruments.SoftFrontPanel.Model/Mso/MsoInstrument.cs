@@ -392,7 +392,7 @@ namespace NationalInstruments.SoftFrontPanel.Model
             var result = new (double, double, double, double)[inputs.Length];
             for (double span = 1; span >= 1e-7 && result.Any(r => r.Item4 == 0); span /= 10)
             {
-                settings.SampleRate = MaximumRecordLength / span;
+                settings.SampleRate = Math.Min(hardware.MsoMaximumSampleRate, MaximumRecordLength / span);
                 var acquisition = hardware.AcquireMso();
                 for (int i = 0; i < inputs.Length; i++)
                 {
@@ -402,7 +402,7 @@ namespace NationalInstruments.SoftFrontPanel.Model
                     bool resolved = crossings >= 4 && samples.Length / crossings >= 10 && max - min > 0.01;
                     if (result[i].Item4 == 0)
                     {
-                        result[i] = (min, max, samples.Average(), resolved ? 2 * span / crossings : 0);
+                        result[i] = (min, max, samples.Average(), resolved ? 2 * (MaximumRecordLength / settings.SampleRate) / crossings : 0);
                     }
                 }
             }
