@@ -519,7 +519,7 @@ namespace NationalInstruments.SoftFrontPanel.UserInterface
                     () =>
                         {
                             AttributeUtility.UpdateModelFromControl(this.Channel.MathOperation, operationComboBox);
-                            if (this.Channel.Enabled.Access == AttributeAccess.ReadOnly)
+                            if (this.Channel.Enabled.Access != AttributeAccess.ReadOnly)
                             {
                                 this.Channel.Enabled.CurrentValue = true;
                             }
