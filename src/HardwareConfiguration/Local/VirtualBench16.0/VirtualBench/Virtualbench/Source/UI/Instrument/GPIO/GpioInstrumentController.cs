@@ -211,6 +211,7 @@ namespace NationalInstruments.SoftFrontPanel.UserInterface
                 this.OnReset));
 
             // signal source
+            if (this.triggerMenuItem != null)
             foreach (object item in this.triggerMenuItem.Items)
             {
                 MenuItem menuItem = (MenuItem)item;
@@ -303,6 +304,7 @@ namespace NationalInstruments.SoftFrontPanel.UserInterface
                 AttributeUtility.UpdateControlFromModel(menuItem, gpioEnabledAttribute);
             }
 
+            if (this.triggerMenuItem != null)
             foreach (var item in this.triggerMenuItem.Items)
             {
                 MenuItem menuItem = (MenuItem)item;
