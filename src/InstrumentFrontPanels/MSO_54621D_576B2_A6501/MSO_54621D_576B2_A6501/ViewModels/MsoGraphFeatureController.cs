@@ -458,7 +458,7 @@ namespace NationalInstruments.SoftFrontPanel.UserInterface
             double coercedTriggerPositionInDivisions = Instrument.Timing.CoerceTimeDivisionsToHardwareBounds(desiredTriggerPositionInDivisions, true);
             bool coercionOccurred = coercedTriggerPositionInDivisions != desiredTriggerPositionInDivisions;
 
-            double triggerDelayInSeconds = Instrument.Timing.ConvertTimeDivisionsToSeconds(desiredTriggerPositionInDivisions, true, true);
+            double triggerDelayInSeconds = Instrument.Timing.ConvertTimeDivisionsToSeconds(coercedTriggerPositionInDivisions, true, true);
             Instrument.Trigger.UpdateDelayIndicator(triggerDelayInSeconds);
             Instrument.WindowIsChanging(true, true);
 
