@@ -143,9 +143,9 @@ namespace NationalInstruments.SoftFrontPanel.UserInterface
         public static void UpdateControlFromModel(NumericTextBox<double> control, IDoubleAttribute attribute)
         {
             control.IsEnabled = IsAttributeDrawable(attribute);
-            control.Range = Range.Create<double>(attribute.Minimum, attribute.Maximum);
             if (control.IsEnabled)
             {
+                control.Range = Range.Create<double>(attribute.Minimum, attribute.Maximum);
                 control.Visibility = Visibility.Visible;
                 control.Value = attribute.CurrentValue;
                 if (!(control.ValueFormatter is MagnitudeValueFormatter))
@@ -907,7 +907,7 @@ namespace NationalInstruments.SoftFrontPanel.UserInterface
                 var keys = theDictionary.Keys;
                 control.ItemsSource = theDictionary;
                 var keyIndex = ListHelper.IndexOf(keys, attribute.CurrentValue);
-                control.SelectedIndex = keyIndex == -1 ? (int)((attribute.CurrentValue - attribute.Minimum) / range) : keyIndex;
+                control.SelectedIndex = keyIndex == -1 ? valueCount - 1 - (int)((attribute.CurrentValue - attribute.Minimum) / range) : keyIndex;
                 control.Visibility = Visibility.Visible;
             }
             else
