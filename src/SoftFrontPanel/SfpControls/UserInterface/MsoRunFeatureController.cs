@@ -75,6 +75,7 @@ namespace NationalInstruments.SoftFrontPanel.UserInterface
                 attributeActionList.Add(Instrument.LogicAnalyzer.Enabled, UpdateRunModeFromEnabledChannels);
             }
 
+            if (Instrument.Trigger != null)
             foreach (IMsoAnalogChannel channel in Instrument.Scope.AllChannels)
             {
                 attributeActionList.Add(channel.Enabled, UpdateRunModeFromEnabledChannels);
@@ -113,13 +114,21 @@ namespace NationalInstruments.SoftFrontPanel.UserInterface
                 autoSetupProgressWindow = new ModalProgressWindow(Strings.AutoSetup, Strings.PerformingAutoSetup);
                 autoSetupProgressWindow.Owner = owningWindow;
                 autoSetupProgressWindow.Closing += ModalProgressWindow.AlwaysCancelDialogClose;
+                ModalProgressWindow progressWindow = autoSetupProgressWindow;
                 System.Windows.Threading.Dispatcher.CurrentDispatcher.BeginInvoke(new Action(
-                    delegate() { autoSetupProgressWindow.ShowDialog(); autoSetupProgressWindow = null; }));
+                    delegate() { if (autoSetupProgressWindow == progressWindow) { progressWindow.ShowDialog(); autoSetupProgressWindow = null; } }));
             }
             else if (autoSetupProgressWindow != null)
             {
                 autoSetupProgressWindow.Closing -= ModalProgressWindow.AlwaysCancelDialogClose;
-                autoSetupProgressWindow.DialogResult = true;
+                if (autoSetupProgressWindow.IsVisible)
+                {
+                    autoSetupProgressWindow.DialogResult = true;
+                }
+                else
+                {
+                    autoSetupProgressWindow = null;
+                }
             }
         }
         #endregion
