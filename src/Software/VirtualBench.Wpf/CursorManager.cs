@@ -84,13 +84,13 @@ namespace NationalInstruments.SoftFrontPanel.UserInterface
             new TimeCursorGroupInformation(
                this.view, this.instrument,
                time1Indicator, time2Indicator, deltaXIndicator, deltaYIndicator, deltaTimeIndicator,
-               plotForChannel, plotOrderManager, divisionInformation);
+               this.plotForChannel, plotOrderManager, divisionInformation);
 
          this.trackCursorGroupInformation =
             new TrackCursorGroupInformation(
                this.view, instrument,
                time1Indicator, time2Indicator, deltaXIndicator, deltaYIndicator, deltaTimeIndicator,
-               plotForChannel, divisionInformation);
+               this.plotForChannel, divisionInformation);
 
          this.voltageCursorGroupInformation =
             new VoltageCursorGroupInformation(
@@ -102,7 +102,7 @@ namespace NationalInstruments.SoftFrontPanel.UserInterface
             new ManualCursorGroupInformation(
                this.view, instrument,
                time1Indicator, time2Indicator, deltaXIndicator, deltaYIndicator, deltaTimeIndicator,
-               plotForChannel, divisionInformation);
+               this.plotForChannel, divisionInformation);
 
          this.cursorPairInformationForCursorType = new Dictionary<CursorType, CursorGroupInformation>
          {
