@@ -184,7 +184,7 @@ namespace NationalInstruments.SoftFrontPanel.UserInterface
                 {
                     // Extract the values at the current index
                     xValue = xData[i];
-                    y1Value = yData[i];
+                    y1Value = (yData[i + 1] + yData[i + 2]) / 2;
                     y2Value = yData[i + 1];
                     y2MinusY1 = yData[i + 2];
 
