@@ -67,6 +67,7 @@ namespace NationalInstruments.SoftFrontPanel.UserInterface
             aboutWindow.nextCalibration.Text = calibrationInProgressText;
             aboutWindow.calibratedTemperature.Text = calibrationInProgressText;
             aboutWindow.currentTemperature.Text = calibrationInProgressText;
+            ICalibrationConfigurationObserver previousObserver = (calibrationConfiguration != null) ? calibrationConfiguration.Observer : null;
             if (supportsCalibration)
             {
                 calibrationConfiguration.Observer = this;
@@ -82,7 +83,7 @@ namespace NationalInstruments.SoftFrontPanel.UserInterface
             // Restore observers.
             if (calibrationConfiguration != null)
             {
-                calibrationConfiguration.Observer = this;
+                calibrationConfiguration.Observer = previousObserver;
             }
         }
 
