@@ -479,7 +479,7 @@ namespace NationalInstruments.SoftFrontPanel.UserInterface
                 foreach (IMsoAnalogChannel analogChannel in channels)
                 {
                     ObservableMsoMeasurementSection observableMeasurementSection =
-                        new ObservableMsoMeasurementSection(new MsoMeasurementSection(analogChannel.Name.CurrentValue, analogChannel.NameAlias.CurrentValue, analogChannel, MsoChannelSectionType.Analog, (uint)this.measurementSections.Count));
+                        new ObservableMsoMeasurementSection(new MsoMeasurementSection(analogChannel.Name.CurrentValue, analogChannel.NameAlias.CurrentValue, analogChannel, sectionType, (uint)this.measurementSections.Count));
                     this.measurementSections.Add(observableMeasurementSection);
                     this.analogMeasurementSections.Add(analogChannel, observableMeasurementSection);
                 }
