@@ -135,6 +135,7 @@ namespace NationalInstruments.SoftFrontPanel.UserInterface
 
 		private void ShowProgressWindow()
 		{
+			progressWindow = new FirmwareUpdateProgressWindow { Owner = ownerWindow };
 			progressWindow.Closing += this.AlwaysCancelDialogClose;
 
 			// show the window on the UI thread
