@@ -42,7 +42,7 @@ namespace NationalInstruments.SoftFrontPanel.UserInterface
 
             foreach (var actionList in values)
             {
-                foreach (var action in actionList)
+                foreach (var action in actionList.ToList())
                 {
                     action.Invoke();
                 }
