@@ -22,7 +22,7 @@ namespace NationalInstruments.SoftFrontPanel.UserInterface
 
 		internal override FrameworkElement SettingsView
 		{
-			get { return null; }
+			get { return this.settingsView; }
 		}
 
 		internal override FrameworkElement MainView
