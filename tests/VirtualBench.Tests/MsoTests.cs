@@ -182,8 +182,8 @@ namespace VirtualBench.Tests
 
         /// <summary>
         /// With no delay and with a typed one, a triggered record spans delay - T/2 ... delay + T/2 (T = 1 ms) with CH 1
-        /// at <paramref name="before"/> one sample before the trigger and <paramref name="after"/> at it, and the logic
-        /// analyzer on the same time axis.
+        /// at <paramref name="before"/> two samples before the trigger and <paramref name="after"/> one sample after it
+        /// (the trigger lies within one sample of t = 0), and the logic analyzer on the same time axis.
         /// </summary>
         private void AssertEachDelayTakesTheRecordAroundTheTrigger(double before, double after)
         {
@@ -194,7 +194,7 @@ namespace VirtualBench.Tests
                 Assert.Equal(TriggerReason.Triggered, mso.Trigger.TriggerReason.CurrentValue);
                 Assert.Equal((delay - 0.5e-3) * 1e12, channel.Data.Start.CurrentValue, 1e5);
                 Assert.Equal(channel.Data.Start.CurrentValue, ((LogicAnalyzer)mso.LogicAnalyzer).FirstSampleTime * 1e12, 1);
-                Assert.Equal((before, after), (Math.Round(ValueAtTrigger(-1), 2), Math.Round(ValueAtTrigger(), 2)));
+                Assert.Equal((before, after), (Math.Round(ValueAtTrigger(-2), 2), Math.Round(ValueAtTrigger(1), 2)));
             }
         }
 
