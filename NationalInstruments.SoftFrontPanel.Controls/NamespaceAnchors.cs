@@ -1,4 +1,4 @@
-// Namespaces of the program's controls that the first commit imports but whose types it does not use.
+// Namespaces of the program's controls that its files import but whose types they do not use.
 namespace NationalInstruments.SoftFrontPanel.Controls.Mso
 {
     internal static class NamespaceAnchor

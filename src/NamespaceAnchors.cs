@@ -1,4 +1,4 @@
-// Namespaces of the program that the first commit imports but whose types it does not use.
+// Namespaces of the program that its files import but whose types they do not use.
 namespace NationalInstruments.SoftFrontPanel.Core
 {
     internal static class NamespaceAnchor
