@@ -33,7 +33,7 @@ namespace NationalInstruments.SoftFrontPanel.UserInterface
                                                                               { OtherLanguage, 10.0 }
                                                                           };
 
-        private const string OtherLanguage = "MsoPatternTriggerFeatureConroller.FontSizeForLanguage.OtherLanguageKey";
+        private const string OtherLanguage = "MsoPatternTriggerFeatureController.FontSizeForLanguage.OtherLanguageKey";
         #endregion
         #region Data Members
         /// <summary>
@@ -120,7 +120,7 @@ namespace NationalInstruments.SoftFrontPanel.UserInterface
         /// </summary>
         public override void InitializeComponentsInternal()
         {
-            #region Set-up databidiung for Settings Window
+            #region Set-up databinding for Settings Window
             // Set up model objects now - don't want to wait for local UI
             foreach (IDigitalPatternGroup digitalPatternGroup in currentTrigger.DigitalPattern)
             {
@@ -128,7 +128,7 @@ namespace NationalInstruments.SoftFrontPanel.UserInterface
             }
 
             #region Set-up databinding for Main window
-            patternMainView.NoPatternConfiredWarningFontSize = FontSizeForNoPatternConfiguredWarning(CultureInfo.CurrentCulture.Name);
+            patternMainView.NoPatternConfiguredWarningFontSize = FontSizeForNoPatternConfiguredWarning(CultureInfo.CurrentCulture.Name);
             #endregion
             #endregion
 
@@ -437,12 +437,12 @@ namespace NationalInstruments.SoftFrontPanel.UserInterface
     public sealed partial class MsoPatternTriggerView
     {
         #region Dependency Properties
-        public double NoPatternConfiredWarningFontSize
+        public double NoPatternConfiguredWarningFontSize
         {
             get { return (double)GetValue(NoPatternConfiguredWarningFontSizeProperty); }
             set { SetValue(NoPatternConfiguredWarningFontSizeProperty, value); }
         }
-        // Using a DependencyProperty as the backing store for NoPatternConfiredWarningFontSize.  This enables animation, styling, binding, etc...
+        // Using a DependencyProperty as the backing store for NoPatternConfiguredWarningFontSize.  This enables animation, styling, binding, etc...
         public static readonly DependencyProperty NoPatternConfiguredWarningFontSizeProperty =
             DependencyProperty.Register("NoPatternConfiguredWarningFontSize", typeof(double), typeof(MsoPatternTriggerView), new UIPropertyMetadata(0.0));
         #endregion

@@ -168,8 +168,8 @@ namespace NationalInstruments.SoftFrontPanel.UserInterface
                     this.OnReverseLinesButtonClicked));
             eventCommandList.Add(
                 RegisterEventCommand.CreateSelectionChangedEventCommand(
-                    this.parallelSettingsView.AvailabledChannelsListBox,
-                    this.OnAvailabledChannelsSelectionChanged));
+                    this.parallelSettingsView.AvailableChannelsListBox,
+                    this.OnAvailableChannelsSelectionChanged));
             eventCommandList.Add(
                 RegisterEventCommand.CreateSelectionChangedEventCommand(
                     this.parallelSettingsView.ConfiguredBusListBox,
@@ -186,10 +186,10 @@ namespace NationalInstruments.SoftFrontPanel.UserInterface
 
         private void OnAddButtonClicked(object sender, RoutedEventArgs e)
         {
-            if (this.parallelSettingsView.AvailabledChannelsListBox.SelectedIndex != -1)
+            if (this.parallelSettingsView.AvailableChannelsListBox.SelectedIndex != -1)
             {
                 var itemsToAdd = this.GetSortedAsShownSelectedItems(
-                    this.parallelSettingsView.AvailabledChannelsListBox);
+                    this.parallelSettingsView.AvailableChannelsListBox);
                 this.Instrument.UpdateHardwareWithAction(
                     () =>
                     {
@@ -323,7 +323,7 @@ namespace NationalInstruments.SoftFrontPanel.UserInterface
             this.SetConfiguredBusButtonsAreEnabled();
         }
 
-        private void OnAvailabledChannelsSelectionChanged(
+        private void OnAvailableChannelsSelectionChanged(
             object sender,
             SelectionChangedEventArgs e)
         {
@@ -347,7 +347,7 @@ namespace NationalInstruments.SoftFrontPanel.UserInterface
         private void SetAddButtonIsEnabled()
         {
             this.parallelSettingsView.AddButton.IsEnabled =
-                this.parallelSettingsView.AvailabledChannelsListBox
+                this.parallelSettingsView.AvailableChannelsListBox
                     .SelectedIndex != -1;
         }
 

@@ -46,7 +46,7 @@ namespace NationalInstruments.SoftFrontPanel.UserInterface
         //==========================================================================================
         private void InitializeRichTextBox()
         {
-            PreleaseReleaseSoftwareTextBlock.Text = LicenseAgreementForPrereleaseSoftware;
+            PrereleaseSoftwareTextBlock.Text = LicenseAgreementForPrereleaseSoftware;
 
             string executingDirectory = AppDomain.CurrentDomain.BaseDirectory;
             string eulaFilePath = Path.Combine(executingDirectory, Strings.EulaFileName);
