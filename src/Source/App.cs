@@ -36,7 +36,7 @@ namespace NationalInstruments.SoftFrontPanel.UserInterface
             StartupDevice = null;
         }
 
-        public static void ClearStarupConfig()
+        public static void ClearStartupConfig()
         {
             StartupVbConfigPath = null;
         }

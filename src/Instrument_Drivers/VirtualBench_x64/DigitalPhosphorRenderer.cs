@@ -104,8 +104,8 @@ namespace NationalInstruments.SoftFrontPanel.UserInterface
             double opacity = 1.0 - Math.Pow(Math.E, -phosphorValue*IntensityToOpacityBeta);
 
             UpdateDataWithHistory(rawIntensityData, agingFactor, opacity);
-            var inverseWidthBuffer = CreateCounterfeitXBuffer(traits, width, height);
-            var inverseHeightBuffer = CreateCounterfeitYBuffer(traits, height, originalRenderArgs.RenderTarget);
+            var inverseWidthBuffer = CreatePixelXBuffer(traits, width, height);
+            var inverseHeightBuffer = CreatePixelYBuffer(traits, height, originalRenderArgs.RenderTarget);
 
             var newData = NumericArrayBufferPool.CreateNumericArrayBuffer(dataWithHistory);
             var relativeData = new RelativeDataCollection(new [] {inverseWidthBuffer, inverseHeightBuffer, newData});
@@ -165,7 +165,7 @@ namespace NationalInstruments.SoftFrontPanel.UserInterface
             }
         }
 
-        private Buffer<double> CreateCounterfeitXBuffer(TraitSet traits, int width, int height)
+        private Buffer<double> CreatePixelXBuffer(TraitSet traits, int width, int height)
         {
             double xOffset = (double)NamedValueTrait.GetNamedValue(traits, TraitScope.BufferScope, "HorizontalOffset");
             double xMultiplier = (double) NamedValueTrait.GetNamedValue(traits, TraitScope.BufferScope, "HorizontalMultiplier");
@@ -183,7 +183,7 @@ namespace NationalInstruments.SoftFrontPanel.UserInterface
             return newBuffer;
         }
 
-        private Buffer<double> CreateCounterfeitYBuffer(TraitSet traits, int height, IRenderTarget target)
+        private Buffer<double> CreatePixelYBuffer(TraitSet traits, int height, IRenderTarget target)
         {
             bool hardwareMode = target is IHardwareRenderTarget;
             double yOffset = (double) NamedValueTrait.GetNamedValue(traits, TraitScope.BufferScope, "VerticalOffset");

@@ -119,7 +119,7 @@ namespace NationalInstruments.SoftFrontPanel.UserInterface
 
         #region Internal Methods
 
-        internal void HideInputImpedancelistPicker()
+        internal void HideInputImpedanceListPicker()
         {
             EnumAttributesContainer.Children.Remove(inputImpedanceListPicker.View);
         }

@@ -82,7 +82,7 @@ namespace NationalInstruments.SoftFrontPanel.UserInterface
 
             if (channelSettingsView.InputImpedanceListPicker.ItemCount < 2)
             {
-                channelSettingsView.HideInputImpedancelistPicker();
+                channelSettingsView.HideInputImpedanceListPicker();
             }
         }
 

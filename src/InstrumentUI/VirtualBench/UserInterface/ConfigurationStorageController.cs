@@ -174,7 +174,7 @@ namespace NationalInstruments.SoftFrontPanel.UserInterface
 
             // Configurations
             windowEventCommandList.Add(RegisterEventCommandInternal.CreateConfigurationChangedValidationEventCommand(window, OnConfigurationValidationChanged));
-            windowEventCommandList.Add(RegisterEventCommandInternal.CreateConfigurationCreateOverwriteChangedEventComand(window, OnConfigurationCreateOverwriteChanged));
+            windowEventCommandList.Add(RegisterEventCommandInternal.CreateConfigurationCreateOverwriteChangedEventCommand(window, OnConfigurationCreateOverwriteChanged));
             windowEventCommandList.Add(RegisterEventCommandInternal.CreateConfigurationRenameVisibilityChangedEventCommand(window, OnConfigurationRenameVisibilityChanged));
             windowEventCommandList.Add(RegisterEventCommandInternal.CreateConfigurationRenamedEventCommand(window, OnConfigurationStorageRenamed));
             windowEventCommandList.Add(RegisterEventCommandInternal.CreateConfigurationChosenEventCommand(window, OnConfigurationChosen));

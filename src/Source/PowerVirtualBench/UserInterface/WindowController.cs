@@ -420,7 +420,7 @@ namespace NationalInstruments.SoftFrontPanel.UserInterface
 
         private IDeviceFactoryController deviceFactoryController;
 
-        private bool supressApplicationClose;
+        private bool suppressApplicationClose;
 
         private PinoutWindowController pinoutWindowController;
 
@@ -988,7 +988,7 @@ namespace NationalInstruments.SoftFrontPanel.UserInterface
                 if (!string.IsNullOrEmpty(App.StartupVbConfigPath))
                 {
                     UpdateUIThemeInternal();
-                    App.ClearStarupConfig();
+                    App.ClearStartupConfig();
                 }
                 ResizeAndPositionWindow();
                 Tooltip.ClearReferences();
@@ -1223,10 +1223,10 @@ namespace NationalInstruments.SoftFrontPanel.UserInterface
             Tooltip.Close();
 
             // Handle app shutdown
-            if (supressApplicationClose)
+            if (suppressApplicationClose)
             {
                 // Close happened because app was already shutting down.
-                supressApplicationClose = false;
+                suppressApplicationClose = false;
             }
             else
             {
@@ -1710,7 +1710,7 @@ namespace NationalInstruments.SoftFrontPanel.UserInterface
         private void ConnectToDevice(bool forceSelectionDialog, IDeviceInformation deviceInformation = null)
         {
             deviceFactoryController.BeginSearch(forceSelectionDialog, "", deviceInformation);
-            supressApplicationClose = true;
+            suppressApplicationClose = true;
         }
 
         private void DisableSmartCapture()

@@ -15,7 +15,7 @@ namespace NationalInstruments.SoftFrontPanel.UserInterface
                 () => configurationStorageWindow.ConfigurationValidationChanged -= handler);
         }
 
-        public static IRegisterEventCommand CreateConfigurationCreateOverwriteChangedEventComand(ConfigurationStorageWindow configurationStorageWindow, EventHandler handler)
+        public static IRegisterEventCommand CreateConfigurationCreateOverwriteChangedEventCommand(ConfigurationStorageWindow configurationStorageWindow, EventHandler handler)
         {
             return new NationalInstruments.SoftFrontPanel.Controls.RegisterEventCommand(
                 () => configurationStorageWindow.CreateOverwriteChanged += handler,

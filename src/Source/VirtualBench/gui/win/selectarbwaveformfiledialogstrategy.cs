@@ -122,7 +122,7 @@ namespace NationalInstruments.SoftFrontPanel.UserInterface
 
         private sealed class DataFormatExtensionFilterInformation
         {
-            private const string ExtensionWidlcardFormat = "*{0}";
+            private const string ExtensionWildcardFormat = "*{0}";
             private const string FilterFormatString = "{0} ({1})|{1}";
 
             private readonly string description;
@@ -150,7 +150,7 @@ namespace NationalInstruments.SoftFrontPanel.UserInterface
                             extensions += FilterExtensionSeparator;
                         }
 
-                        extensions += string.Format(ExtensionWidlcardFormat, FileUtility.ExtensionForDataFormat[dataFormat]);
+                        extensions += string.Format(ExtensionWildcardFormat, FileUtility.ExtensionForDataFormat[dataFormat]);
                         isFirst = false;
                     }
 

@@ -115,7 +115,7 @@ namespace NationalInstruments.SoftFrontPanel.UserInterface
                 acquisitionSettings.SampleMode,
                 () =>
                     {
-                        this.UpdateAcquisitonSettingsFromModel();
+                        this.UpdateAcquisitionSettingsFromModel();
                     });
             attributeActionList.Add(
                 acquisitionSettings.SampleMode,
@@ -131,7 +131,7 @@ namespace NationalInstruments.SoftFrontPanel.UserInterface
                 acquisitionSettings.AveragingMode,
                 () =>
                     {
-                        this.UpdateAcquisitonSettingsFromModel();
+                        this.UpdateAcquisitionSettingsFromModel();
                     });
 
             foreach (MenuItem entry in this.sampleModeMenuItems)
@@ -165,7 +165,7 @@ namespace NationalInstruments.SoftFrontPanel.UserInterface
             eventCommandList = new EventCommandList(false);
         }
 
-        private void UpdateAcquisitonSettingsFromModel()
+        private void UpdateAcquisitionSettingsFromModel()
         {
             MsoSampleMode mso = this.Instrument.Scope.AcquisitionSettings.SampleMode.CurrentValue;
             AveragingMode avgMode = this.Instrument.Scope.AcquisitionSettings.AveragingMode.CurrentValue;

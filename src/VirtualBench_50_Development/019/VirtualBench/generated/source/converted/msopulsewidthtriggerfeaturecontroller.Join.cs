@@ -28,7 +28,7 @@ namespace NationalInstruments.SoftFrontPanel.UserInterface
                 && trigger.TriggerState.CurrentValue != TriggerState.Triggered;
         }
 
-        private static IRegisterEventCommand ReigisterForceTrigger(MsoPulseWidthTriggerSettingsView view, RoutedEventHandler handler)
+        private static IRegisterEventCommand RegisterForceTrigger(MsoPulseWidthTriggerSettingsView view, RoutedEventHandler handler)
         {
             return RegisterEventCommand.CreateClickEventCommand((ButtonBase)view.ForceTrigger, handler);
         }

@@ -88,7 +88,7 @@ namespace NationalInstruments.SoftFrontPanel.UserInterface
                 var trigger = Instrument.Trigger;
                 attributeActionList.Add(trigger.TriggerState, () => UpdateForceTrigger(settingsView));
                 attributeActionList.Add(trigger.Mode, () => UpdateForceTrigger(settingsView));
-                eventCommandList.Add(ReigisterForceTrigger(settingsView, OnForceTriggerRequested));
+                eventCommandList.Add(RegisterForceTrigger(settingsView, OnForceTriggerRequested));
             }
             CollectTriggerDelayAttributesAndEventsList(attributeActionList, eventCommandList, settingsView.TriggerDelay);
         }   
