@@ -213,8 +213,8 @@ namespace NationalInstruments.SoftFrontPanel.UserInterface
             applicationPath = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
             applicationName = Path.GetFileName(Assembly.GetExecutingAssembly().Location);
 
-            string lambaSafeApplicationPath = applicationPath;
-            applicationVolume = driveInfoList.SingleOrDefault(driveInfo => driveInfo.RootDirectory.Name == Path.GetPathRoot(lambaSafeApplicationPath));
+            string lambdaSafeApplicationPath = applicationPath;
+            applicationVolume = driveInfoList.SingleOrDefault(driveInfo => driveInfo.RootDirectory.Name == Path.GetPathRoot(lambdaSafeApplicationPath));
         }
 
         private Boolean automatedTestingMode;

@@ -201,15 +201,15 @@ namespace NationalInstruments.SoftFrontPanel.UserInterface
             Application.Current.Resources["RenderMode"] = App.RenderMode;
 
             double helpPopoverFontSize = 10;
-            double instrumentViewContainerNameFontsize = 10;
+            double instrumentViewContainerNameFontSize = 10;
             String culture = CultureInfo.CurrentCulture.EnglishName;
             if (culture.Contains("Korean"))
             {
                 helpPopoverFontSize = 13;
-                instrumentViewContainerNameFontsize = 13;
+                instrumentViewContainerNameFontSize = 13;
             }
             Application.Current.Resources["FontSizeForHelpPopoverDescription"] = helpPopoverFontSize;
-            Application.Current.Resources["FontSizeForInstrumentViewContainerName"] = instrumentViewContainerNameFontsize;
+            Application.Current.Resources["FontSizeForInstrumentViewContainerName"] = instrumentViewContainerNameFontSize;
         }
 
         private static ResourceDictionary GetMainDictionary()

@@ -85,9 +85,9 @@ namespace NationalInstruments.SoftFrontPanel.UserInterface
             {
                 DigitalPlot = digitalPlot
             };
-            IPlot thebrain = mixedPlot;
-            thebrain.Visibility = Visibility.Collapsed;
-            thebrain.Label = debugTag;
+            IPlot plot = mixedPlot;
+            plot.Visibility = Visibility.Collapsed;
+            plot.Label = debugTag;
 
             return mixedPlot;
         }

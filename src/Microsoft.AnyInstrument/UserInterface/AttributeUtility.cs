@@ -798,8 +798,8 @@ namespace NationalInstruments.SoftFrontPanel.UserInterface
         public static double CalculateMinWidth(IDoubleAttribute attribute, int extraCharacters = 5)
         {
             int unitsStringLength = attribute.Units.ToString().Length;
-            var totalStintLength = attribute.NumberOfDigits + unitsStringLength + 1;
-            var xLengthString = new string('X', totalStintLength + extraCharacters);
+            var totalStringLength = attribute.NumberOfDigits + unitsStringLength + 1;
+            var xLengthString = new string('X', totalStringLength + extraCharacters);
             var minWidth = new FormattedText(xLengthString, System.Globalization.CultureInfo.CurrentCulture,
                 FlowDirection.LeftToRight, new Typeface(MeasurementsCursorsFontFamily.Source),
                 MeasurementsCursorsFontSize, Brushes.Black);
@@ -1345,8 +1345,8 @@ namespace NationalInstruments.SoftFrontPanel.UserInterface
         /// <returns>The <see cref="Visibility"/> of the attribute: <see cref="Visibility.Collapsed"/> if null or <see cref="Visibility.Visible"/> otherwise</returns>
         public static System.Windows.Visibility GetControlVisibility(IAttribute attribute)
         {
-            System.Windows.Visibility attributevisibility = (attribute != null) ? System.Windows.Visibility.Visible : System.Windows.Visibility.Collapsed;
-            return attributevisibility;
+            System.Windows.Visibility attributeVisibility = (attribute != null) ? System.Windows.Visibility.Visible : System.Windows.Visibility.Collapsed;
+            return attributeVisibility;
         }
 
         /// <summary>

@@ -107,12 +107,12 @@ namespace NationalInstruments.SoftFrontPanel.UserInterface
             throw new InvalidOperationException("Voltage cursors don't have a time.");
         }
 
-        protected override void UpdateModelFrequency(double coerecedFrequency)
+        protected override void UpdateModelFrequency(double coercedFrequency)
         {
             throw new InvalidOperationException("Voltage cursors don't have a frequency.");
         }
 
-        protected override void UpdateModelTime(double coerecedTime)
+        protected override void UpdateModelTime(double coercedTime)
         {
             throw new InvalidOperationException("Voltage cursors don't have a time.");
         }

@@ -364,13 +364,13 @@ namespace NationalInstruments.SoftFrontPanel.UserInterface
 
         private void UpdateControlFromModelWithTimeCursor()
         {
-            var timecursor1 = Instrument.CursorCollection.TimeCursorGroup.TimeCursor1;
-            var timecursor2 = Instrument.CursorCollection.TimeCursorGroup.TimeCursor2;
-            var timeCursor1TerminalId = timecursor1.TerminalId.CurrentValue;
-            var timeCursor2TerminalId = timecursor2.TerminalId.CurrentValue;
+            var timeCursor1 = Instrument.CursorCollection.TimeCursorGroup.TimeCursor1;
+            var timeCursor2 = Instrument.CursorCollection.TimeCursorGroup.TimeCursor2;
+            var timeCursor1TerminalId = timeCursor1.TerminalId.CurrentValue;
+            var timeCursor2TerminalId = timeCursor2.TerminalId.CurrentValue;
             // Time cursor 1 and 2
-            UpdateControlFromModel(cursorChannelsComboBoxes[0], timecursor1, timeCursor1TerminalId, cursorViewSource[0]);
-            UpdateControlFromModel(cursorChannelsComboBoxes[1], timecursor2, timeCursor2TerminalId, cursorViewSource[1]);
+            UpdateControlFromModel(cursorChannelsComboBoxes[0], timeCursor1, timeCursor1TerminalId, cursorViewSource[0]);
+            UpdateControlFromModel(cursorChannelsComboBoxes[1], timeCursor2, timeCursor2TerminalId, cursorViewSource[1]);
         }
         
         private void UpdateControlFromModelWithTrackCursor()

@@ -36,9 +36,9 @@ namespace NationalInstruments.SoftFrontPanel.UserInterface
 			timeModeMenu = new MenuItem { Header = Strings.TimeMode };
 			advancedSettingsMenuItems.Add(timeModeMenu);
 
-			foreach (var menuItemkvp in Instrument.DisplaySettings.TimeMode.SupportedEnumValuePairs)
+			foreach (var menuItemKvp in Instrument.DisplaySettings.TimeMode.SupportedEnumValuePairs)
 			{
-				CustomMenuItem item = new CustomMenuItem { Header = menuItemkvp.Value, Tag = menuItemkvp.Key, IsCheckable = true };
+				CustomMenuItem item = new CustomMenuItem { Header = menuItemKvp.Value, Tag = menuItemKvp.Key, IsCheckable = true };
 				timeModeMenu.Items.Add(item);
 			}
 
@@ -55,9 +55,9 @@ namespace NationalInstruments.SoftFrontPanel.UserInterface
 
 
 				var durationModel = Instrument.DisplaySettings.PersistenceDuration;
-				foreach (var menuItemkvp in durationModel.SupportedEnumValuePairs)
+				foreach (var menuItemKvp in durationModel.SupportedEnumValuePairs)
 				{
-					CustomMenuItem item = new CustomMenuItem { Header = menuItemkvp.Value, Tag = menuItemkvp.Key, IsCheckable = true };
+					CustomMenuItem item = new CustomMenuItem { Header = menuItemKvp.Value, Tag = menuItemKvp.Key, IsCheckable = true };
 					persistenceMenu.Items.Add(item);
 					persistenceDurationMenuItems.Add(item);
 				}

@@ -289,11 +289,11 @@ namespace NationalInstruments.SoftFrontPanel.UserInterface
             var maximumYValue = ySamples[2];
 
             // Initialize the minimum y value with index 1
-            var minumumYValue = ySamples[1];
+            var minimumYValue = ySamples[1];
 
             // Initialize the maximum and minimum x values with index 0
             var maximumXValue = xSamples[0];
-            var minumumXValue = xSamples[0];
+            var minimumXValue = xSamples[0];
 
             // Needed to check arrays bounds.
             var xSamplesLength = channel.XSource.Channel.Data.Samples.Length;
@@ -307,18 +307,18 @@ namespace NationalInstruments.SoftFrontPanel.UserInterface
                 {
                     maximumXValue = currentXValue;
                 }
-                else if (currentXValue < minumumXValue)
+                else if (currentXValue < minimumXValue)
                 {
-                    minumumXValue = currentXValue;
+                    minimumXValue = currentXValue;
                 }
             }
 
             // Find Minimum YValue
             for (var i = 1; i < ySamplesLength; i += 3)
             {
-                if (ySamples[i] < minumumYValue)
+                if (ySamples[i] < minimumYValue)
                 {
-                    minumumYValue = ySamples[i];
+                    minimumYValue = ySamples[i];
                 }
             }
 
@@ -336,7 +336,7 @@ namespace NationalInstruments.SoftFrontPanel.UserInterface
             for (var i = 0; i < xSamplesLength; i += 3)
             {
                 var currentXSample = xSamples[i];
-                if (currentXSample == maximumXValue || currentXSample == minumumXValue)
+                if (currentXSample == maximumXValue || currentXSample == minimumXValue)
                 {
                     relativeSnapPoints.Add(
                         RelativePointFromAbsoluteValues(
@@ -359,7 +359,7 @@ namespace NationalInstruments.SoftFrontPanel.UserInterface
             // Compute relative snap points from the min y values
             for (var i = 1; i < ySamplesLength; i += 3)
             {
-                if (ySamples[i] == minumumYValue)
+                if (ySamples[i] == minimumYValue)
                 {
                     relativeSnapPoints.Add(
                         RelativePointFromAbsoluteValues(

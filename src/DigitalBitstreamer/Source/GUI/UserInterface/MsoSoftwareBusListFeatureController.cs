@@ -163,8 +163,8 @@ namespace NationalInstruments.SoftFrontPanel.UserInterface
         /// </summary>
         private void AddMsoBusExecuted(object target, ExecutedRoutedEventArgs e)
         {
-            CollectionViewGroup collectionViewgroup = (CollectionViewGroup)e.Parameter;
-            ObservableSoftwareBus observableBus = (ObservableSoftwareBus)collectionViewgroup.Items[0];
+            CollectionViewGroup collectionViewGroup = (CollectionViewGroup)e.Parameter;
+            ObservableSoftwareBus observableBus = (ObservableSoftwareBus)collectionViewGroup.Items[0];
             ISoftwareBus newBus = observableBus.GetModelObject();
             Instrument.UpdateHardwareWithAction(() => Instrument.LogicAnalyzer.AddSoftwareBus(newBus.BusType), false);
 

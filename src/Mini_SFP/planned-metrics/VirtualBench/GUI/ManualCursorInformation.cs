@@ -76,14 +76,14 @@ namespace NationalInstruments.SoftFrontPanel.UserInterface
             UpdateVerticalCursorHandleFromModel(verticalHandle);
         }
 
-        protected override void UpdateModelTime(double coerecedTime)
+        protected override void UpdateModelTime(double coercedTime)
         {
-            modelManualCursor.UpdateTime(coerecedTime);
+            modelManualCursor.UpdateTime(coercedTime);
         }
 
-        protected override void UpdateModelFrequency(double coerecedFrequency)
+        protected override void UpdateModelFrequency(double coercedFrequency)
         {
-            modelManualCursor.UpdateFrequency(coerecedFrequency);
+            modelManualCursor.UpdateFrequency(coercedFrequency);
         }
 
         protected override double GetModelTimeInSeconds()

@@ -208,8 +208,8 @@ namespace NationalInstruments.SoftFrontPanel.UserInterface
         protected abstract double GetModelTimeInSeconds();
         protected abstract void CalculateRelativeSnapPointsAndLines(out Point[] points, 
             out double[] verticalLines, out double[] horizontalLines);
-        protected abstract void UpdateModelTime(double coerecedTime);
-        protected abstract void UpdateModelFrequency(double coerecedFrequency);
+        protected abstract void UpdateModelTime(double coercedTime);
+        protected abstract void UpdateModelFrequency(double coercedFrequency);
         protected abstract bool CursorLineCanBeDragged(LineRendererOrientation lineOrientation);
 
         internal void UpdateCursorVisibility(bool visible)

@@ -101,8 +101,8 @@ namespace NationalInstruments.SoftFrontPanel.UserInterface
         //eventhandler
         private void OnTerminalChanged(object sender, SelectionChangedEventArgs selectionChangedEventArgs)
         {
-            var termainalType = (TriggerTerminalName)((ComboBox)sender).SelectedValue;
-            Instrument.UpdateHardwareWithAction(() => currentTrigger.Terminal.CurrentValue = termainalType);
+            var terminalType = (TriggerTerminalName)((ComboBox)sender).SelectedValue;
+            Instrument.UpdateHardwareWithAction(() => currentTrigger.Terminal.CurrentValue = terminalType);
         }
 
         private void OnPolarityTypeChanged(object sender, ValueChangedEventArgs<PulseWidthPolarity> valueChangedEventArgs)
@@ -179,7 +179,7 @@ namespace NationalInstruments.SoftFrontPanel.UserInterface
 
         private sealed class ObservablePulseWidthTriggerChannelSource : ObservableModelObject<IPulseWidthTriggerChannelSource>
         {
-            public ObservablePulseWidthTriggerChannelSource(IPulseWidthTriggerChannelSource triggerchannelSource) : base(triggerchannelSource)
+            public ObservablePulseWidthTriggerChannelSource(IPulseWidthTriggerChannelSource triggerChannelSource) : base(triggerChannelSource)
             {
             }
 
