@@ -313,7 +313,7 @@ namespace NationalInstruments.SoftFrontPanel.UserInterface
         /// <param name="comboBox">The comboBox to be enabled/disabled.</param>
         /// <param name="attribute">The boolean attribute representing the cursor mode state.</param>
         /// <param name="displaySettings">The display class (generated from the device definition file)
-        /// that contains all settings that are found in the DisplaySettings.fplug.</param>
+        /// that contains all settings that are found in the display settings.</param>
         public static void UpdateCursorTerminalControlFromModel(ComboBox comboBox, IBooleanAttribute attribute, IDisplaySettings displaySettings)
         {
             // Check that the attribute exists.

@@ -1,5 +1,4 @@
 using System.Linq;
-using System.Windows;
 using System.Windows.Controls;
 
 namespace NationalInstruments.SoftFrontPanel.UserInterface
@@ -17,7 +16,7 @@ namespace NationalInstruments.SoftFrontPanel.UserInterface
         {
             foreach (var loopback in InstrumentControllers.OfType<LoopbackInstrumentController>())
             {
-                var gpioView = (UIElement)window.GpioPlaceholder.Child;
+                var gpioView = window.GpioPlaceholder.Child;
                 window.GpioPlaceholder.Child = null;
                 var panel = new DockPanel();
                 DockPanel.SetDock(loopback.Container, Dock.Bottom);
