@@ -313,7 +313,7 @@ namespace NationalInstruments.SoftFrontPanel.UserInterface
         /// <param name="comboBox">The comboBox to be enabled/disabled.</param>
         /// <param name="attribute">The boolean attribute representing the cursor mode state.</param>
         /// <param name="displaySettings">The display class (generated from the device definition file)
-        /// that contains all settings that are found in the DisplaySettings.fplug.</param>
+        /// that contains all settings that are found in the display settings.</param>
         public static void UpdateCursorTerminalControlFromModel(ComboBox comboBox, IBooleanAttribute attribute, IDisplaySettings displaySettings)
         {
             // Check that the attribute exists.
@@ -798,8 +798,8 @@ namespace NationalInstruments.SoftFrontPanel.UserInterface
         public static double CalculateMinWidth(IDoubleAttribute attribute, int extraCharacters = 5)
         {
             int unitsStringLength = attribute.Units.ToString().Length;
-            var totalStintLength = attribute.NumberOfDigits + unitsStringLength + 1;
-            var xLengthString = new string('X', totalStintLength + extraCharacters);
+            var totalStringLength = attribute.NumberOfDigits + unitsStringLength + 1;
+            var xLengthString = new string('X', totalStringLength + extraCharacters);
             var minWidth = new FormattedText(xLengthString, System.Globalization.CultureInfo.CurrentCulture,
                 FlowDirection.LeftToRight, new Typeface(MeasurementsCursorsFontFamily.Source),
                 MeasurementsCursorsFontSize, Brushes.Black);
@@ -1345,8 +1345,8 @@ namespace NationalInstruments.SoftFrontPanel.UserInterface
         /// <returns>The <see cref="Visibility"/> of the attribute: <see cref="Visibility.Collapsed"/> if null or <see cref="Visibility.Visible"/> otherwise</returns>
         public static System.Windows.Visibility GetControlVisibility(IAttribute attribute)
         {
-            System.Windows.Visibility attributevisibility = (attribute != null) ? System.Windows.Visibility.Visible : System.Windows.Visibility.Collapsed;
-            return attributevisibility;
+            System.Windows.Visibility attributeVisibility = (attribute != null) ? System.Windows.Visibility.Visible : System.Windows.Visibility.Collapsed;
+            return attributeVisibility;
         }
 
         /// <summary>
