@@ -65,7 +65,7 @@ namespace NationalInstruments.SoftFrontPanel.Model
     {
         public EnumAttribute<MsoVerticalUnits> VerticalUnits { get; private set; }
 
-        protected virtual void CreateJoinAttributes(Action<IAttribute> changed)
+        protected virtual void CreateDisplayAttributes(Action<IAttribute> changed)
         {
             VerticalUnits = new EnumAttribute<MsoVerticalUnits>(changed, MsoVerticalUnits.Volts,
                 (MsoVerticalUnits.Volts, "V"), (MsoVerticalUnits.VoltsSquared, "V\u00b2")) { Access = AttributeAccess.ReadOnly };
@@ -115,9 +115,9 @@ namespace NationalInstruments.SoftFrontPanel.Model
 
         IEnumAttribute<MsoDisplayMode> IMsoAnalogReferenceChannel.DisplayMode => DisplayMode;
 
-        protected override void CreateJoinAttributes(Action<IAttribute> changed)
+        protected override void CreateDisplayAttributes(Action<IAttribute> changed)
         {
-            base.CreateJoinAttributes(changed);
+            base.CreateDisplayAttributes(changed);
             DisplayMode = new EnumAttribute<MsoDisplayMode>(changed, MsoDisplayMode.Line, (MsoDisplayMode.Line, "Line"), (MsoDisplayMode.Dots, "Dots"));
         }
     }
@@ -142,9 +142,9 @@ namespace NationalInstruments.SoftFrontPanel.Model
 
         IDoubleAttribute IMsoXYChannel.HorizontalDivisionsOffset => HorizontalDivisionsOffset;
 
-        protected override void CreateJoinAttributes(Action<IAttribute> changed)
+        protected override void CreateDisplayAttributes(Action<IAttribute> changed)
         {
-            base.CreateJoinAttributes(changed);
+            base.CreateDisplayAttributes(changed);
             xValues = new DoubleArrayAttribute(changed);
             yValues = new DoubleArrayAttribute(changed);
             HorizontalVoltsPerDivision = new EnumAttribute<VoltsPerDivision>(changed, Model.VoltsPerDivision.Volts1,

@@ -13,7 +13,7 @@ namespace NationalInstruments.SoftFrontPanel.Model
             : base(changed, name, AnalogChannelName.Math, false)
         {
             Measurements = new AnalogMeasurements(changed);
-            CreateJoinAttributes(changed);
+            CreateDisplayAttributes(changed);
         }
 
         /// <summary>Gets the computed record (null while disabled or without data).</summary>
