@@ -256,7 +256,7 @@ namespace NationalInstruments.SoftFrontPanel.Model
             }
         }
 
-        /// <summary>devfeat sets the device features (network, firmware, storage, calibration, name) here.</summary>
+        /// <summary>Device.DeviceFeatures.cs sets the device features (network, firmware, storage, calibration, name) here.</summary>
         partial void InitializeDeviceFeatures();
 
         /// <summary>Sets <paramref name="uri"/> to the URI of <paramref name="path"/> when the location is the device's storage.</summary>
