@@ -33,11 +33,11 @@ namespace NationalInstruments.VirtualBench
         public ulong[] ReadDigitalSamples()
         {
             ulong gpio = 0;
-            for (int line = 0; line < 8; line++)
+            for (int line = 0; line < GpioLineCount; line++)
             {
                 gpio |= GpioLineLevel(line) ? 1UL << line : 0;
             }
-            ulong upperLines = ((1UL << DigitalLineCount) - 1) & ~0xFFUL;
+            ulong upperLines = ((1UL << DigitalLineCount) - 1) & ~((1UL << GpioLineCount) - 1);
             var samples = new ulong[digitalRecordLength];
             for (int i = 0; i < samples.Length; i++)
             {

@@ -82,9 +82,6 @@ namespace NationalInstruments.SoftFrontPanel.Model
         /// <summary>Gets the record last taken (bit n of a sample = line n).</summary>
         internal ulong[] Samples => lastSamples;
 
-        /// <summary>Gets or sets the rate of the common timebase that cursors give times in.</summary>
-        public double TicksPerSecond { get; set; } = 1e12;
-
         IBooleanAttribute ILogicAnalyzer.Enabled => Enabled;
 
         IEnumAttribute<DigitalMenuItem> ILogicAnalyzer.SupportedMenuItems => SupportedMenuItems;
@@ -200,7 +197,7 @@ namespace NationalInstruments.SoftFrontPanel.Model
 
         public void ClearPersistence() => clearPersistence?.Invoke();
 
-        public double SampleIndexForTicks(double ticks) => (ticks / TicksPerSecond - FirstSampleTime) * ActualSampleRate.CurrentValue;
+        public double SampleIndexForTicks(double ticks) => (ticks / Timing.TicksPerSecond - FirstSampleTime) * ActualSampleRate.CurrentValue;
 
         /// <summary>Takes a new record (bit n of a sample = line n): the channels' data and the decoded buses.</summary>
         public void OnAcquired(ulong[] samples)
