@@ -122,8 +122,7 @@ namespace NationalInstruments.VirtualBench
 
         private NetworkAddressing Lease(int interfaceIndex)
         {
-            var loopback = IPAddress.Loopback.GetAddressBytes();
-            var address = (byte[])loopback.Clone();
+            var address = IPAddress.Loopback.GetAddressBytes();
             address[3] = (byte)(2 + (Hash(1)[0] + interfaceIndex) % 250);
             return new NetworkAddressing
             {
