@@ -212,12 +212,14 @@ namespace NationalInstruments.SoftFrontPanel.UserInterface
 
             // signal source
             if (this.triggerMenuItem != null)
-            foreach (object item in this.triggerMenuItem.Items)
             {
-                MenuItem menuItem = (MenuItem)item;
-                eventCommandList.Add(RegisterEventCommand.CreateClickEventCommand(
-                    menuItem,
-                    this.OnSignalSource));
+                foreach (object item in this.triggerMenuItem.Items)
+                {
+                    MenuItem menuItem = (MenuItem)item;
+                    eventCommandList.Add(RegisterEventCommand.CreateClickEventCommand(
+                        menuItem,
+                        this.OnSignalSource));
+                }
             }
 
             // output
@@ -305,10 +307,12 @@ namespace NationalInstruments.SoftFrontPanel.UserInterface
             }
 
             if (this.triggerMenuItem != null)
-            foreach (var item in this.triggerMenuItem.Items)
             {
-                MenuItem menuItem = (MenuItem)item;
-                AttributeUtility.UpdateControlFromModel(menuItem, gpioEnabledAttribute);
+                foreach (var item in this.triggerMenuItem.Items)
+                {
+                    MenuItem menuItem = (MenuItem)item;
+                    AttributeUtility.UpdateControlFromModel(menuItem, gpioEnabledAttribute);
+                }
             }
         }
 

@@ -73,13 +73,12 @@ namespace NationalInstruments.SoftFrontPanel.UserInterface
                 attributeActionList.Add(trigger.TriggerState, OnAcquisitionStateChanged);
                 attributeActionList.Add(trigger.Mode, OnAcquisitionStateChanged);
                 attributeActionList.Add(Instrument.LogicAnalyzer.Enabled, UpdateRunModeFromEnabledChannels);
+                foreach (IMsoAnalogChannel channel in Instrument.Scope.AllChannels)
+                {
+                    attributeActionList.Add(channel.Enabled, UpdateRunModeFromEnabledChannels);
+                }
             }
 
-            if (Instrument.Trigger != null)
-            foreach (IMsoAnalogChannel channel in Instrument.Scope.AllChannels)
-            {
-                attributeActionList.Add(channel.Enabled, UpdateRunModeFromEnabledChannels);
-            }
             attributeActionList.Add(Instrument.AutoSetup, () => ShowOrHideAutoSetupProgressWindow(Instrument.AutoSetup.CurrentValue));
             eventCommandList.Add(RegisterEventCommand.CreateClickEventCommand(View.AutoSetupButton, OnAutoSetupButtonClicked));
             eventCommandList.Add(RegisterEventCommand.CreateClickEventCommand(View.DefaultSetupButton, OnDefaultSetupButtonClicked));
