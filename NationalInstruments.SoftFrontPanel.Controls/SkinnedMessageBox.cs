@@ -12,11 +12,8 @@ namespace NationalInstruments.SoftFrontPanel.Controls
     /// <summary>The program's message box, in the style of its other windows.</summary>
     public sealed class SkinnedMessageBox : SettingsWindow
     {
-        // Messages the user chose not to see again in this session.
-        private static readonly HashSet<string> SuppressedMessages = new HashSet<string>();
-
-        // The answer the user gave to each of those messages.
-        private static readonly Dictionary<string, MessageBoxResult> SuppressedResults = new Dictionary<string, MessageBoxResult>();
+        // Messages the user chose not to see again in this session, with the answer the user gave to each.
+        private static readonly Dictionary<string, MessageBoxResult> SuppressedMessages = new Dictionary<string, MessageBoxResult>();
 
         private readonly StackPanel buttonPanel = new StackPanel { Orientation = Orientation.Horizontal, HorizontalAlignment = HorizontalAlignment.Right };
         private readonly bool allowClose;
@@ -65,9 +62,9 @@ namespace NationalInstruments.SoftFrontPanel.Controls
             bool allowDontDisplayThisAgainCheckbox = false)
         {
             string key = title + "\n" + message;
-            if (allowDontDisplayThisAgainCheckbox && SuppressedMessages.Contains(key))
+            if (allowDontDisplayThisAgainCheckbox && SuppressedMessages.TryGetValue(key, out MessageBoxResult suppressedResult))
             {
-                return SuppressedResults[key];
+                return suppressedResult;
             }
             if (useTitleCase && title != null)
             {
@@ -107,8 +104,7 @@ namespace NationalInstruments.SoftFrontPanel.Controls
             }
             if (dontDisplayAgain != null && dontDisplayAgain.IsChecked == true)
             {
-                SuppressedMessages.Add(key);
-                SuppressedResults[key] = box.result;
+                SuppressedMessages[key] = box.result;
             }
             return box.result;
         }
