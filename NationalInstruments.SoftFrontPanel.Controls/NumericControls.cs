@@ -68,12 +68,15 @@ namespace NationalInstruments.SoftFrontPanel.Controls
             }
             double oldValue = value;
             value = newValue;
-            textBox.Text = EngineeringFormat.Format(newValue, DigitsToDisplay) + Units;
+            textBox.Text = DisplayText(newValue);
             if (fromUser && oldValue != newValue)
             {
                 ValueChanged?.Invoke(this, new ValueChangedEventArgs<double>(oldValue, newValue, PropertyChangeSource.User));
             }
         }
+
+        /// <summary>The text the box shows for <paramref name="shownValue"/>.</summary>
+        private string DisplayText(double shownValue) => EngineeringFormat.Format(shownValue, DigitsToDisplay) + Units;
 
         private void Step(int direction)
         {
@@ -97,7 +100,7 @@ namespace NationalInstruments.SoftFrontPanel.Controls
 
         private void CommitText()
         {
-            if (textBox.Text == EngineeringFormat.Format(value, DigitsToDisplay) + Units)
+            if (textBox.Text == DisplayText(value))
             {
                 return;
             }
