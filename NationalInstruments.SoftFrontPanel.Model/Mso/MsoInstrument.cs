@@ -230,7 +230,7 @@ namespace NationalInstruments.SoftFrontPanel.Model
             }
 
             double duration = Timing.Seconds * Timing.DivisionCount.CurrentValue;
-            double rate = Math.Min(hardware.MsoMaximumSampleRate, MaximumRecordLength / duration);
+            double rate = SampleRateFor(duration);
             int length = (int)Math.Round(duration * rate) + 1;
             int interpolation = (int)Math.Ceiling((double)MinimumRecordLength / length);
             long decimation = Math.Max(1, (long)Math.Round(hardware.MsoMaximumSampleRate / rate));
@@ -392,7 +392,7 @@ namespace NationalInstruments.SoftFrontPanel.Model
             var result = new (double, double, double, double)[inputs.Length];
             for (double span = 1; span >= 1e-7 && result.Any(r => r.Item4 == 0); span /= 10)
             {
-                settings.SampleRate = Math.Min(hardware.MsoMaximumSampleRate, MaximumRecordLength / span);
+                settings.SampleRate = SampleRateFor(span);
                 var acquisition = hardware.AcquireMso();
                 for (int i = 0; i < inputs.Length; i++)
                 {
@@ -408,6 +408,9 @@ namespace NationalInstruments.SoftFrontPanel.Model
             }
             return result;
         }
+
+        /// <summary>The rate that takes a whole record over <paramref name="duration"/> seconds, at most the device's.</summary>
+        private double SampleRateFor(double duration) => Math.Min(hardware.MsoMaximumSampleRate, MaximumRecordLength / duration);
 
         private void StopAcquisitions()
         {
