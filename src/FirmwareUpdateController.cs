@@ -24,7 +24,6 @@ namespace NationalInstruments.SoftFrontPanel.UserInterface
             this.ownerWindow = window;
 		    this.firmwareUpdate.Observer = this;
 		    this.firmwareUpdate.AuthenticationObserver = this;
-			progressWindow = new FirmwareUpdateProgressWindow { Owner = ownerWindow };
 		}
 
 		public bool IsSupported
